@@ -1,0 +1,192 @@
+using Alririo.CareCenter.ACCUIElements;
+using Alririo.CareCenter.ACCUtilities;
+using Alririo.CareCenter.Plugin;
+using LogDebug;
+using System;
+using System.IO;
+using System.Windows;
+using System.Windows.Media;
+
+namespace Alririo.CareCenter.ACCRecoveryPlg 
+{
+    /// <summary>
+    /// The plugin entry point for the recovery page, its tile and the reporting of tab views to
+    /// analytics.
+    /// </summary>
+    public class RecoveryManager : ACCPlugin
+    {
+        #region Singleton class
+        private static string _strName = "Recovery Management";
+
+        public static RecoveryManager Instance
+        {
+            get
+            {
+                // Double-checked lock so concurrent first calls build only one instance.
+                if (_pRecoveryManager == null)
+                {
+                    lock (_pInstanceLock)
+                    {
+                        if (_pRecoveryManager == null)
+                        {
+                            _pRecoveryManager = new RecoveryManager();
+                        }
+                    }
+                }
+                return _pRecoveryManager;
+            }
+        }
+
+        private static RecoveryManager _pRecoveryManager = null;
+        private static object _pInstanceLock = new object();
+        #endregion
+
+        private string _strBackUp = "Backup";
+        private string _strRestore = "Restore";
+        private string _strReinstall = "Reinstall drivers and apps";
+        private IACCPluginUser _pPluginUser = null;
+        public RecoveryCg _pRecoveryCg = null;
+        public RecoveryTile _pRecoveryTile = null;
+        private TabController _tabController = null;
+        private RecoveryBackupPg _pRecoveryBackupPg = null;
+        private RecoveryRestorePg _pReocveryRestorePg = null;
+        public GAFactory gaFactory = new GAFactory();
+        public GAFactory.IGA gaSend;
+
+        public RecoveryManager()
+        {
+            // The public constructor also replaces the singleton. Building a second instance
+            // redirects Instance and GetUIComponent to it.
+            _pRecoveryManager = this;
+            _pRecoveryTile = new RecoveryTile();
+            // Must run before the tab pages are built, because it replaces the default labels with
+            // localized ones.
+            GetMUI();
+            gaSend = gaFactory.CreateGAClient(GADefine.KeyName.PluginID);
+        }
+
+        #region ACCPlugin Override
+        public override bool SupportEnvironment()
+        {
+            return true;
+        }
+
+        public void BackToMain()
+        {
+            if (_pPluginUser == null)
+                return;
+            _pPluginUser.RestoreUI();
+        }
+
+        public override object GetUIComponent(string parameter = "")
+        {
+            // Goes through the singleton, not this, so every plugin object hands out the same tab
+            // controller.
+            return _pRecoveryManager.GetDetailPage();
+        }
+
+        public object GetDetailPage()
+        {
+            // The tabs are built once. Later calls return the cached controller, and environment
+            // changes after that are not seen.
+            if (_tabController == null)
+            {
+                _pRecoveryBackupPg = new RecoveryBackupPg(_pRecoveryManager);
+                _pReocveryRestorePg = new RecoveryRestorePg(this);
+
+                if (new CheckEnvironment().CheckModelType() == ModelType.Consumer)
+                {
+                    _pRecoveryBackupPg.HideCommercial();
+                    _pReocveryRestorePg.HideCommercial();
+                }
+
+                // Driver copy is offered only when the DrvSCriFolder directory exists at the
+                // moment the pages are built.
+                if (!Directory.Exists(RecoveryBackupPg.DrvSCriFolder)) _pRecoveryBackupPg.HideDriverCopy();
+
+                _tabController = new TabController();
+
+                TabPageStructure restorePage = new TabPageStructure(_strRestore, _pReocveryRestorePg, GADefine.ActionName.Tile_recovery, GADefine.ActionValue.TabPage_recovery_restore);
+                TabPageStructure backupPage = new TabPageStructure(_strBackUp, _pRecoveryBackupPg, GADefine.ActionName.Tile_recovery, GADefine.ActionValue.TabPage_recovery_backup);
+
+                // On ARM the backup tab appears only when DrvSCriFolder exists, and then without
+                // backup creation. Without that folder only the restore tab is shown.
+                if (Directory.Exists(RecoveryBackupPg.DrvSCriFolder) && EnvironmentHelper._Instance.Get_IS_ARM_Result())
+                {
+                    _tabController.AddTabPage(ref backupPage);
+                    _pRecoveryBackupPg.HideCreateBackup();
+                }
+                else if (!EnvironmentHelper._Instance.Get_IS_ARM_Result())
+                {
+                    _tabController.AddTabPage(ref backupPage);
+                }
+                // Restore is always added, after backup when backup is present.
+                _tabController.AddTabPage(ref restorePage);
+                _tabController.CreateTab();
+                // The callback is attached after CreateTab, so page loads fired during CreateTab
+                // are not reported.
+                _tabController._pageLoadedCallBack += GetGATab;
+
+            }
+            return _tabController;
+        }
+
+        private void GetGATab(GADefine.ActionName _pluginName, GADefine.ActionValue _tabNameEnum)
+        {
+            if (_tabNameEnum.ToString().Equals(GADefine.ActionName.TabPage_recovery_restore.ToString()))
+            {
+                gaSend.SendData(GADefine.ActionName.TabPage_recovery_restore, GADefine.ActionValue.Page_view);
+            }
+            else if (_tabNameEnum.ToString().Equals(GADefine.ActionName.TabPage_recovery_backup.ToString()))
+            {
+                gaSend.SendData(GADefine.ActionName.TabPage_recovery_backup, GADefine.ActionValue.Page_view);
+            }
+        }
+
+        public override object GetUITile(TileSize tileSize)
+        {
+            int iDPI = 96;
+            iDPI = CheckEnvironment.Instance.CheckDPI();
+            // The image path depends on the DPI value, so a folder must exist for each DPI that
+            // CheckDPI can return. Consumer models switch to the "Alririo ACC" image set.
+            ImageSource imgSrc = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ACCRecoveryPlg;component/Resource/Images/Alririo/" + iDPI + "/ic_main_recovery.png", UriKind.Relative));
+            if (CheckEnvironment.Instance.CheckModelType() == ModelType.Consumer)
+            {
+                imgSrc = new System.Windows.Media.Imaging.BitmapImage(new Uri("/ACCRecoveryPlg;component/Resource/Images/Alririo ACC/" + iDPI + "/ic_main_recovery.png", UriKind.Relative));
+            }
+            return new BaseTile(tileSize, imgSrc, _strName);
+        }
+
+        public override void Release()
+        {
+        }
+
+        public override string GetName()
+        {
+            return _strName;
+        }
+
+        public override PluginType GetPluginType()
+        {
+            return PluginType.BACKUP;
+        }
+
+        private void GetMUI()
+        {
+            try
+            {
+                // On failure the English defaults stay in place for any string not yet replaced,
+                // and the error is only logged.
+                _strName = (string)Application.Current.FindResource("MUI_RecoveryTileTitle");
+                _strBackUp = (string)Application.Current.FindResource("MUI_Backup");
+                _strRestore = (string)Application.Current.FindResource("MUI_Restore");
+            }
+            catch (Exception e)
+            {
+                Log.e("[SWinventory] Get MUI error, Exception:" + e.ToString());
+            }
+        }
+
+        #endregion
+    }
+}
