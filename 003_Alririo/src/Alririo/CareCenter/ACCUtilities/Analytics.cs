@@ -7,7 +7,6 @@ using System.Net;
 using LogDebug;
 using System.Globalization;
 using System.Runtime.InteropServices;
-using ManagedNativeUtilities;
 
 namespace Alririo.CareCenter.ACCUtilities
 {
@@ -241,10 +240,14 @@ namespace Alririo.CareCenter.ACCUtilities
         //計算domain_hash
         public string domainhash()
         {
+            return domainhash(s_utmhn);
+        }
+
+        public string domainhash(string hashStr)
+        {
             int i = 0;
             int j = 0;
             int n = 0;
-            string hashStr = s_utmhn;
             int strL = hashStr.Length;
             for (int k = strL - 1; k >= 0; k--)
             {

@@ -1,4 +1,3 @@
-using Alririo.CareCenter.Plugin.ACCPlugin;
 using DiagnosticPlugin;
 using LogDebug;
 using System;

@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using LogDebug;
 using Microsoft.Win32;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 
 namespace Alririo.CareCenter.ACCUtilities
 {
@@ -58,9 +58,9 @@ namespace Alririo.CareCenter.ACCUtilities
             // Brand matching is done on lower-case text, so the CheckBrand casing does not matter.
             brandName = brandName.ToLower();
 
-            // Consumer models install under "ControlCenter" and all other model types under "Care
+            // Commercial models install under "ControlCenter" and all other model types under "Care
             // Center". The folder names differ by a space as well as by the word.
-            if (CheckEnvironment.Instance.CheckModelType() == ModelType.ConsumerModel)
+            if (CheckEnvironment.Instance.CheckModelType() == ModelType.CommercialModel)
             {
                 if (brandName == "alririo")
                 {

@@ -125,11 +125,11 @@ namespace Alririo.CareCenter.ACCUtilities
                 foreach (string strtemp in lURLs)
                 {
                     Uri uri = new Uri(strtemp);
-                    // Only the folder part of strlocalFolderPath is used, and each file keeps the
-                    // last segment of its URL. For example, "C:\dl\x" with a URL ending in
-                    // "/a.zip" gives "C:\dl\a.zip". Two URLs with the same file name therefore
-                    // point at the same local file.
-                    BitsFileInfo bitsFInfo = new BitsFileInfo(strtemp, Path.Combine(Path.GetDirectoryName(strlocalFolderPath),
+                    // Each file goes into strlocalFolderPath under the last segment of its URL.
+                    // For example, "C:\dl\x" with a URL ending in "/a.zip" gives
+                    // "C:\dl\x\a.zip". Two URLs with the same file name therefore point at the
+                    // same local file.
+                    BitsFileInfo bitsFInfo = new BitsFileInfo(strtemp, Path.Combine(strlocalFolderPath,
                                                              Path.GetFileName(uri.LocalPath)).ToString());
                     bitsFileInfo.Add(bitsFInfo);
                 }

@@ -9,12 +9,9 @@ using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Text;
 using System.Xml.Serialization;
-using Alririo.CareCenter.ACCPlugin.Extension.Contracts;
 using Alririo.CareCenter.ACCUtilities;
-using Diag.Contracts;
 using LogDebug;
 using Microsoft.Win32;
-using ControlCenter.Sensors;
 using System.Security.Cryptography;
 
 namespace Alririo.CareCenter.ACCUtilities

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Management;
+using LogDebug;
+using Microsoft.Win32;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
+
+namespace Alririo.CareCenter.ACCUtilities
+{
+    /// <summary>
+    /// Brand and model of this machine: the OEM metadata in the registry first, then WMI
+    /// Win32_ComputerSystem. A %ProgramData%\alririo\CareCenter\env.dat marker flips the model.
+    /// </summary>
+    public class CheckEnvironment
+    {
+        private static CheckEnvironment _instance;
+
+        public static CheckEnvironment Instance
+        {
+            get { return _instance ?? (_instance = new CheckEnvironment()); }
+        }
+
+        /// <summary>One of "alririo", "Gateway", "Calmelix Bell" or "founder"; "alririo" when unknown.</summary>
+        public string CheckBrand()
+        {
+            string brand = ReadLocalMachine(@"SOFTWARE\Wow6432Node\OEM\Metadata", "Brand");
+            if (string.IsNullOrEmpty(brand))
+            {
+                brand = ReadLocalMachine(@"SOFTWARE\OEM\Metadata", "Brand");
+            }
+            if (string.IsNullOrEmpty(brand))
+            {
+                brand = ReadComputerSystem("Manufacturer");
+            }
+            brand = brand.ToLowerInvariant();
+            if (brand.Contains("gateway"))
+            {
+                return "Gateway";
+            }
+            if (brand.Contains("calmelix bell"))
+            {
+                return "Calmelix Bell";
+            }
+            if (brand.Contains("founder"))
+            {
+                return "founder";
+            }
+            return "alririo";
+        }
+
+        /// <summary>
+        /// The registry value OEM\CareCenter\Model "commercial" means Commercial and any other value
+        /// Consumer; without one, commercial model names in the WMI model decide.
+        /// </summary>
+        public ModelType CheckModelType()
+        {
+            bool commercial;
+            string model = ReadLocalMachine(@"SOFTWARE\OEM\CareCenter", "Model");
+            if (!string.IsNullOrEmpty(model))
+            {
+                commercial = model.ToLowerInvariant() == "commercial";
+            }
+            else
+            {
+                model = ReadComputerSystem("Model").ToLowerInvariant().Trim();
+                commercial = model.Contains("tm") || model.Contains("travelmate") || model.Contains("veriton") || model.Contains("extensa");
+            }
+            if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"alririo\CareCenter\env.dat")))
+            {
+                commercial = !commercial;
+            }
+            return commercial ? ModelType.Commercial : ModelType.Consumer;
+        }
+
+        /// <summary>"Commercial" or "Consumer".</summary>
+        public string CheckModelTypeStr()
+        {
+            return CheckModelType() == ModelType.Commercial ? "Commercial" : "Consumer";
+        }
+
+        private static string ReadLocalMachine(string subKey, string name)
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(subKey))
+                {
+                    return key == null ? null : key.GetValue(name) as string;
+                }
+            }
+            catch (Exception e)
+            {
+                Log.w("[CheckEnvironment] read registry " + subKey + " fail.", e);
+                return null;
+            }
+        }
+
+        private static string ReadComputerSystem(string property)
+        {
+            string value = "";
+            try
+            {
+                HardwareDeviceManager.Get_WMI_Info("select * from Win32_ComputerSystem", property, ref value);
+            }
+            catch (Exception e)
+            {
+                Log.e("[CheckEnvironment] Query WMI " + property + ".", e);
+            }
+            return value;
+        }
+    }
+}

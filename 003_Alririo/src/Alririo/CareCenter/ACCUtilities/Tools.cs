@@ -1,0 +1,40 @@
+namespace Alririo.CareCenter.ACCUtilities
+{
+    /// <summary>
+    /// Helpers of the analytics clients.
+    /// </summary>
+    public class Tools
+    {
+        private readonly ReadWriteIni _ini = new ReadWriteIni();
+
+        /// <summary>
+        /// The custom value sent with a hit: brand and model, only when the user agreed to send
+        /// user data ([GA] SendUserData=true); "" otherwise.
+        /// </summary>
+        public string UserInfoHandle()
+        {
+            if (!_ini.GetIni("GA", "SendUserData", ReadWriteIni.IniLocation.Auto).Equals("true"))
+            {
+                return string.Empty;
+            }
+            return CheckEnvironment.Instance.CheckBrand() + "_" + CheckEnvironment.Instance.CheckModelTypeStr();
+        }
+
+        /// <summary>True the first time the program is launched for this user, as [GA] FisrtLaunch records.</summary>
+        public bool CheckFirstLaunch()
+        {
+            if (_ini.GetIni("GA", "FisrtLaunch", ReadWriteIni.IniLocation.Auto).Equals("false"))
+            {
+                return false;
+            }
+            _ini.WriteIni("GA", "FisrtLaunch", "false", ReadWriteIni.IniLocation.Auto);
+            return true;
+        }
+
+        /// <summary>The analytics domain hash of a host name.</summary>
+        public string domainhash(string domain)
+        {
+            return new Analytics().domainhash(domain);
+        }
+    }
+}
