@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Alririo.CareCenter.ACCUIElements.WPFUserControls;
 
 namespace Alririo.CareCenter.ACCRecoveryPlg
 {

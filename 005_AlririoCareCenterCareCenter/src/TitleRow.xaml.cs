@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using Microsoft.Win32;
 using System.Timers;
 using System.Windows.Markup;
-using ACCUIElements;
 using System.Windows.Threading;
 
 using System.Collections.Generic;
