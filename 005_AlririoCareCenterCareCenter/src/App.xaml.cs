@@ -1,5 +1,5 @@
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 using LogDebug;
 using System;
 using System.Globalization;
@@ -15,12 +15,22 @@ namespace Alririo.CareCenter.CareCenter
     /// </summary>
     public partial class App : Application
     {
+        private SingleInstance _singleInstance;
+
         /// <summary>
         /// Handles the Startup event of the App control.
         /// </summary>
         /// <param name="e">The <see cref="StartupEventArgs" /> instance containing the event data.</param>
         protected override void OnStartup(StartupEventArgs e)
         {
+            CheckGuestAccount();
+            // One copy runs per edition; a second start ends at once.
+            _singleInstance = new SingleInstance(CheckEnvironment.Instance.CheckModelType() == ModelType.ACC ? CareCenterCommon.INTANCEMUTEXGUID : CareCenterCommon.INTANCEMUTEXGUID_ACtC);
+            if (!_singleInstance.IsSingleInstance)
+            {
+                Shutdown();
+                return;
+            }
             // Resources are merged before base.OnStartup so they exist before the StartupUri
             // window is created and looks up its styles.
             LoadResource();

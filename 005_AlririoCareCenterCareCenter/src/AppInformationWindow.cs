@@ -9,7 +9,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using Alririo.CareCenter.ACCUIElements;
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 
 namespace Alririo.CareCenter.CareCenter
 {
@@ -99,7 +99,7 @@ namespace Alririo.CareCenter.CareCenter
             {
                 this.Visibility = Visibility.Visible;
                 //<GA:Setting>
-                GA_Setting.Inst.ga_name.SendData(GADefine.ActionName.setting, GADefine.ActionValue.view, null); //GA_TotalStatistics:  PageView (Setting)
+                GA_Setting.Inst.ga_name.SendData(GADefine.ActionName.Setting, GADefine.ActionValue.Page_view, null); //GA_TotalStatistics:  PageView (Setting)
                 //</GA:Setting>
             }
         }

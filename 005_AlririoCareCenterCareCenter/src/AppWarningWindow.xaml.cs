@@ -191,7 +191,7 @@ namespace Alririo.CareCenter.CareCenter
             // it.
             _messageBox.Closed += Legal_Closed;
             _messageBox.btn_Yes.Content = "Agree";
-            _messageBox.btn_No.Content = "Do not argree";
+            _messageBox.btn_No.Content = "Do not agree";
             _messageBox.btn_Yes.Click += btn_Yes_Click;
             _messageBox.btn_No.Click += btn_No_Click;
 

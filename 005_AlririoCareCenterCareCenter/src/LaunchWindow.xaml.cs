@@ -7,7 +7,7 @@ using System.Windows.Media.Imaging;
 using Alririo.CareCenter.ACCUtilities;
 using ACtCLib;
 using Alririo.CareCenter.ACCUIElements;
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 
 namespace Alririo.CareCenter.CareCenter
 {

@@ -948,6 +948,7 @@ namespace Alririo.CareCenter.CareCenter
 
                     this.Cursor = System.Windows.Input.Cursors.Wait;
                     FrameworkElement pui = plugin.GetUIComponent(string.Empty) as FrameworkElement;
+                    this.Cursor = null;
 
                     if (pui != default(FrameworkElement))
                     {
@@ -957,7 +958,6 @@ namespace Alririo.CareCenter.CareCenter
                             Log.i("[MainBoard.Tile_Button_Click] Create " + plugin.GetPluginType().ToString() + " UIComponent Time: " + ts.TotalMilliseconds + " Milliseconds");
                         }
                         plugin.ChagePluginPage(GetPluginTilePageIndex(plugin.GetPluginType()));
-                        this.Cursor = null;
                         MainWindow.SendGAClickPlugin(plugin.GetPluginType().ToString());
                         _pMainWindow.ClickPlugin(pui, plugin.GetName(),MainWindow.MoveDirection.Up);
                        

@@ -335,6 +335,7 @@ namespace Alririo.CareCenter.CareCenter
                     {
                         WindowStyle = ProcessWindowStyle.Hidden,
                         FileName = Path.Combine(RootFolderPath, @"Installer", execFileName),
+                        Arguments = execArgument,
                     }
                 };
 
@@ -753,7 +754,15 @@ namespace Alririo.CareCenter.CareCenter
 
             ThreadPool.QueueUserWorkItem(new WaitCallback(delegate (object _)
             {
-                InstallPackage(order);
+                try
+                {
+                    InstallPackage(order);
+                }
+                catch (Exception ex)
+                {
+                    Log.e("[InstallPackage] Exception : ", ex);
+                    InstallBtnChange(order, str_install, true);
+                }
             }));
         }
 

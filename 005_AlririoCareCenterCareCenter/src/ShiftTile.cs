@@ -56,6 +56,9 @@ namespace Alririo.CareCenter.CareCenter
             _spTransBox.Name = _gdTarget.Name + "_TransBox";
             // The names are registered on the host so Storyboard.SetTargetName can resolve the
             // strip when the storyboard begins.
+            // A rebuild on the same host replaces the names of the earlier strip.
+            if (_gdTarget.FindName(gdBox.Name) != null) _gdTarget.UnregisterName(gdBox.Name);
+            if (_gdTarget.FindName(_spTransBox.Name) != null) _gdTarget.UnregisterName(_spTransBox.Name);
             _gdTarget.RegisterName(gdBox.Name, gdBox);
             _gdTarget.RegisterName(_spTransBox.Name, _spTransBox);
             TranslateTransform TempTransform = new TranslateTransform();

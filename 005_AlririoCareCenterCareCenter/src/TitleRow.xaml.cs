@@ -625,13 +625,13 @@ namespace Alririo.CareCenter.CareCenter
                     if (string.Compare(item.GetPluginType().ToString(), pluginType, true) == 0)
                     {
                         // The wait cursor is set as soon as a matching plugin is found, before its
-                        // UI component is requested. It is cleared only on the path that goes on
-                        // to open the view.
+                        // UI component is requested, and cleared once the component is built.
                         this.Cursor = System.Windows.Input.Cursors.Wait; //加上滑鼠指標為等待
 
                         // The view comes from GetUIComponent with an empty argument. A result that
                         // is not a FrameworkElement opens nothing.
                         FrameworkElement tmp = item.GetUIComponent(String.Empty) as FrameworkElement;
+                        this.Cursor = null;
                         //如果是UIElement就加入該畫面
                         if (tmp != null)
                         {
@@ -642,7 +642,6 @@ namespace Alririo.CareCenter.CareCenter
                                 return;
                             }
 
-                            this.Cursor = null;
                             _currentViewPlugin = item;
                             // The GA click event is sent only when a different plugin is actually
                             // being opened, not on a repeat click of the current one.
@@ -694,6 +693,7 @@ namespace Alririo.CareCenter.CareCenter
             // ordinal Equals matches exact enum member names. Find returns null when no tile was
             // backed up for that name.
             var tmp = _lPluginButtonBackup.Find(item => item.Tag.Equals(strCurrentPlugName));
+            if (tmp == null) { return; }
             // The Parse here is case-sensitive (ignoreCase false), which holds because Tag was
             // produced by the enum's own ToString().
             ACCPlugin.PluginType curType = (ACCPlugin.PluginType)Enum.Parse(typeof(ACCPlugin.PluginType), tmp.Tag, false);

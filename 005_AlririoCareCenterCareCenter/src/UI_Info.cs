@@ -17,7 +17,7 @@ using Alririo.CareCenter.ACCUIElements;
 using Alririo.CareCenter.ACCUtilities;
 using Microsoft.Win32;
 
-using Alririo.CareCenter.Plugin.ACCPlugin;
+using static Alririo.CareCenter.Plugin.ACCPlugin;
 
 namespace Alririo.CareCenter.CareCenter
 {
@@ -49,7 +49,7 @@ namespace Alririo.CareCenter.CareCenter
         // 私有构造函数以防止在外部实例化
         private GA_Info()
         {
-            ga_name = gaFactory.CreateGAClient(GADefine.KeyName.About);
+            ga_name = gaFactory.CreateGAClient(GADefine.KeyName.Information);
         }
     }
 
@@ -220,7 +220,7 @@ namespace Alririo.CareCenter.CareCenter
                         }
                         else if (tmp_Exit_Code == (int)SelfUpdate_ExitValue.NO_NewVersion)
                         {
-                            GA_Info.Inst.ga_name.SendData(GADefine.ActionName.about, GADefine.ActionValue.check_update, "no update");
+                            GA_Info.Inst.ga_name.SendData(GADefine.ActionName.Information, GADefine.ActionValue.Check_for_updates, "no update");
 
                             DialogType_B_oneBtn.arg tmp_obj = new DialogType_B_oneBtn.arg(
                                 " ", (string)Application.Current.FindResource("ACC_NoNeedUpdate"), DialogType_B.img.info,
@@ -250,7 +250,7 @@ namespace Alririo.CareCenter.CareCenter
             {
                 Visibility = Visibility.Visible;
                 //<GA:DetailedInfo>
-                GA_Info.Inst.ga_name.SendData(GADefine.ActionName.about, GADefine.ActionValue.view, null); //GA_TotalStatistics:  PageView (Detailed Information)
+                GA_Info.Inst.ga_name.SendData(GADefine.ActionName.Information, GADefine.ActionValue.Page_view, null); //GA_TotalStatistics:  PageView (Detailed Information)
                 //</GA:DetailedInfo>
             }
         }
@@ -312,6 +312,13 @@ namespace Alririo.CareCenter.CareCenter
         //<GA:DetailedInfo_Event>
         private void btn_ChkUpdate_Click(object sender, RoutedEventArgs e)
         {
+            // The self-update service answers on the pipe this window listens to.
+            ChangeChkUpdateStatus(true);
+            ACCPipes.TransferData request = new ACCPipes.TransferData() { Command = ACCPipes.Commands.SelfUpdateCheck, argList = new List<object>() };
+            if (!ACCPipes.PipeClient.Send(ACCPipes.PipeDef._ACCPipeName_SelfUpdateService, request))
+            {
+                ChangeChkUpdateStatus(false);
+            }
         }
         //</GA:DetailedInfo_Event>
         private void ChangeChkUpdateStatus(bool bstatus)
@@ -347,12 +354,12 @@ namespace Alririo.CareCenter.CareCenter
             if (chk_AutoUpdate.IsChecked == false)
             {
                 chk_AutoUpdate.Style = (Style)Application.Current.FindResource("BrandCheckBox_unChecked");
-                GA_Info.Inst.ga_name.SendData(GADefine.ActionName.about, GADefine.ActionValue.auto_update, "unselect");
+                GA_Info.Inst.ga_name.SendData(GADefine.ActionName.Information, GADefine.ActionValue.Auto_update, "unselect");
             }
             else
             {
                 chk_AutoUpdate.Style = (Style)Application.Current.FindResource("BrandCheckBox_Checked");
-                GA_Info.Inst.ga_name.SendData(GADefine.ActionName.about, GADefine.ActionValue.auto_update, "select");
+                GA_Info.Inst.ga_name.SendData(GADefine.ActionName.Information, GADefine.ActionValue.Auto_update, "select");
             }
             WritConfig();
         }

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Management;
 using LogDebug;
 using Microsoft.Win32;
@@ -14,6 +16,9 @@ namespace Alririo.CareCenter.ACCUtilities
     public class CheckEnvironment
     {
         private static CheckEnvironment _instance;
+
+        /// <summary>The main program's assembly, which holds the resources of every pack URI.</summary>
+        public static string AssemblyName = "CareCenter";
 
         public static CheckEnvironment Instance
         {
@@ -76,6 +81,36 @@ namespace Alririo.CareCenter.ACCUtilities
         public string CheckModelTypeStr()
         {
             return CheckModelType() == ModelType.Commercial ? "Commercial" : "Consumer";
+        }
+
+        /// <summary>
+        /// The screen's DPI as the image and style folders name it: 96, 120, 144 or 192 (above 144).
+        /// </summary>
+        public int CheckDPI()
+        {
+            int dpi = 96;
+            try
+            {
+                dpi = (int)Registry.GetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "AppliedDPI", 96);
+            }
+            catch (Exception e)
+            {
+                Log.w("[CheckEnvironment] read AppliedDPI fail.", e);
+            }
+            return dpi <= 96 ? 96 : dpi <= 120 ? 120 : dpi <= 144 ? 144 : 192;
+        }
+
+        /// <summary>True when the UI language is Arabic, which is laid out right to left.</summary>
+        public bool IsArbic()
+        {
+            return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ar";
+        }
+
+        /// <summary>The version of the running program.</summary>
+        public string GetUWPVersion()
+        {
+            Assembly program = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+            return program.GetName().Version.ToString();
         }
 
         private static string ReadLocalMachine(string subKey, string name)

@@ -260,7 +260,8 @@ namespace Alririo.CareCenter.ACCUtilities
             Cancel,
             Redo,
             Auto_check,
-            Click_Warranty_extension_link
+            Click_Warranty_extension_link,
+            Page_view
         }
     }
 }

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using LogDebug;
+
+namespace ACCPipes
+{
+    /// <summary>The named pipes between the main window and the program's background services.</summary>
+    public static class PipeDef
+    {
+        /// <summary>The main window listens here for the self-update service's answers.</summary>
+        public static string _ACCPipeName_SelfUpdateControl = "ACCPipe_SelfUpdateControl";
+
+        /// <summary>The self-update service listens here for the main window's requests.</summary>
+        public static string _ACCPipeName_SelfUpdateService = "ACCPipe_SelfUpdateService";
+    }
+
+    public enum Commands
+    {
+        Null,
+        /// <summary>The self-update service's answer: argList[0] is its exit code (int).</summary>
+        SelfUpdateStatus,
+        /// <summary>Asks the self-update service to check for a new version.</summary>
+        SelfUpdateCheck
+    }
+
+    /// <summary>One message on a pipe: a command and its arguments (a List&lt;object&gt;).</summary>
+    [Serializable]
+    public class TransferData
+    {
+        public Commands Command;
+        public object argList;
+    }
+
+    public delegate void DelegateMessage_UI_To_BG(TransferData data);
+
+    /// <summary>Receives the messages sent to a named pipe, one connection each.</summary>
+    public class PipeServer
+    {
+        public event DelegateMessage_UI_To_BG PipeMessage_UI_To_BG;
+
+        public void Listen(string pipeName)
+        {
+            new Thread(() => Serve(pipeName)) { IsBackground = true }.Start();
+        }
+
+        private void Serve(string pipeName)
+        {
+            try
+            {
+                while (true)
+                {
+                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.In))
+                    {
+                        pipe.WaitForConnection();
+                        TransferData data = (TransferData)new BinaryFormatter().Deserialize(pipe);
+                        PipeMessage_UI_To_BG?.Invoke(data);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Log.e("[PipeServer] " + pipeName + " stopped.", e);
+            }
+        }
+    }
+
+    /// <summary>Sends one message to a program's named pipe.</summary>
+    public static class PipeClient
+    {
+        /// <summary>False when no program answers the pipe within the timeout.</summary>
+        public static bool Send(string pipeName, TransferData data, int timeoutMs = 3000)
+        {
+            try
+            {
+                using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.Out))
+                {
+                    pipe.Connect(timeoutMs);
+                    new BinaryFormatter().Serialize(pipe, data);
+                    pipe.Flush();
+                    pipe.WaitForPipeDrain();
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.e("[PipeClient] send to " + pipeName + " failed.", e);
+                return false;
+            }
+        }
+    }
+}
