@@ -32,7 +32,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         /// </summary>
         public static uint WINLOGON = 0x00008000; //Winlogon logon
         /// <summary>
-        /// Static and never cleared, so names gathered by earlier calls remain in later results.
+        /// Static; ListAllUser clears it and fills it with the users signed in at that call.
         /// </summary>
         public static List<string> Userlist = new List<string>();
         #endregion
@@ -141,6 +141,8 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             // LoginTime counts 100-nanosecond ticks from this date, so a value of 864000000000
             // maps to 1601-01-02.
             DateTime start = new DateTime(1601, 1, 1, 0, 0, 0, 0);
+            // Each call lists the users signed in now.
+            Userlist.Clear();
             UInt64 count;                                     // Number of logon sessions
             IntPtr luid = IntPtr.Zero;                          // pointer to an array of LUIDs
 

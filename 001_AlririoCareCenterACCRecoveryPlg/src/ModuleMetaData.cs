@@ -251,13 +251,13 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 				// Decrypts into outbuf, and the XML is parsed from that string. The file on disk
 				// is left encrypted.
 				CRYPTRESULT cr = CryptData.DecryptFile(FullFileName, ref outbuf, "CRYPT_PASSWORD_PLACEHOLDER");
-				if (cr == CRYPTRESULT.CRYPT_OK)
+				if (cr == CRYPTRESULT.CRYPT_SUCCESS)
 				{
 					XMLObj.LoadXml(outbuf);
 				}
 				else
 				{
-					// Any result other than CRYPT_OK aborts the load, and the result code goes
+					// Any result other than CRYPT_SUCCESS aborts the load, and the result code goes
 					// into the message.
 					throw new Exception("Decryption Failed. Error Code: " + cr);
 				}
@@ -450,7 +450,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 				// Encrypts the finished file in place, with the same path as source and
 				// destination. It runs only after the writer has been disposed.
 				CRYPTRESULT cr = CryptData.EncryptFile(FullFileName, FullFileName, "CRYPT_PASSWORD_PLACEHOLDER");
-				if (cr != CRYPTRESULT.CRYPT_OK)
+				if (cr != CRYPTRESULT.CRYPT_SUCCESS)
 				{
 					// The plain XML file stays on disk if encryption fails.
 					throw new Exception("Cannot encrypt the file '" + FullFileName + "'.");

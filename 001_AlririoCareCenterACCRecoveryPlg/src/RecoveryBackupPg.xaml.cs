@@ -37,6 +37,8 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         private bool bContinueToCopy = true;
         public System.Threading.Thread currentOther;
         private string BackuptoolPath = @"C:\OEM\Tools\BackupTool\FactoryDefaultBackupTool.exe";
+        /// <summary>The drivers and applications the driver backup copies.</summary>
+        public static string DrvSCriFolder = @"C:\OEM\CaringCenter\DRV";
          public RecoveryBackupPg(RecoveryManager recoveryManager)
         {
             LoadResource();
@@ -83,7 +85,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         }
         private void RecoveryDriveBtn_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery, GADefine.ActionValue.RecoveryDrivePress);
+            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_Factory_Default_Back_up);
             // Records in the system INI that the user has acted on the backup prompt, before the
             // settings page is even opened.
             _iniSetConfig.WriteIni(strIniSection, strIniKey, "DONE", ReadWriteIni.IniLocation.System);
@@ -125,7 +127,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         private void SystemImageBtn_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery, GADefine.ActionValue.SystemImagePress);
+            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_System_Image_Back_up);
             System.Threading.Thread aa = new System.Threading.Thread(this.SystemImageThread);
             currentOther = aa;
             aa.Start();
@@ -273,7 +275,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         private void AboutBackup_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery, GADefine.ActionValue.BackupInfo);
+            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.How_does_it_work);
 
             DialogType_S.arg diaArg = new DialogType_S.arg(_strPopupTitleText, _strPopupContentText, _strPopupBtnText);
             Dialog.Box._Show(Dialog.Type.DialogType_S, diaArg);
@@ -293,7 +295,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 bContinueToCopy = true;
                 // The trailing backslash matters: recursiveCopy builds child target paths by
                 // appending folder names directly to targetPath.
-                recursiveCopy(@"C:\OEM\CaringCenter\DRV", strCopyTo + "\\");
+                recursiveCopy(DrvSCriFolder, strCopyTo + "\\");
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -346,7 +348,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         private void BackupDrvBtn_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery, GADefine.ActionValue.BackupDrvPress);
+            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_Wifi_LAN_Drivers_Back_up);
             var dialog = new System.Windows.Forms.FolderBrowserDialog();
             dialog.ShowDialog();
             // An empty path means the user cancelled the folder dialog.
@@ -451,16 +453,25 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
 
             ManagementObjectSearcher BIOSWmi = new ManagementObjectSearcher(strQueryLocation);
-            foreach (ManagementObject StringPiece in BIOSWmi.Get())
+            try
             {
-                try
+                foreach (ManagementObject StringPiece in BIOSWmi.Get())
                 {
-                    strResult.Add(StringPiece[strQueryNode].ToString());
+                    try
+                    {
+                        strResult.Add(StringPiece[strQueryNode].ToString());
+                    }
+                    catch
+                    {
+                        strResult.Add(" ");
+                    }
                 }
-                catch
-                {
-                    strResult.Add(" ");
-                }
+            }
+            catch (Exception ex)
+            {
+                // A failed query leaves the list as it is; it runs on a thread of its own, where
+                // an exception would end the program.
+                LogDebug.Log.e("[Backup Page]WMI query " + strQueryLocation + " error,exception:" + ex.ToString());
             }
         }
         private void BackupLoaded(object sender, RoutedEventArgs e)
@@ -477,11 +488,11 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 WMIInfo.Start();
                 try
                 {
-                    if (Directory.Exists(@"C:\OEM\CaringCenter\DRV"))
+                    if (Directory.Exists(DrvSCriFolder))
                     {
                         // The total counts every file in all subfolders, matching the files
                         // recursiveCopy copies, and is the denominator in the progress text.
-                        string[] files = System.IO.Directory.GetFiles(@"C:\OEM\CaringCenter\DRV", "*.*", SearchOption.AllDirectories);
+                        string[] files = System.IO.Directory.GetFiles(DrvSCriFolder, "*.*", SearchOption.AllDirectories);
                         _intCopyingTotal = files.Length;
                     }
                 }

@@ -62,13 +62,18 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             // Must run before the tab pages are built, because it replaces the default labels with
             // localized ones.
             GetMUI();
-            gaSend = gaFactory.CreateGAClient(GADefine.KeyName.PluginID);
+            gaSend = gaFactory.CreateGAClient(GADefine.KeyName.Recovery_Management);
         }
 
         #region ACCPlugin Override
         public override bool SupportEnvironment()
         {
             return true;
+        }
+
+        public override void SetPluginUser(IACCPluginUser pluginUser)
+        {
+            _pPluginUser = pluginUser;
         }
 
         public void BackToMain()
@@ -106,8 +111,8 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
                 _tabController = new TabController();
 
-                TabPageStructure restorePage = new TabPageStructure(_strRestore, _pReocveryRestorePg, GADefine.ActionName.Tile_recovery, GADefine.ActionValue.TabPage_recovery_restore);
-                TabPageStructure backupPage = new TabPageStructure(_strBackUp, _pRecoveryBackupPg, GADefine.ActionName.Tile_recovery, GADefine.ActionValue.TabPage_recovery_backup);
+                TabPageStructure restorePage = new TabPageStructure(_strRestore, _pReocveryRestorePg, GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Restore);
+                TabPageStructure backupPage = new TabPageStructure(_strBackUp, _pRecoveryBackupPg, GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Back_Up);
 
                 // On ARM the backup tab appears only when DrvSCriFolder exists, and then without
                 // backup creation. Without that folder only the restore tab is shown.
@@ -133,13 +138,13 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         private void GetGATab(GADefine.ActionName _pluginName, GADefine.ActionValue _tabNameEnum)
         {
-            if (_tabNameEnum.ToString().Equals(GADefine.ActionName.TabPage_recovery_restore.ToString()))
+            if (_tabNameEnum.ToString().Equals(GADefine.ActionName.Restore.ToString()))
             {
-                gaSend.SendData(GADefine.ActionName.TabPage_recovery_restore, GADefine.ActionValue.Page_view);
+                gaSend.SendData(GADefine.ActionName.Restore, GADefine.ActionValue.Page_view);
             }
-            else if (_tabNameEnum.ToString().Equals(GADefine.ActionName.TabPage_recovery_backup.ToString()))
+            else if (_tabNameEnum.ToString().Equals(GADefine.ActionName.Back_Up.ToString()))
             {
-                gaSend.SendData(GADefine.ActionName.TabPage_recovery_backup, GADefine.ActionValue.Page_view);
+                gaSend.SendData(GADefine.ActionName.Back_Up, GADefine.ActionValue.Page_view);
             }
         }
 
@@ -168,7 +173,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         public override PluginType GetPluginType()
         {
-            return PluginType.BACKUP;
+            return PluginType.RecoveryManagement;
         }
 
         private void GetMUI()

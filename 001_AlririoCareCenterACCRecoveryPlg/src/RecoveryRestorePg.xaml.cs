@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using Alririo.CareCenter.ACCInterfaces.Interface;
 using Alririo.CareCenter.ACCUIElements;
 using Alririo.CareCenter.ACCRecoveryPlg;
 using Alririo.CareCenter.ACCUtilities;
@@ -12,7 +11,7 @@ using System.Diagnostics;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using Alririo.CareCenter.ACCUtilities.GADefine;
+using static Alririo.CareCenter.ACCUtilities.GADefine;
 
 namespace Alririo.CareCenter.ACCRecoveryPlg
 {
@@ -105,7 +104,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             _mUserCount = _pDetectExplorer.DetectExplorerOwner().Count<string>();
 
-            _pReocveryManager.gaSend.SendData(ActionName.RECOVERY_WINDOWSSETTINGS_STD, ActionValue.BTN_START_RESETWINDOWS_PRESS);
+            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_System_to_Factory_Default);
             // With more than one logged-on user, only a warning is shown and nothing is launched.
             if (_mUserCount > 1)
             {
@@ -262,10 +261,10 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         }
         #endregion
         /// <summary>
-        /// Only the first character of ProductVersion is used: subtracting 48 turns an ASCII digit
-        /// into its value. For example, "2.1.0" gives 2, which is below 3, so the method returns
-        /// false; "3.0.1" gives 3 and returns true. An empty or missing version throws, the
-        /// exception is caught, and the method returns true.
+        /// The major version, the part of ProductVersion before the first dot, decides. For example,
+        /// "2.1.0" gives 2, which is below 3, so the method returns false; "3.0.1" and "10.0" return
+        /// true. An empty, missing or non-numeric version throws, the exception is caught, and the
+        /// method returns true.
         /// </summary>
         private bool checkNewPreloadToolVer()
         {
@@ -273,7 +272,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             {
                 FileVersionInfo VerInfo = FileVersionInfo.GetVersionInfo(NewPreloadToolPath);
                 LogDebug.Log.w("eRyTool.exe version is:" + VerInfo.ProductVersion);
-                if (((VerInfo.ProductVersion[0] - 48) < 3))
+                if (int.Parse(VerInfo.ProductVersion.Split('.')[0]) < 3)
                 { return false; }
                 else
                 {
@@ -394,7 +393,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             //dected who login system, should occur popup windows.
             _mUserCount = _pDetectExplorer.DetectExplorerOwner().Count<string>();
 
-            _pReocveryManager.gaSend.SendData(ActionName.RECOVERY_WINDOWSSETTINGS_STD, ActionValue.BTN_START_REFRESHWINDOWS_PRESS);
+            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_System_and_Retain_User_Data);
             if (_mUserCount > 1)
             {
                 DialogType_B_oneBtn.arg di = new DialogType_B_oneBtn.arg(((string)(System.Windows.Application.Current.FindResource("Warning"))), ((string)(System.Windows.Application.Current.FindResource("MUI_MultiLogon"))), "warning", ((string)(System.Windows.Application.Current.FindResource("MUI_OK"))));
@@ -426,7 +425,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             //dected who login system, should occur popup windows.
             _mUserCount = _pDetectExplorer.DetectExplorerOwner().Count<string>();
 
-            _pReocveryManager.gaSend.SendData(ActionName.RECOVERY_WINDOWSSETTINGS_STD, ActionValue.BTN_START_SYSTEMRESTOREMENU_PRESS);
+            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_from_Restore_Point);
 
             if (_mUserCount > 1)
             {
@@ -448,7 +447,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         //open popup with DialogType_S
         private void AboutRestore_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(ActionName.RECOVERY_WINDOWSSETTINGS_STD, ActionValue.LINK_HOWTORESET_PRESS);
+            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.How_does_it_work);
             DialogType_S.arg Dg = new DialogType_S.arg(_strPopupTitleText, _strPopupContentText, _strPopupBtnText);
             Dialog.Box._Show(DialogType_S.Id, Dg);
         }

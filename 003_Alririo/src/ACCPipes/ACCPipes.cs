@@ -15,6 +15,9 @@ namespace ACCPipes
 
         /// <summary>The self-update service listens here for the main window's requests.</summary>
         public static string _ACCPipeName_SelfUpdateService = "ACCPipe_SelfUpdateService";
+
+        /// <summary>The background service listens here for the requests of NamePipeManagement.</summary>
+        public static string _ACCPipeName_Service = "ACCPipe_Service";
     }
 
     public enum Commands
@@ -23,7 +26,9 @@ namespace ACCPipes
         /// <summary>The self-update service's answer: argList[0] is its exit code (int).</summary>
         SelfUpdateStatus,
         /// <summary>Asks the self-update service to check for a new version.</summary>
-        SelfUpdateCheck
+        SelfUpdateCheck,
+        /// <summary>Asks the service to start a program: file, arguments, wait, hidden.</summary>
+        LaunchProcess
     }
 
     /// <summary>One message on a pipe: a command and its arguments (a List&lt;object&gt;).</summary>
