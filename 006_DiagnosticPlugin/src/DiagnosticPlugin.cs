@@ -314,7 +314,5 @@ namespace DiagnosticPlugin
     }
 
 
-    public delegate void DeviceChangeEventHandler(object sender, EventArgs e);
-
     public delegate void HDDInfoUpdateEventHandler(object source, DiskSCSIInfo e);
 }

@@ -558,11 +558,11 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_DATA_UNIT_READ);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    // BitConverter.ToUInt16 reads only the first two bytes, in little-endian
-                    // order. Bytes 0x10 and 0x27, for example, give 10000.
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.DataUnitRead, 0);
+                    // The 16-byte counters are read as their low eight bytes, in little-endian
+                    // order. Bytes 0x70, 0x11 and 0x01, for example, give 70000.
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.DataUnitRead, 0);
 
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.DataUnitRead, 0).ToString();
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.DataUnitRead, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -572,8 +572,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_DATA_UNIT_WRITTEN);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.DataUnitWritten, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.DataUnitWritten, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.DataUnitWritten, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.DataUnitWritten, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -583,8 +583,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_HOST_READ_COMMAND);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.HostReadCommands, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.HostReadCommands, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.HostReadCommands, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.HostReadCommands, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -594,8 +594,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_HOST_WRITE_COMMAND);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.HostWrittenCommands, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.HostWrittenCommands, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.HostWrittenCommands, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.HostWrittenCommands, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -605,8 +605,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_CONTROLLER_BUSY_TIME);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.ControllerBusyTime, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.ControllerBusyTime, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.ControllerBusyTime, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.ControllerBusyTime, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -616,8 +616,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_POWER_CYCLE);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.PowerCycle, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.PowerCycle, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.PowerCycle, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.PowerCycle, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -627,8 +627,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_POWERON_HOURS);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.PowerOnHours, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.PowerOnHours, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.PowerOnHours, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.PowerOnHours, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -638,8 +638,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_UNSAFE_SHUTDOWNS);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.UnsafeShutdowns, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.UnsafeShutdowns, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.UnsafeShutdowns, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.UnsafeShutdowns, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -649,8 +649,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_MEDIAERRORS);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.MediaErrors, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.MediaErrors, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.MediaErrors, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.MediaErrors, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -660,8 +660,8 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_ERRORINFO_LOGENTRYCOUNT);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.ErrorInfoLogEntryCount, 0);
-                    tmp.m_Data = BitConverter.ToUInt16(SMARTData.ErrorInfoLogEntryCount, 0).ToString();
+                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.ErrorInfoLogEntryCount, 0);
+                    tmp.m_Data = BitConverter.ToUInt64(SMARTData.ErrorInfoLogEntryCount, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -828,7 +828,8 @@ namespace DiagnosticPlugin
                     // The threshold read writes into the same buffer, so the data values must
                     // already have been copied into RetSMARTInfo above. Threshold entries use the
                     // same 12-byte stride, with the id at +2 and the threshold at +3.
-                    boolResult = ATAGetSMARTRevDriveThreshold(hDrive, ref bIDDrive, SMARTDataBuffer, ref dwSize);
+                    // Without the data there is nothing to rate, so a failed data read stays a failure.
+                    boolResult = boolResult && ATAGetSMARTRevDriveThreshold(hDrive, ref bIDDrive, SMARTDataBuffer, ref dwSize);
 
 
                     if (boolResult == false)
@@ -893,7 +894,9 @@ namespace DiagnosticPlugin
                                 if (dataTmp.m_Current > dataTmp.m_Threshold && dataTmp.m_Worst < dataTmp.m_Threshold)
                                 {
                                     Log.i("[SMARTInfoQueueElem]ATAQuerySMARTData(): Attribute status is Warning => attribute id: " + dataTmp.m_Attribute.ToString() + ", current value: " + dataTmp.m_Current + ", worst value: " + dataTmp.m_Worst + ", threshold value: " + dataTmp.m_Threshold + ", attribute Raw value: " + dataTmp.m_RawData + ", attribute Raw value (string): " + dataTmp.m_Data + ", status: " + dataTmp.m_IsOK);
-                                    RetSMARTInfo.IsOK = SMARTStatus.RET_WARNING;
+                                    // A warning does not lower a failure found on an earlier attribute.
+                                    if (RetSMARTInfo.IsOK != SMARTStatus.RET_FAIL)
+                                        RetSMARTInfo.IsOK = SMARTStatus.RET_WARNING;
                                     dataTmp.m_IsOK = "Warning";
                                 }
 
@@ -1058,7 +1061,16 @@ namespace DiagnosticPlugin
                 if (pSMARTInfoProcess != null)
                 {
 
-                    // Process.Close releases the component's resources; it does not kill smartctl.
+                    // A smartctl that still runs is ended, so DoWork, which waits for its output,
+                    // goes on; then the component's resources are released.
+                    try
+                    {
+                        pSMARTInfoProcess.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // It has already ended, or never started.
+                    }
                     pSMARTInfoProcess.Close();
                 }
             }
@@ -1203,6 +1215,13 @@ namespace DiagnosticPlugin
                 bool isComplete = false;
 
                 #region Check If Is Data Line
+                // The error log that follows the attribute table ends the table; its marker line
+                // has a colon, so it is checked before the colon test below.
+                if (strLine.Contains("SMART Error Log Version:") || strLine.Contains("Error Counter logging not supported"))
+                {
+                    bCheckSessionStart = false;
+                }
+
                 // Any line that contains a colon is handled only as a "topic: value" line. It
                 // never reaches the attribute-row parsing in the else branch, so an attribute row
                 // with a colon in it is not read as an attribute.
@@ -1314,9 +1333,7 @@ namespace DiagnosticPlugin
                     #endregion
 
                     #region Check Support Conveyance
-                    // Every line without a colon overwrites this flag. The final value therefore
-                    // comes from the last such line, not from the first one that mentions
-                    // conveyance.
+                    // Only the lines that mention conveyance self-test support set this flag.
                     if (strLine.Contains("No Conveyance Self-test supported."))
                     {
                         RetSMARTInfo.isSupportConveyance = false;
@@ -1324,10 +1341,6 @@ namespace DiagnosticPlugin
                     else if (strLine.Contains("Conveyance Self-test supported."))
                     {
                         RetSMARTInfo.isSupportConveyance = true;
-                    }
-                    else
-                    {
-                        RetSMARTInfo.isSupportConveyance = false;
                     }
                     #endregion
 
@@ -1355,11 +1368,6 @@ namespace DiagnosticPlugin
 
                     #endregion
 
-                    if (strLine.Contains("SMART Error Log Version:") || strLine.Contains("Error Counter logging not supported"))
-                    {
-                        bCheckSessionStart = false;
-
-                    }
 
 
                     //read data
@@ -1574,7 +1582,7 @@ namespace DiagnosticPlugin
                             RetSMARTInfo.IsOK = SMARTStatus.RET_FAIL;
                         }
 
-                        if (data.Value.m_IsOK == "Warning")
+                        if (data.Value.m_IsOK == "Warning" && RetSMARTInfo.IsOK != SMARTStatus.RET_FAIL)
                         {
                             Log.i("[SMARTInfoQueueElem]ParserSmartctlResult(): Attribute status(Warning) => attribute id: " + data.Value.m_Attribute.ToString() + ", current value: " + data.Value.m_Current + ", worst value: " + data.Value.m_Worst + ", threshold value: " + data.Value.m_Threshold + ", attribute Raw value: " + data.Value.m_RawData + ", attribute Raw value (string): " + data.Value.m_Data + ", status: " + data.Value.m_IsOK);
                             RetSMARTInfo.IsOK = SMARTStatus.RET_WARNING;
