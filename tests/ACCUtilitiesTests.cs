@@ -42,7 +42,7 @@ namespace CareCenter.Tests
                 GAFactory.IGA client = new GAFactory().CreateGAClient(GADefine.KeyName.Tune_up);
                 client.SendData(GADefine.ActionName.Disk_Cleaner, GADefine.ActionValue.Clean);
 
-                LocalHttpServer.Request hit = proxy.Requests.Next();
+                RegistrationService.HttpRequest hit = proxy.Requests.Next();
                 Assert.StartsWith("http://www.google-analytics.com/__utm.gif?", hit.Target);
                 Assert.Contains("utme=8(1!Disk_Cleaner)9(1!Clean)", hit.Target);
                 Assert.Contains("&utmhn=www.home-plugin-", hit.Target);
@@ -64,7 +64,7 @@ namespace CareCenter.Tests
                 WebRequest.DefaultWebProxy = new WebProxy(proxy.Url);
                 new Analytics().Send("Checkup", "Scan", "user", 2, PluginType.CHECKUP, false);
 
-                LocalHttpServer.Request hit = proxy.Requests.Next();
+                RegistrationService.HttpRequest hit = proxy.Requests.Next();
                 Assert.Contains("utme=8(2!Checkup)9(2!Scan)", hit.Target);
                 Assert.Contains("&utmhn=www.checkup-host", hit.Target);
                 Assert.Contains(".user;", hit.Target);

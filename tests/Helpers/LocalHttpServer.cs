@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using RegistrationService;
 
 namespace CareCenter.Tests.Helpers
 {
@@ -15,22 +16,12 @@ namespace CareCenter.Tests.Helpers
     /// </summary>
     public sealed class LocalHttpServer : IDisposable
     {
-        public class Request
-        {
-            public string Method;
-            public string Target;
-            public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            public byte[] Body;
-
-            public string BodyText => Encoding.UTF8.GetString(Body);
-        }
-
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-        private readonly Func<Request, (int status, string contentType, byte[] body)> _handler;
+        private readonly Func<HttpRequest, (int status, string contentType, byte[] body)> _handler;
 
         public readonly BlockingCollectionQueue Requests = new BlockingCollectionQueue();
 
-        public LocalHttpServer(Func<Request, (int, string, byte[])> handler)
+        public LocalHttpServer(Func<HttpRequest, (int, string, byte[])> handler)
         {
             _handler = handler;
             _listener.Start();
@@ -68,30 +59,7 @@ namespace CareCenter.Tests.Helpers
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
-                Request request = new Request();
-                string[] first = ReadLine(stream).Split(' ');
-                request.Method = first[0];
-                request.Target = first.Length > 1 ? first[1] : "";
-                string line;
-                while ((line = ReadLine(stream)).Length > 0)
-                {
-                    int colon = line.IndexOf(':');
-                    request.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
-                }
-                MemoryStream body = new MemoryStream();
-                if (request.Headers.TryGetValue("Content-Length", out string length))
-                {
-                    byte[] buffer = new byte[int.Parse(length)];
-                    int read = 0;
-                    while (read < buffer.Length)
-                    {
-                        int n = stream.Read(buffer, read, buffer.Length - read);
-                        if (n <= 0) break;
-                        read += n;
-                    }
-                    body.Write(buffer, 0, read);
-                }
-                request.Body = body.ToArray();
+                HttpRequest request = HttpRequest.Read(stream);
                 Requests.Add(request);
                 (int status, string contentType, byte[] content) = _handler(request);
                 byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + " X\r\nContent-Type: " + contentType
@@ -101,17 +69,6 @@ namespace CareCenter.Tests.Helpers
             }
         }
 
-        private static string ReadLine(Stream stream)
-        {
-            StringBuilder sb = new StringBuilder();
-            int b;
-            while ((b = stream.ReadByte()) >= 0 && b != '\n')
-            {
-                if (b != '\r') sb.Append((char)b);
-            }
-            return sb.ToString();
-        }
-
         public void Dispose()
         {
             _listener.Stop();
@@ -119,12 +76,12 @@ namespace CareCenter.Tests.Helpers
 
         public class BlockingCollectionQueue
         {
-            private readonly System.Collections.Concurrent.BlockingCollection<Request> _items = new System.Collections.Concurrent.BlockingCollection<Request>();
+            private readonly System.Collections.Concurrent.BlockingCollection<HttpRequest> _items = new System.Collections.Concurrent.BlockingCollection<HttpRequest>();
 
-            public void Add(Request r) => _items.Add(r);
+            public void Add(HttpRequest r) => _items.Add(r);
 
             /// <summary>The next request, or null after the timeout.</summary>
-            public Request Next(int timeoutMs = 10000) => _items.TryTake(out Request r, timeoutMs) ? r : null;
+            public HttpRequest Next(int timeoutMs = 10000) => _items.TryTake(out HttpRequest r, timeoutMs) ? r : null;
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Alririo.CareCenter.Plugin;
 using Alririo.CareCenter.ACCUtilities;
 using CommLib;
+using MonitorControlLib;
 using System.Xml;
 using System.ServiceModel;
 using System.IO.IsolatedStorage;
@@ -102,7 +103,7 @@ namespace ACCSupportMonitor
                     }
                     else
                     {
-                        string filename = @"C:\ProgramData\alririo\CareCenter\Registration\URLRedirection.xml";
+                        string filename = CommDef._ProgramDataPath + @"\alririo\CareCenter\Registration\URLRedirection.xml";
                         XmlDocument doc = new XmlDocument();
                         doc.XmlResolver = null;
 
@@ -645,8 +646,8 @@ namespace ACCSupportMonitor
         public override void InitMonitorObjects()
         {
             // The OOBE monitor is added only for commercial models, or for consumer models on
-            // Windows 8.1. The reminder monitor is never created here.
-            if ((CheckEnvironment.Instance.CheckModelTypeStr().ToLowerInvariant().Contains("commercial")) || ((CheckEnvironment.Instance.CheckModelTypeStr().ToLowerInvariant().Contains("consumer")) && (OSVersion.Instance.GetOSVersion() == OSVersionEnum.OSVERSION_WIN8_1)))
+            // Windows 8.1. The reminder monitor is added on every machine.
+            if ((CheckEnvironment.Instance.CheckModelTypeStr().ToLowerInvariant().Contains("commercial")) || ((CheckEnvironment.Instance.CheckModelTypeStr().ToLowerInvariant().Contains("consumer")) && (Alririo.CareCenter.ACCUtilities.OSVersion.Instance.GetOSVersion() == OSVersionEnum.Windows81)))
             {
                 // The null check keeps the monitor from being added twice if init runs again.
                 if (_MOOBE == null)
@@ -657,6 +658,15 @@ namespace ACCSupportMonitor
                     _MonitorSelector.AddMonitorObj(_MOOBE);
                 }
 
+            }
+            if (_MRemindReg == null)
+            {
+                _MRemindReg = new MonitorRemindRegister();
+                _MRemindReg._monitorName = PluginName_MonitorRemindRegister;
+                _MRemindReg._monitorStatus = Monitor_daNetLib4.MonitorEnums.MonitorStatus.INITIAL_SELECTED;
+                _MRemindReg.AddDefaultValue("ShouldRemind", 1, Monitor_daNetLib4.MonitorEnums.RegistryValueType.DWORD);
+                _MRemindReg.AddDefaultValue("RebootCount", 0, Monitor_daNetLib4.MonitorEnums.RegistryValueType.DWORD);
+                _MonitorSelector.AddMonitorObj(_MRemindReg);
             }
         }
 

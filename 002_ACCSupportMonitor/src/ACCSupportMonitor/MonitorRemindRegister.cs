@@ -21,7 +21,7 @@ namespace ACCSupportMonitor
          private string _mainProgramNameACC;
          private string _mainProgramNameACtC;
          private string _targetName;
-         private string _RegisterSuccessPath = @"C:\ProgramData\OEM\Alririo Registration\RegisterSuccess.dat";
+         private string _RegisterSuccessPath = CommDef._RegisterSuccessFile;
          public override bool StartMonitor()
          {
              // Nothing is counted while a full-screen app is on the main display, so those boots
@@ -51,7 +51,13 @@ namespace ACCSupportMonitor
                          // A missing or differently typed value throws, and the method returns
                          // false.
                          shouldRemind = (int)((Dictionary<string, object>)_valueLists)["ShouldRemind"];
-                         if (!File.Exists(this._RegisterSuccessPath))
+                         // A reminder that is turned off stops; otherwise the boots are counted
+                         // while the machine is not registered.
+                         if (shouldRemind == 0)
+                         {
+                             StopMonitor();
+                         }
+                         else if (!File.Exists(this._RegisterSuccessPath))
                          {
                              int rebootCount = 0;
                              rebootCount = (int)((Dictionary<string, object>)_valueLists)["RebootCount"];
@@ -70,10 +76,6 @@ namespace ACCSupportMonitor
                                      _dataHelper.UpdateValue(_monitorName, "ShouldRemind", 0, MonitorEnums.RegistryValueType.DWORD);
                                  }
                              }                             
-                         }
-                         else if (shouldRemind == 0)
-                         {
-                             StopMonitor();
                          }
 
                      }
@@ -105,7 +107,7 @@ namespace ACCSupportMonitor
 
         private void NPI_ToastClick(object sender, EventArgs e)
         {
-            SendGAManager.Inst.ga_client.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.ACCSupport_Monitor_RemindRegister_ShowToast, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.SYSTEM_AUTOMATIC);
+            SendGAManager.Inst.ga_client.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.Notification, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.Registration_Click);
 
             LaunchMain();
         }

@@ -15,7 +15,7 @@ namespace ACCSupportMonitor
      /// </summary>
      class MonitorSendOOBE : IMonitorObject
     {
-         private string _NoNeedSendOOBEPath = @"C:\ProgramData\OEM\Alririo Registration\NoNeedSendOOBE.dat";
+         private string _NoNeedSendOOBEPath = CommDef._NoNeedSendOOBEFile;
         [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.Winapi)]
         public static extern bool Wow64DisableWow64FsRedirection(ref IntPtr ptr);
         [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.Winapi)]
@@ -162,8 +162,11 @@ namespace ACCSupportMonitor
             {
                 IntPtr pValue = new IntPtr();
                 // A 32-bit process on 64-bit Windows would be sent to SysWOW64. Disabling
-                // redirection makes it read the real System32 files.
-                Wow64DisableWow64FsRedirection(ref pValue);
+                // redirection makes it read the real System32 files; no other process is
+                // redirected.
+                bool isWow64 = Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess;
+                if (isWow64)
+                    Wow64DisableWow64FsRedirection(ref pValue);
                 try
                 {
                     if (File.Exists(CommDef._OOBE_Userchoices_InSystem32))
@@ -200,7 +203,8 @@ namespace ACCSupportMonitor
                 {
                     // Redirection is per thread and must be restored, or later file access on this
                     // thread would go to the wrong folder.
-                    Wow64EnableWow64FsRedirection(ref pValue);
+                    if (isWow64)
+                        Wow64EnableWow64FsRedirection(ref pValue);
                 }
             }
             catch (Exception)

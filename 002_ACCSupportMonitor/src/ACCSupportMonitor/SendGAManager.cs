@@ -28,7 +28,7 @@ namespace ACCSupportMonitor
 
         private SendGAManager()
         {
-            ga_client = gaFactory.CreateGAClient(Alririo.CareCenter.ACCUtilities.GADefine.KeyName.K_ACCSupport);
+            ga_client = gaFactory.CreateGAClient(Alririo.CareCenter.ACCUtilities.GADefine.KeyName.Support);
         }
 
 

@@ -22,13 +22,6 @@ namespace CommLib
         DPI_144 = 2,
     }
 
-    public enum BrandSetting : int
-    {
-        Brand_Alririo = 0,
-        Brand_Gateway = 1,
-        Brand_Founder = 2,
-    }
-
     public enum OSSku
     {
         OSSku_Unknown 		= 0,

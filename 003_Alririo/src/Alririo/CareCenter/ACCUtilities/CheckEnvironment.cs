@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -111,6 +112,28 @@ namespace Alririo.CareCenter.ACCUtilities
         {
             Assembly program = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             return program.GetName().Version.ToString();
+        }
+
+        /// <summary>The version of the installed program, as its shared library carries it.</summary>
+        public string GetAppVersion()
+        {
+            return FileVersionInfo.GetVersionInfo(typeof(CheckEnvironment).Assembly.Location).ProductVersion;
+        }
+
+        /// <summary>True on Windows 10 version 1709 (RS3, build 16299) or later.</summary>
+        public bool getRS3Flag()
+        {
+            int build;
+            return int.TryParse(ReadLocalMachine(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber"), out build) && build >= 16299;
+        }
+
+        /// <summary>
+        /// The generation of the registration service the machine registers with: the value
+        /// OEM\Registration\GREGVersion, "V2" when there is none.
+        /// </summary>
+        public string getGregVersion()
+        {
+            return ReadLocalMachine(@"SOFTWARE\OEM\Registration", "GREGVersion") ?? "V2";
         }
 
         private static string ReadLocalMachine(string subKey, string name)

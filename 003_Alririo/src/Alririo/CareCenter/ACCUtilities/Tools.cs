@@ -1,3 +1,6 @@
+using System;
+using System.Globalization;
+
 namespace Alririo.CareCenter.ACCUtilities
 {
     /// <summary>
@@ -29,6 +32,48 @@ namespace Alririo.CareCenter.ACCUtilities
             }
             _ini.WriteIni("GA", "FisrtLaunch", "false", ReadWriteIni.IniLocation.Auto);
             return true;
+        }
+
+        /// <summary>The ISO code of the user's country, e.g. "US".</summary>
+        public static string GetCountry()
+        {
+            return RegionInfo.CurrentRegion.TwoLetterISORegionName;
+        }
+
+        /// <summary>The ISO code of the UI language, e.g. "en".</summary>
+        public static string GetLanguage()
+        {
+            return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+        }
+
+        public static string GetOS()
+        {
+            return OSVersion.Instance.GetOSVersion().ToString();
+        }
+
+        /// <summary>The machine's serial number (WMI Win32_ComputerSystemProduct), "" when unknown.</summary>
+        public static string getSN()
+        {
+            string serial = "";
+            try
+            {
+                HardwareDeviceManager.Get_WMI_Info("select * from Win32_ComputerSystemProduct", "IdentifyingNumber", ref serial);
+            }
+            catch (Exception e)
+            {
+                LogDebug.Log.e("[Tools] getSN()", e);
+            }
+            return serial;
+        }
+
+        public static string GetBrand()
+        {
+            return CheckEnvironment.Instance.CheckBrand();
+        }
+
+        public static bool NetworkExist()
+        {
+            return NetWorkStatus.IsNetworkAvailable(0, false);
         }
 
         /// <summary>The analytics domain hash of a host name.</summary>
