@@ -159,11 +159,9 @@ namespace VellaTo
                         TimeSpan spWrite = oToday - Fl.LastWriteTime;
                         TimeSpan spAccess = oToday - Fl.LastAccessTime;
 
-                        // With the flag set, both sides of this test check access age and spWrite
-                        // is never used, while CalDirectorySize tests write age and access age.
-                        // The two walks can therefore pick different files, so the size reported
-                        // before a Temp clean need not match what is deleted.
-                        if (!isCheckAccessDate || (spAccess.TotalDays > c_AccessDate && spAccess.TotalDays > c_AccessDate))
+                        // With the flag set, a file must be older than seven days by both its write
+                        // and its access time, as CalDirectorySize counts it.
+                        if (!isCheckAccessDate || (spWrite.TotalDays > c_AccessDate && spAccess.TotalDays > c_AccessDate))
                         {
                             // Clearing attributes first lets read-only files be deleted; a file
                             // that is locked or in use throws and is skipped.
@@ -339,13 +337,12 @@ namespace VellaTo
                             {
                                 if (line.IndexOf("browser.cache.disk.parent_directory", StringComparison.CurrentCultureIgnoreCase) != -1)
                                 {
+                                    // user_pref("browser.cache.disk.parent_directory", "D:\\cache");
+                                    // gives the folder between the quotes after the comma, its
+                                    // escaped backslashes made single.
                                     string commaIndex = line.Substring(line.IndexOf(","));
-                                    string quotaIndex = line.Substring(0, line.Count() - 2);
-                                    // Trim's result is discarded, and commaIndex and quotaIndex
-                                    // are never used, so ffCacheFileFolder receives the whole
-                                    // untrimmed prefs line.
-                                    line.Trim();
-                                    ffCacheFileFolder = line;
+                                    string quotaIndex = commaIndex.Trim(' ', ',', ')', ';', '"');
+                                    ffCacheFileFolder = quotaIndex.Replace("\\\\", "\\");
                                     isDefault = true;
                                     break;
                                 }
@@ -389,20 +386,17 @@ namespace VellaTo
                     string googleCacheFileFolder = string.Empty;
                     using (RegistryKey InternetSettingsUserShellKey = Registry.ClassesRoot.OpenSubKey(@"ChromeHTML\shell\open\command"))
                     {
-                        string valueName = "(Default)";
-                        // The string "(Default)" is a literal value name here, not the key's
-                        // unnamed default value, so this read is usually null.
-                        string strGoogleCacheSource = InternetSettingsUserShellKey.GetValue(valueName) as string;
-                        string cacheDir = "–disk-cache-dir="; //Find "–disk-cache-dir="
-                        // This searches googleCacheFileFolder, which is still empty at this point,
-                        // so iIndex stays -1 and the default path below is used.
-                        int iIndex = googleCacheFileFolder.IndexOf(cacheDir);
+                        // The key's unnamed default value holds the open command.
+                        string valueName = "";
+                        string strGoogleCacheSource = InternetSettingsUserShellKey.GetValue(valueName) as string ?? string.Empty;
+                        string cacheDir = "--disk-cache-dir="; //Find "--disk-cache-dir="
+                        int iIndex = strGoogleCacheSource.IndexOf(cacheDir);
                         if (iIndex != -1)
                         {
                             int iFirstQuote = strGoogleCacheSource.IndexOf("\"", iIndex);
                             int iSecondQuote = strGoogleCacheSource.IndexOf("\"", iFirstQuote + 1);
-                            // Substring bounds include both quote characters.
-                            googleCacheFileFolder = strGoogleCacheSource.Substring(iFirstQuote, iSecondQuote - iFirstQuote + 1);
+                            // The folder is what stands between the quotes.
+                            googleCacheFileFolder = strGoogleCacheSource.Substring(iFirstQuote + 1, iSecondQuote - iFirstQuote - 1);
                         }
                         //not found from registry table, use the default path
                         if (googleCacheFileFolder == string.Empty)

@@ -84,17 +84,6 @@ namespace VellaTo
             _SmartTune_DJFBrowserCache = StringTable.Instance._SmartTune_DJFBrowserCache;
             _SmartTune_DJFTempraryFile = StringTable.Instance._SmartTune_DJFTempraryFile;
 
-
-            // Init Interval
-
-            object savedVal = null;
-            _valueLists.TryGetValue(_NotifyInterval_second, out savedVal);
-            if (savedVal != null)
-            {
-                // A stored NotifyInterval_second is used as the timer's interval unchanged, and
-                // the timer reads that value as milliseconds.
-                _scanInterval = (int)savedVal;
-            }
             LogDebug.Log.i(CLASSNAME + " End.");
         }
 
@@ -110,6 +99,16 @@ namespace VellaTo
         public void ChangeInterval_Long()
         {
             StopMonitor();
+
+            // Init Interval: read here, from the values the host handed the monitor.
+            object savedVal = null;
+            _valueLists.TryGetValue(_NotifyInterval_second, out savedVal);
+            if (savedVal != null)
+            {
+                // A stored NotifyInterval_second is used as the timer's interval unchanged, and
+                // the timer reads that value as milliseconds.
+                _scanInterval = (int)savedVal;
+            }
 
             if (IsTestMode())
                 _scanInterval = 300000;
@@ -239,6 +238,9 @@ namespace VellaTo
                 _notifyPercent = (int)savedVal;
             }
 
+            // A notice or a clean that throws must not leave the monitor locked for good.
+            try
+            {
             if (iPercent < _notifyPercent)
             {
                 // Notify mode acts only when smart-tune is off, so both modes together give the
@@ -259,6 +261,11 @@ namespace VellaTo
                     SmartTuneOnly();
                 }
             }
+            }
+            finally
+            {
+                _mylock = false;
+            }
         }
         /// <summary>
         /// Shows the low-space notice and stamps the run time, so the notice repeats no more than
@@ -273,7 +280,7 @@ namespace VellaTo
 
             WriteLastRunTime(DateTime.Now);
 
-            MonitorPlugin._ga.SendData(GADefine.ActionName.TUNEUP, GADefine.ActionValue.TuneUp_DiskCleanOfferBubble);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Tune_up, GADefine.ActionValue.Delete_junk_files_Toast);
 
             LogHistory.In(_NotifyAutoPerformanceWarning, contentString, "TuneUp", true, LogHistory.iconImg.Performance);
 
@@ -308,7 +315,7 @@ namespace VellaTo
 
             NamePipeManagement.Instance.showNotify(_SmartTuneTitle, contentString);
 
-            MonitorPlugin._ga.SendData(GADefine.ActionName.TUNEUP, GADefine.ActionValue.TuneUp_DiskCleanAutoJob);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Tune_up, GADefine.ActionValue.Smart_Delete_junk_files_Toast);
 
             MonitorIsRunning();
             // The run time is stored before cleaning, so a clean that fails part-way still counts
@@ -350,7 +357,7 @@ namespace VellaTo
 
             LogHistory.In(_SmartTuneLogTitle, doneString, "TuneUp", true, LogHistory.iconImg.Performance);
 
-            MonitorPlugin._ga.SendData(GADefine.ActionName.TUNEUP, GADefine.ActionValue.TuneUp_DiskCleanAutoJob);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Tune_up, GADefine.ActionValue.Smart_Delete_junk_files_Toast);
 
             _mylock = false;
         }
@@ -364,7 +371,7 @@ namespace VellaTo
                 savedVal = (string)_dataHelper.GetRegistryKeyValue(_monitorName.ToString(), _CleanRecycleBin);
                 if (savedVal != null)
                 {
-                    if (savedVal.ToString().Equals((MonitorEnums.MonitorStatus.Enable.ToString())))
+                    if (savedVal.ToString().Equals((MonitorEnums.MonitorStatus.ENABLE.ToString())))
                     {
                         bRet = true;
                     }
@@ -385,7 +392,7 @@ namespace VellaTo
                 savedVal = (string)_dataHelper.GetRegistryKeyValue(_monitorName.ToString(), _CleanTempFolder);
                 if (savedVal != null)
                 {
-                    if (savedVal.ToString().Equals((MonitorEnums.MonitorStatus.Enable.ToString())))
+                    if (savedVal.ToString().Equals((MonitorEnums.MonitorStatus.ENABLE.ToString())))
                     {
                         bRet = true;
                     }
@@ -407,7 +414,7 @@ namespace VellaTo
                 savedVal = (string)_dataHelper.GetRegistryKeyValue(_monitorName.ToString(), _CleanBrowserCache);
                 if (savedVal != null)
                 {
-                    if (savedVal.ToString().Equals((MonitorEnums.MonitorStatus.Enable.ToString())))
+                    if (savedVal.ToString().Equals((MonitorEnums.MonitorStatus.ENABLE.ToString())))
                     {
                         bRet = true;
                     }
@@ -421,27 +428,27 @@ namespace VellaTo
 
         private void Smart_BalloonClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.TUNEUP, GADefine.ActionValue.TuneUp_BalloonClickToAutoTuneUp);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Tune_up, GADefine.ActionValue.Smart_Delete_junk_files_Click);
 
             LaunchMain();
         }
 
         private void Smart_ToastClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.TUNEUP, GADefine.ActionValue.TuneUp_BalloonClickToAutoTuneUp);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Tune_up, GADefine.ActionValue.Smart_Delete_junk_files_Click);
 
             LaunchMain();
         }
         private void Notify_BalloonClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.TUNEUP, GADefine.ActionValue.TuneUp_BalloonClickForDiskClean);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Tune_up, GADefine.ActionValue.Delete_junk_files_Click);
 
             LaunchMain();
         }
 
         private void Notify_ToastClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.TUNEUP, GADefine.ActionValue.TuneUp_BalloonClickForDiskClean);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Tune_up, GADefine.ActionValue.Delete_junk_files_Click);
 
             LaunchMain();
         }

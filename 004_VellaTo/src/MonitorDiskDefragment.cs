@@ -76,8 +76,6 @@ namespace VellaTo
             _SmartTuneStart = StringTable.Instance._SmartTune_DD_Start;
             _SmartTuneDone = StringTable.Instance._SmartTune_DD_Done;
 
-            MonitorSystemSessionChange.Instance.AddChangeCallBack(OnSessionChange);
-
             LogDebug.Log.i(CLASSNAME + " End.");
         }
 
@@ -189,6 +187,8 @@ namespace VellaTo
                 if (LastActionOver7days())
                     ChangeInterval_Short();
 
+                // Only a started monitor, with its drive list filtered, checks again on unlock.
+                MonitorSystemSessionChange.Instance.AddChangeCallBack(OnSessionChange);
  
             }
             catch (Exception e)
@@ -263,7 +263,7 @@ namespace VellaTo
             var _notifyContent = _NotifyContent.Replace("%drive%", _StringDrives);
             NamePipeManagement.Instance.showNotify(_NotifyTitle, _notifyContent);
             Alririo.CareCenter.ACCNotifyShow.LogHistory.In(_NotifyAutoPerformanceWarning, _notifyContent, "TuneUp", true, Alririo.CareCenter.ACCNotifyShow.LogHistory.iconImg.TUP);
-            MonitorPlugin._ga.SendData(GADefine.ActionName.MonitorDisk, GADefine.ActionValue.MDTipClick);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Disk_Defragment_Toast);
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace VellaTo
         {
             var _perCentContent = _SmartTuneStart.Replace("%drive%", _StringDrives);
             NamePipeManagement.Instance.showNotify(_SmartTuneTitle, _perCentContent);
-            MonitorPlugin._ga.SendData(GADefine.ActionName.MonitorDisk, GADefine.ActionValue.MDSmartTuned);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Smart_Disk_Defragment_Toast);
 
             WriteLastRunTime(DateTime.Now);
             foreach (var disk in _monitorDefragmentList)
@@ -285,7 +285,7 @@ namespace VellaTo
             var _finishedContent = _SmartTuneDone.Replace("%drive%", _StringDrives);
             NamePipeManagement.Instance.showNotify(_SmartTuneTitle, _finishedContent);
             Alririo.CareCenter.ACCNotifyShow.LogHistory.In(_SmartTuneLogTitle, _finishedContent, "TuneUp", true, Alririo.CareCenter.ACCNotifyShow.LogHistory.iconImg.TUP);
-            MonitorPlugin._ga.SendData(GADefine.ActionName.MonitorDisk, GADefine.ActionValue.MDSmartTuned);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Smart_Disk_Defragment_Toast);
         }
 
         
@@ -568,25 +568,25 @@ namespace VellaTo
 
         void Notify_BalloonClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.MonitorDisk, GADefine.ActionValue.MDTipLaunch);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Disk_Defragment_Click);
             LaunchMain();
         }
 
         void Notify_ToastClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.MonitorDisk, GADefine.ActionValue.MDTipLaunch);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Disk_Defragment_Click);
             LaunchMain();
         }
 
         void Smart_BalloonClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.MonitorDisk, GADefine.ActionValue.MDSmartTuneLaunch);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Smart_Disk_Defragment_Click);
             LaunchMain();
         }
 
         void Smart_ToastClick(object sender, EventArgs e)
         {
-            MonitorPlugin._ga.SendData(GADefine.ActionName.MonitorDisk, GADefine.ActionValue.MDSmartTuneLaunch);
+            MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Smart_Disk_Defragment_Click);
             LaunchMain();
         }
         #endregion

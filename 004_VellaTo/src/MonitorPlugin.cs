@@ -2,7 +2,7 @@ using System;
 using MonitorControlLib;
 using Monitor_daNetLib4;
 using Alririo.CareCenter.ACCUtilities;
-using Alririo.CareCenter.ACCUtilities.GAFactory;
+using static Alririo.CareCenter.ACCUtilities.GAFactory;
 namespace VellaTo
 {
     /// <summary>
@@ -24,7 +24,7 @@ namespace VellaTo
 
             // The shared analytics client is static, so every monitor sends through the instance
             // created by the most recent plugin constructor.
-            _ga = new CGAFactory().CreateGAClient(GADefine.KeyName.PWM);
+            _ga = new GAFactory().CreateGAClient(GADefine.KeyName.Monitor);
         }
 
 
@@ -91,6 +91,25 @@ namespace VellaTo
                 }
             }
 
+            if (MCD == null)
+            {
+                try
+                {
+                    MCD = new MonitorCleanDisk();
+                    MCD._monitorName = MonitorEnums.MonitorObjectNames.MCleanDisk.ToString();
+                    MCD._monitorStatus = MonitorEnums.MonitorStatus.ENABLE;
+                    MCD.AddDefaultValue(MCD._NotifyInterval_second, MCD._scanInterval, MonitorEnums.RegistryValueType.INT);
+                    MCD.AddDefaultValue(MCD._NotifyPercent, MCD._notifyPercent, MonitorEnums.RegistryValueType.INT);
+                    MCD.AddDefaultValue("Test", "false", MonitorEnums.RegistryValueType.STRING);
+                    _MonitorSelector.AddMonitorObj(MCD);
+                    LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Add clean disk monitor done.");
+                }
+                catch (System.Exception e)
+                {
+                    LogDebug.Log.e(CLASSNAME + "[InitMonitorObjects] Initial clean disk monitor failed, exception: " + e.Message);
+                }
+            }
+
             if (MSA == null)
             {
                 try
@@ -101,7 +120,7 @@ namespace VellaTo
 
                     // On Windows 7 the startup-app monitor is still registered, but its status is
                     // set to disabled.
-                    if (OSVersion.Instance.GetOSVersion() == OSVersionEnum.WINDOWS7)
+                    if (OSVersion.Instance.GetOSVersion() == OSVersionEnum.Windows7)
                     {
                         LogDebug.Log.i(CLASSNAME + "[InitMonitorObjects] Disable startup application monitor because OS version is Win7.");
                         MSA._monitorStatus = MonitorEnums.MonitorStatus.DISABLE;

@@ -70,7 +70,7 @@ namespace VellaTo
                     {
                         NamePipeManagement.Instance.showNotify(_NotifyTitle, _NotifyContent);
                         Alririo.CareCenter.ACCNotifyShow.LogHistory.In(_NotifyAutoPerformanceWarning, _NotifyContent, "TuneUp", true, Alririo.CareCenter.ACCNotifyShow.LogHistory.iconImg.PWM);
-                        MonitorPlugin._ga.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.MonitorAPP, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.MSAppNotify);
+                        MonitorPlugin._ga.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.Startup_Application, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.Startup_Toast);
                     }
                 }
             }
@@ -100,13 +100,13 @@ namespace VellaTo
         /// Event
         private void NPI_BalloonClick(object sender, System.EventArgs e)
         {
-            MonitorPlugin._ga.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.MonitorAPP, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.MSAppLaunch);
+            MonitorPlugin._ga.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.Startup_Application, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.Startup_Click);
             LaunchMain();
         }
 
         private void NPI_ToastClick(object sender, System.EventArgs e)
         {
-            MonitorPlugin._ga.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.MonitorAPP, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.MSAppLaunch);
+            MonitorPlugin._ga.SendData(Alririo.CareCenter.ACCUtilities.GADefine.ActionName.Startup_Application, Alririo.CareCenter.ACCUtilities.GADefine.ActionValue.Startup_Click);
             LaunchMain();
         }
 

@@ -101,7 +101,7 @@ namespace VellaTo
             {
                 // IsReady is checked first because VolumeLabel and DriveFormat throw on a drive
                 // that is not ready.
-                if (drive.IsReady && drive.DriveType != DriveType.Removable && CheckODD(drive.Name, list_WMI) == false)
+                if (drive.IsReady && drive.DriveType != DriveType.Removable && CheckODD(drive.Name.TrimEnd('\\'), list_WMI) == false)
                 {
                     // Remove(2) turns "C:\" into "C:" for the partition match. Drives that the
                     // device list does not contain are kept.

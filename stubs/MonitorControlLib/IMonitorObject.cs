@@ -1,6 +1,10 @@
 // Stand-in for the SDK of the product's background monitor, a host program that is not part of
 // this project: the bases of its plug-ins and monitors, and what the host hands them.
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.Win32;
 using Monitor_daNetLib4;
 using MonitorDataHelper;
 
@@ -27,6 +31,49 @@ namespace MonitorControlLib
         public void AddDefaultValue(string name, object value, MonitorEnums.RegistryValueType type)
         {
             _defaults.Add(new KeyValuePair<string, KeyValuePair<object, MonitorEnums.RegistryValueType>>(name, new KeyValuePair<object, MonitorEnums.RegistryValueType>(value, type)));
+        }
+
+        /// <summary>Whether the user wants notices (the store's Settings\NotifyMode, on unless "false").</summary>
+        protected bool IsNotifyMode()
+        {
+            return !"false".Equals(_dataHelper.GetRegistryKeyValue("Settings", "NotifyMode") as string, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>Whether the user lets the monitors fix things themselves (Settings\SmartTuneMode "true").</summary>
+        protected bool IsSmartTuneMode()
+        {
+            return "true".Equals(_dataHelper.GetRegistryKeyValue("Settings", "SmartTuneMode") as string, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The monitor's "Test" value: short intervals and no waiting for idle.</summary>
+        protected bool IsTestMode()
+        {
+            return "true".Equals(_dataHelper.GetRegistryKeyValue(_monitorName, "Test") as string, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>Starts the main program (CareCenter.exe, else ControlCenter.exe) of the folder above the plug-in.</summary>
+        protected void LaunchMain()
+        {
+            string folder = Directory.GetParent(Path.GetDirectoryName(GetType().Assembly.Location)).FullName;
+            foreach (string program in new[] { "CareCenter.exe", "ControlCenter.exe" })
+            {
+                if (File.Exists(Path.Combine(folder, program)))
+                {
+                    Process.Start(new ProcessStartInfo(Path.Combine(folder, program), "FromNotification"));
+                    return;
+                }
+            }
+        }
+
+        /// <summary>Tells the main program a monitor's job runs (the store's Running value), with what it works on.</summary>
+        protected void MonitorIsRunning(List<object> items = null)
+        {
+            _dataHelper.UpdateValue(_monitorName, "Running", "true");
+        }
+
+        protected void MonitorIsNotRunning(List<object> items = null)
+        {
+            _dataHelper.UpdateValue(_monitorName, "Running", "false");
         }
 
         /// <summary>

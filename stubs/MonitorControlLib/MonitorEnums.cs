@@ -38,5 +38,12 @@ namespace Monitor_daNetLib4
             MIN_RUNNING_HOURS,
             USER_INPUT_TRIGGER
         }
+
+        public enum SystemLoadingStatus
+        {
+            Normal,
+            Sleeping,
+            EXTREME_LOADING
+        }
     }
 }

@@ -18,6 +18,9 @@ namespace ACCPipes
 
         /// <summary>The background service listens here for the requests of NamePipeManagement.</summary>
         public static string _ACCPipeName_Service = "ACCPipe_Service";
+
+        /// <summary>The notifier, which shows the toasts, listens here.</summary>
+        public static string _ACCPipeName_Notify = "ACCPipe_Notify";
     }
 
     public enum Commands
@@ -28,7 +31,9 @@ namespace ACCPipes
         /// <summary>Asks the self-update service to check for a new version.</summary>
         SelfUpdateCheck,
         /// <summary>Asks the service to start a program: file, arguments, wait, hidden.</summary>
-        LaunchProcess
+        LaunchProcess,
+        /// <summary>Asks the notifier to show a notice: title, content.</summary>
+        ShowNotify
     }
 
     /// <summary>One message on a pipe: a command and its arguments (a List&lt;object&gt;).</summary>
@@ -40,6 +45,14 @@ namespace ACCPipes
     }
 
     public delegate void DelegateMessage_UI_To_BG(TransferData data);
+
+    /// <summary>A disk a monitor works on and what it does to it, for the main window.</summary>
+    [Serializable]
+    public struct DiskStatus_forUI
+    {
+        public string _diskName;
+        public string _status;
+    }
 
     /// <summary>Receives the messages sent to a named pipe, one connection each.</summary>
     public class PipeServer

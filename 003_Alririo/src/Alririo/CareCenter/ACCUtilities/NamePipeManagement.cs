@@ -5,8 +5,8 @@ using ACCPipes;
 namespace Alririo.CareCenter.ACCUtilities
 {
     /// <summary>
-    /// Requests to the program's background service, which runs with the rights and in the
-    /// session that the main window and the monitors lack, over its named pipe.
+    /// Requests over named pipes: to the program's background service, which runs with the rights
+    /// and in the session that the main window and the monitors lack, and to the notifier.
     /// </summary>
     public class NamePipeManagement
     {
@@ -27,6 +27,16 @@ namespace Alririo.CareCenter.ACCUtilities
             {
                 Command = Commands.LaunchProcess,
                 argList = new List<object> { startInfo.FileName, startInfo.Arguments, bWaitForExit, bHidden }
+            });
+        }
+
+        /// <summary>Asks the notifier to show a notice. False when it could not be reached.</summary>
+        public bool showNotify(string title, string content)
+        {
+            return PipeClient.Send(PipeDef._ACCPipeName_Notify, new TransferData()
+            {
+                Command = Commands.ShowNotify,
+                argList = new List<object> { title, content }
             });
         }
     }
