@@ -31,8 +31,15 @@ namespace CareCenter.Tests
     }
 
     [Collection("Machine")]
-    public class AnalyticsTests
+    public class AnalyticsTests : IDisposable
     {
+        private readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
+
+        public void Dispose()
+        {
+            WebRequest.DefaultWebProxy = _proxy;
+        }
+
         [Fact]
         public void ClientSendsOneHitWithKeyIndexAndActionNames()
         {

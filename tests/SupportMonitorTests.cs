@@ -26,6 +26,7 @@ namespace CareCenter.Tests
             .Set(@"SOFTWARE\OEM\Metadata", "Brand", "Gateway")
             .Set(@"SOFTWARE\OEM\CareCenter", "Model", "Commercial");
         private readonly DataHelper _store = new DataHelper();
+        private readonly IWebProxy _proxy = WebRequest.DefaultWebProxy;
 
         public SupportMonitorTests()
         {
@@ -39,7 +40,7 @@ namespace CareCenter.Tests
         public void Dispose()
         {
             ServicePointManager.ServerCertificateValidationCallback = null;
-            WebRequest.DefaultWebProxy = null;
+            WebRequest.DefaultWebProxy = _proxy;
             foreach (string folder in new[] { OobeInfo, RegistrationFolder, _work })
             {
                 if (Directory.Exists(folder)) Directory.Delete(folder, true);

@@ -89,15 +89,7 @@ namespace Alririo.CareCenter.ACCUtilities
         /// </summary>
         public int CheckDPI()
         {
-            int dpi = 96;
-            try
-            {
-                dpi = (int)Registry.GetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "AppliedDPI", 96);
-            }
-            catch (Exception e)
-            {
-                Log.w("[CheckEnvironment] read AppliedDPI fail.", e);
-            }
+            int dpi = Registry.GetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "AppliedDPI", null) as int? ?? 96;
             return dpi <= 96 ? 96 : dpi <= 120 ? 120 : dpi <= 144 ? 144 : 192;
         }
 
