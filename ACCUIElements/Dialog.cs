@@ -29,9 +29,26 @@ namespace Alririo.CareCenter.ACCUIElements
         }
     }
 
+    /// <summary>What a dialog shows: its title, content (a text or a control), icon and button.</summary>
     public abstract class DialogArg
     {
-        internal abstract DialogWindow Build();
+        private readonly string _title, _icon, _button;
+        private readonly object _content;
+        private readonly MessageBoxResult _buttonResult;
+
+        protected DialogArg(string title, object content, string icon, string button, MessageBoxResult buttonResult)
+        {
+            _title = title;
+            _content = content;
+            _icon = icon;
+            _button = button;
+            _buttonResult = buttonResult;
+        }
+
+        internal DialogWindow Build()
+        {
+            return new DialogWindow(_title, _content, _icon, _button, _buttonResult);
+        }
     }
 
     /// <summary>A message with one button.</summary>
@@ -41,18 +58,9 @@ namespace Alririo.CareCenter.ACCUIElements
 
         public class arg : DialogArg
         {
-            private readonly string _title, _content, _button;
-
             public arg(string title, string content, string button)
+                : base(title, content, null, button, MessageBoxResult.OK)
             {
-                _title = title;
-                _content = content;
-                _button = button;
-            }
-
-            internal override DialogWindow Build()
-            {
-                return new DialogWindow(_title, _content, null, _button, MessageBoxResult.OK);
             }
         }
     }
@@ -75,24 +83,14 @@ namespace Alririo.CareCenter.ACCUIElements
 
         public class arg : DialogArg
         {
-            private readonly string _title, _content, _icon, _button;
-
             public arg(string title, string content, string icon, string button)
+                : base(title, content, icon, button, MessageBoxResult.OK)
             {
-                _title = title;
-                _content = content;
-                _icon = icon;
-                _button = button;
             }
 
             public arg(string title, string content, DialogType_B.img icon, string button)
                 : this(title, content, icon.ToString(), button)
             {
-            }
-
-            internal override DialogWindow Build()
-            {
-                return new DialogWindow(_title, _content, _icon, _button, MessageBoxResult.OK);
             }
         }
     }
@@ -104,19 +102,9 @@ namespace Alririo.CareCenter.ACCUIElements
 
         public class arg : DialogArg
         {
-            private readonly string _title, _button;
-            private readonly UIElement _content;
-
             public arg(string title, UIElement content, string button)
+                : base(title, content, null, button, MessageBoxResult.OK)
             {
-                _title = title;
-                _content = content;
-                _button = button;
-            }
-
-            internal override DialogWindow Build()
-            {
-                return new DialogWindow(_title, _content, null, _button, MessageBoxResult.OK);
             }
         }
     }
@@ -131,19 +119,9 @@ namespace Alririo.CareCenter.ACCUIElements
 
         public class arg : DialogArg
         {
-            private readonly string _title, _button;
-            private readonly UIElement _content;
-
             public arg(string title, UIElement content, string button)
+                : base(title, content, null, button, MessageBoxResult.Cancel)
             {
-                _title = title;
-                _content = content;
-                _button = button;
-            }
-
-            internal override DialogWindow Build()
-            {
-                return new DialogWindow(_title, _content, null, _button, MessageBoxResult.Cancel);
             }
         }
 
