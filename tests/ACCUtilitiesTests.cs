@@ -43,17 +43,17 @@ namespace CareCenter.Tests
         [Fact]
         public void ClientSendsOneHitWithKeyIndexAndActionNames()
         {
-            using (LocalHttpServer proxy = new LocalHttpServer(r => LocalHttpServer.Text("GIF")))
+            using (LocalHttpServer proxy = new LocalHttpServer(r => "GIF"))
             {
                 WebRequest.DefaultWebProxy = new WebProxy(proxy.Url);
                 GAFactory.IGA client = new GAFactory().CreateGAClient(GADefine.KeyName.Tune_up);
                 client.SendData(GADefine.ActionName.Disk_Cleaner, GADefine.ActionValue.Clean);
 
-                RegistrationService.HttpRequest hit = proxy.Requests.Next();
+                RegistrationService.HttpRequest hit = proxy.Next();
                 Assert.StartsWith("http://www.google-analytics.com/__utm.gif?", hit.Target);
                 Assert.Contains("utme=8(1!Disk_Cleaner)9(1!Clean)", hit.Target);
                 Assert.Contains("&utmhn=www.home-plugin-", hit.Target);
-                Assert.Null(proxy.Requests.Next(500));
+                Assert.Null(proxy.Next(500));
             }
         }
 
@@ -66,12 +66,12 @@ namespace CareCenter.Tests
         [Fact]
         public void OldSenderPicksItsHostByPluginType()
         {
-            using (LocalHttpServer proxy = new LocalHttpServer(r => LocalHttpServer.Text("GIF")))
+            using (LocalHttpServer proxy = new LocalHttpServer(r => "GIF"))
             {
                 WebRequest.DefaultWebProxy = new WebProxy(proxy.Url);
                 new Analytics().Send("Checkup", "Scan", "user", 2, PluginType.CHECKUP, false);
 
-                RegistrationService.HttpRequest hit = proxy.Requests.Next();
+                RegistrationService.HttpRequest hit = proxy.Next();
                 Assert.Contains("utme=8(2!Checkup)9(2!Scan)", hit.Target);
                 Assert.Contains("&utmhn=www.checkup-host", hit.Target);
                 Assert.Contains(".user;", hit.Target);
@@ -150,7 +150,7 @@ namespace CareCenter.Tests
         [Fact]
         public void DownloadsAFileIntoTheGivenFolder()
         {
-            using (LocalHttpServer server = new LocalHttpServer(r => LocalHttpServer.Text("payload of " + r.Target)))
+            using (LocalHttpServer server = new LocalHttpServer(r => "payload of " + r.Target))
             {
                 string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                 Directory.CreateDirectory(folder);

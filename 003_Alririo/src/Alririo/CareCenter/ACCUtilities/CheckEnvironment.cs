@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Management;
 using LogDebug;
 using Microsoft.Win32;
 using static Alririo.CareCenter.Plugin.ACCPlugin;
