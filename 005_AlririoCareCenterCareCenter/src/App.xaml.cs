@@ -28,12 +28,19 @@ namespace Alririo.CareCenter.CareCenter
             _singleInstance = new SingleInstance(CheckEnvironment.Instance.CheckModelType() == ModelType.ACC ? CareCenterCommon.INTANCEMUTEXGUID : CareCenterCommon.INTANCEMUTEXGUID_ACtC);
             if (!_singleInstance.IsSingleInstance)
             {
-                Shutdown();
-                return;
+                // Shutdown would still let WPF open the StartupUri window.
+                Environment.Exit(0);
             }
             // Resources are merged before base.OnStartup so they exist before the StartupUri
             // window is created and looks up its styles.
             LoadResource();
+            // The program writes HKLM and ProgramData: a user who is not an administrator is
+            // warned, and the program ends after the warning.
+            if (!UserCompetence.IsAdmin)
+            {
+                AppWarningWindow.AdminWarningShow((string)FindResource("MUI_AdminWarning"));
+                Environment.Exit(0);
+            }
             base.OnStartup(e);
         }
 

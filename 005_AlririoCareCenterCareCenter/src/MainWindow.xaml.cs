@@ -54,6 +54,8 @@ namespace Alririo.CareCenter.CareCenter
             _modelType = CheckEnvironment.Instance.CheckModelType();
             _productName = EnvironmentHelper._Instance.GetCurrentBrandName() + (_modelType == ACCPlugin.ModelType.ACC ? " Care Center" : " Control Center");
             Title = _productName;
+            btn_Setting.Content = (string)FindResource("MUI_Settings_Title");
+            btn_About.Content = ((string)FindResource("MUI_About")).Replace("%Product Name%", _productName);
             _gaMainUI = new GAFactory().CreateGAClient(GADefine.KeyName.MainUI);
             LoadPlugins();
 
@@ -161,7 +163,7 @@ namespace Alririo.CareCenter.CareCenter
                 _appInformationWindow.Visibility = Visibility.Hidden;
                 gd_PluginPage.Content = page;
                 gd_MainBoard.Visibility = Visibility.Collapsed;
-                gd_PluginPage.Visibility = gd_TitleRow.Visibility = btn_Home.Visibility = Visibility.Visible;
+                gd_PluginPage.Visibility = gd_TitleRow.Visibility = Visibility.Visible;
                 _mainPage = MAIN_PAGE.PLUGIN;
                 _titleRow.EnablePluginButton(pluginName);
 
@@ -185,15 +187,10 @@ namespace Alririo.CareCenter.CareCenter
             Dispatcher.Invoke(() =>
             {
                 gd_PluginPage.Content = null;
-                gd_PluginPage.Visibility = gd_TitleRow.Visibility = btn_Home.Visibility = Visibility.Collapsed;
+                gd_PluginPage.Visibility = gd_TitleRow.Visibility = Visibility.Collapsed;
                 gd_MainBoard.Visibility = Visibility.Visible;
                 _mainPage = MAIN_PAGE.MAIN;
             });
-        }
-
-        private void btn_Home_Click(object sender, RoutedEventArgs e)
-        {
-            RestoreUI();
         }
 
         private void btn_Setting_Click(object sender, RoutedEventArgs e)

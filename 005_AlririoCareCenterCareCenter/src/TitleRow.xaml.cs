@@ -51,6 +51,7 @@ namespace Alririo.CareCenter.CareCenter
             InitializeComponent();
 
             _pMainWindow = mainWindow;
+            btn_Home.Content = (string)this.FindResource("MUI_Home");
 
             // Tiles are created and their Foreground and BorderBrush are snapshotted before the
             // Normal-theme styles are assigned further down. The values restored later are
