@@ -126,6 +126,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     else
                     {
                         _Is_S_Mode = true;
+                        _Is_ModeChange = true;
                     }
                     break;
                     case WLDP_WINDOWS_LOCKDOWN_MODE.WLDP_WINDOWS_LOCKDOWN_MODE_TRIAL:
@@ -320,7 +321,8 @@ namespace Alririo.CareCenter.ACCUtilities
         }
 
         /// <summary>
-        /// _Is_ModeChange is never assigned in this class, so this always returns false.
+        /// True when Windows has left S mode (the probe answers UNLOCKED) while the product's
+        /// background package is not installed yet: the recommended-apps window is then offered.
         /// </summary>
         public bool Get_IS_Need_To_Launch_Promote_Window()
         {
