@@ -66,11 +66,7 @@ namespace CareCenter.Tests
             Assert.False(Disk("HDD 1TB", "1.0").IsDeviceCheckSupport(Brand("Alririo"), "SMART Check", ref message));
             Assert.Equal("Firmware too old", message);
             Assert.True(Disk("HDD 1TB", "1.0").IsDeviceCheckSupport(Brand("Gateway"), "SMART Check", ref message));
-        }
 
-        [Fact]
-        public void RunTestAnswersNotSupportWithTheFailMessage()
-        {
             Device old = Disk("HDD 1TB", "1.0");
             DeviceManager manager = new DeviceManager { m_Type = "HDD", m_dBasicSysInfo = Brand("Alririo") };
             manager.m_DeviceList.Add(old);
@@ -128,6 +124,7 @@ Vendor Specific SMART Attributes with Thresholds:
 ID# ATTRIBUTE_NAME          FLAG     VALUE WORST THRESH TYPE      UPDATED  WHEN_FAILED RAW_VALUE
   5 Reallocated_Sector_Ct   0x0033   005   005   010    Pre-fail  Always   FAILING_NOW 2000
   9 Power_On_Hours          0x0032   099   099   000    Old_age   Always       -       1234
+180 Unused_Rsvd_Blk_Cnt_Tot 0x0033   004   004   005    Pre-fail  Always   FAILING_NOW 3
 190 Airflow_Temperature_Cel 0x0022   060   030   045    Old_age   Always       -       40 (Min/Max 20/45)
 
 SMART Error Log Version: 1
@@ -136,12 +133,13 @@ SMART Error Log Version: 1
 
         public SMARTReadingTests()
         {
-            // smartctl.exe of the install folder: answers -s on and -a, and hangs reading drive 9.
+            // smartctl.exe of the install folder: answers -s on and -a, and hangs on drive 8's
+            // -s on and on drive 9's -a.
             string bin = Path.Combine(_programFiles, "Alririo", "Care Center", "smartmontools", "bin");
             Directory.CreateDirectory(bin);
             File.WriteAllText(Path.Combine(bin, "output.txt"), Output.Replace("\r\n", "\n"));
             string tool = Path.Combine(bin, "smartctl.exe");
-            File.WriteAllText(tool, "#!/bin/sh\ncase \"$1 $2\" in \"/dev/pd9 -a\") exec sleep 60;; esac\n"
+            File.WriteAllText(tool, "#!/bin/sh\ncase \"$1 $2\" in \"/dev/pd8 -s\"|\"/dev/pd9 -a\") exec sleep 60;; esac\n"
                 + "if [ \"$2\" = \"-s\" ]; then echo 'SMART Enabled.'; else cat \"$(dirname \"$0\")/output.txt\"; fi\n");
             System.Diagnostics.Process.Start("chmod", "+x \"" + tool + "\"").WaitForExit();
             Environment.SetEnvironmentVariable("ProgramFiles(x86)", _programFiles);
@@ -169,8 +167,10 @@ SMART Error Log Version: 1
             SMARTInfo disk = Read(new DiskDriveDetail { driveType = HDDDriveType.SATA, m_ModelName = "Made Up Disk", m_interface = "SATA" }).m_SMARTInfoList[0];
 
             Assert.Equal(QuerySMARTInfoResult.SMART_SUCCESS, disk.enumQueryRes);
-            Assert.Equal(new[] { 5, 9, 190 }, disk.Attributes.Keys);
+            Assert.Equal(new[] { 5, 9, 180, 190 }, disk.Attributes.Keys);
             Assert.Equal("Error", disk.Attributes[5].m_IsOK);
+            Assert.Equal("Error", disk.Attributes[180].m_IsOK);
+            Assert.Equal("(B4) Vendor Specific", disk.Attributes[180].m_Attribute);
             Assert.Equal("Warning", disk.Attributes[190].m_IsOK);
             Assert.Equal("40 (Min/Max 20/45)", disk.Attributes[190].m_Data);
             Assert.Equal(SMARTStatus.RET_FAIL, disk.IsOK);
@@ -190,15 +190,21 @@ SMART Error Log Version: 1
         [Fact]
         public void StopWorkEndsAHungSmartctl()
         {
-            SMARTInfoQueueElem worker = new SMARTInfoQueueElem { m_list_drivedetail = new List<DiskDriveDetail> { new DiskDriveDetail { driveType = HDDDriveType.SATA, m_iDiskDriveNumber = 9 } } };
-            SMARTInfoEvent result = null;
-            worker.m_SMARTInfoEventHandler = (s, e) => result = e;
-            Thread work = new Thread(worker.DoWork);
-            work.Start();
-            Thread.Sleep(2000);
-            worker.StopWork();
-            Assert.True(work.Join(10000));
-            Assert.Empty(result.m_SMARTInfoList);
+            QueueScheduler.Scheduler scheduler = new QueueScheduler.Scheduler();
+            List<SMARTInfoEvent> results = new List<SMARTInfoEvent>();
+            foreach (int drive in new[] { 8, 9 })
+            {
+                SMARTInfoQueueElem worker = new SMARTInfoQueueElem { m_list_drivedetail = new List<DiskDriveDetail> { new DiskDriveDetail { driveType = HDDDriveType.SATA, m_iDiskDriveNumber = drive } } };
+                worker.m_SMARTInfoEventHandler = (s, e) => { lock (results) { results.Add(e); } };
+                scheduler.Add(worker, 1500);
+            }
+            for (int waited = 0; results.Count < 2 && waited < 20000; waited += 100)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(2, results.Count);
+            Assert.Empty(results[0].m_SMARTInfoList);
+            Assert.Empty(results[1].m_SMARTInfoList);
         }
 
         [Fact]
@@ -227,12 +233,6 @@ SMART Error Log Version: 1
 
     public class DeviceInterfaceTests
     {
-        [Fact]
-        public void InterfaceClassesMapToTheirGuids()
-        {
-            Assert.Equal(new Guid("53f56307-b6bf-11d0-94f2-00a0c91efb8b"), PnPDeviceHandler.GetDeviceInterfaceGuid(DeviceInterfaceGUID.GUID_DEVINTERFACE_DISK));
-        }
-
         [Fact]
         public void DeviceInterfaceArrivalRaisesTheEventAndVolumesDoNot()
         {

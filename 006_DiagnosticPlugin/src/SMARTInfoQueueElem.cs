@@ -20,7 +20,7 @@ namespace DiagnosticPlugin
     /// Queue worker that reads SMART data for each disk in m_list_drivedetail and reports all
     /// results and one message through m_SMARTInfoEventHandler.
     /// </summary>
-    internal class SMARTInfoQueueElem : QueueWorker
+    public class SMARTInfoQueueElem : QueueWorker
     {
         #region Exported DLL functions
         /// <summary>
@@ -788,8 +788,7 @@ namespace DiagnosticPlugin
                                     string sStrData = string.Empty;
 
                                     // The six raw bytes are copied into the low bytes of an 8-byte
-                                    // array, and the top two bytes stay zero, so GetRAWData always
-                                    // gets a 48-bit value widened to 64 bits.
+                                    // array, and the top two bytes stay zero.
                                     byte[] strBytes = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0 };
                                     strBytes[7] = 0;
                                     strBytes[6] = 0;
@@ -799,7 +798,7 @@ namespace DiagnosticPlugin
                                     strBytes[2] = SMARTDataBuffer[i * 12 + 7 + 2];
                                     strBytes[1] = SMARTDataBuffer[i * 12 + 7 + 1];
                                     strBytes[0] = SMARTDataBuffer[i * 12 + 7 + 0];
-                                    RetSMARTInfo.GetRAWData(strBytes, out dNumData, out sStrData);
+                                    RetSMARTInfo.GetRAWData(iAttributeId, strBytes, out dNumData, out sStrData);
                                     dataTmp.m_RawData = dNumData;
                                     dataTmp.m_Data = sStrData;
                                 }
@@ -876,9 +875,8 @@ namespace DiagnosticPlugin
                                     continue;
                                 }
                                 // This throws KeyNotFoundException when the data pass did not add
-                                // this id, for example because GetAttName found no name. The
-                                // per-entry catch then logs it and the attribute gets no
-                                // threshold.
+                                // this id. The per-entry catch then logs it and the attribute
+                                // gets no threshold.
                                 Data dataTmp = RetSMARTInfo.Attributes[iAttributeId];
                                 dataTmp.m_Threshold = iThreshold;
                                 // Rating rules. With threshold 50: current 100 and worst 90 gives
@@ -965,6 +963,8 @@ namespace DiagnosticPlugin
             try
             {
                 Process pProcess = new Process();
+                // Kept where StopWork looks, so that a hung "-s on" is ended too.
+                pSMARTInfoProcess = pProcess;
                 pProcess.StartInfo.UseShellExecute = false;
                 pProcess.StartInfo.RedirectStandardOutput = true;
                 string sCmdPath = GetInstallPath() + "\\smartmontools\\bin\\smartctl.exe";

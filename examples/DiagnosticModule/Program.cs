@@ -1,16 +1,20 @@
 // A disk test module as the diagnostics engine builds one on the DiagnosticPlugin library: its
-// devices and test items, judged by the InExclusionConfig.xml of the working folder.
+// devices and test items, judged by the InExclusionConfig.xml of the working folder, and their
+// SMART information, read on the queue scheduler's worker thread.
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using ADCommonType;
 using Alririo.CareCenter.ACCUtilities;
 using DiagnosticPlugin;
+using QueueScheduler;
 
 namespace DiagnosticModule
 {
     internal class DiskModule : DeviceManager
     {
+        public List<DiskDriveDetail> m_DiskDetails = new List<DiskDriveDetail>();
+
         public DiskModule()
         {
             m_Type = "HDD";
@@ -19,14 +23,15 @@ namespace DiagnosticModule
 
         public override List<Device> GenerateDevices()
         {
-            AddDisk("NVMe SSD 512GB", "2.1");
-            AddDisk("HDD 1TB", "1.0");
+            AddDisk("NVMe SSD 512GB", "2.1", HDDDriveType.NVME_M2);
+            AddDisk("HDD 1TB", "1.0", HDDDriveType.SATA);
             SetAllTestItmeList();
             return m_DeviceList;
         }
 
-        private void AddDisk(string model, string firmware)
+        private void AddDisk(string model, string firmware, HDDDriveType type)
         {
+            m_DiskDetails.Add(new DiskDriveDetail { driveType = type, m_iDiskDriveNumber = m_DeviceList.Count, m_ModelName = model });
             Device disk = new Device { m_Type = m_Type, m_Name = model };
             disk.m_HWInfo.Add(new DeviceInfo { m_key = "ModelName", m_value = model });
             disk.m_HWInfo.Add(new DeviceInfo { m_key = "Firmware", m_value = firmware });
@@ -61,6 +66,20 @@ namespace DiagnosticModule
                     module.RunTest(TestType.Single, item, device);
                 }
             }
+
+            ManualResetEvent read = new ManualResetEvent(false);
+            SMARTInfoQueueElem smart = new SMARTInfoQueueElem { m_list_drivedetail = module.m_DiskDetails };
+            smart.m_SMARTInfoEventHandler = (s, e) =>
+            {
+                Console.WriteLine("SMART: " + e.m_SMARTInfoList.Count + " of " + module.m_DiskDetails.Count + " disks read" + e.m_Message);
+                foreach (SMARTInfo disk in e.m_SMARTInfoList)
+                {
+                    Console.WriteLine("  " + disk.Model + ": " + disk.IsOK + ", " + disk.Attributes.Count + " attributes");
+                }
+                read.Set();
+            };
+            new Scheduler().Add(smart, 60000);
+            read.WaitOne();
         }
     }
 }

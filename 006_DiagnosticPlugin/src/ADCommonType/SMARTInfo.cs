@@ -156,16 +156,30 @@ namespace ADCommonType
             { 232, "Endurance Remaining" }, { 233, "Media Wearout Indicator" }
         };
 
-        /// <summary>The attribute's name; false for an id the tables do not know.</summary>
+        /// <summary>
+        /// The attribute's name. An id the tables do not know is a vendor's own attribute: it keeps
+        /// its row under a generic name.
+        /// </summary>
         public static bool GetAttName(int id, string manufacturer, HDDDriveType driveType, string model, string firmware, out string name)
         {
-            return AttributeNames.TryGetValue(id, out name) || SolidStateAttributeNames.TryGetValue(id, out name);
+            if (!AttributeNames.TryGetValue(id, out name) && !SolidStateAttributeNames.TryGetValue(id, out name))
+            {
+                name = "Vendor Specific";
+            }
+            return true;
         }
 
-        /// <summary>The 48-bit raw value (six little-endian bytes of the eight given) as a number and as text.</summary>
-        public void GetRAWData(byte[] raw, out double value, out string text)
+        /// <summary>
+        /// The 48-bit raw value (six little-endian bytes of the eight given) as a number and as text.
+        /// The temperatures (190, 194) are the low byte; the bytes above hold the minimum and maximum.
+        /// </summary>
+        public void GetRAWData(int id, byte[] raw, out double value, out string text)
         {
             ulong number = BitConverter.ToUInt64(raw, 0) & 0xFFFFFFFFFFFFUL;
+            if (id == 190 || id == 194)
+            {
+                number = raw[0];
+            }
             value = number;
             text = number.ToString();
         }
