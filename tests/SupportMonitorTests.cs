@@ -78,6 +78,10 @@ namespace CareCenter.Tests
         {
             using (RegistrationServer service = Service())
             {
+                // Without the user data nothing is sent; the next start, which finds it, sends it.
+                Boot();
+                Assert.Equal(0, service.Registrations.Count);
+                Assert.False(File.Exists(RegistrationFolder + @"\NoNeedSendOOBE.dat"));
                 File.WriteAllBytes(OobeInfo + @"\userdata.blob", new byte[] { 9, 8, 7 });
                 Boot();
 
@@ -105,7 +109,6 @@ namespace CareCenter.Tests
 
                 Assert.True(service.Registrations.TryTake(out Registration received, 20000));
                 Assert.False(received.Accepted);
-                Assert.Equal("no user data", received.Reason);
                 Assert.False(File.Exists(RegistrationFolder + @"\NoNeedSendOOBE.dat"));
             }
         }

@@ -15,15 +15,18 @@ namespace CareCenter.Tests
     {
         private readonly string _data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly string _oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly string _oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
         public CleanJunkFileTests()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _data);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_data, "config"));
         }
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _oldData);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _oldConfig);
             if (Directory.Exists(_data)) Directory.Delete(_data, true);
         }
 
@@ -56,33 +59,37 @@ namespace CareCenter.Tests
         }
 
         [Fact]
-        public void ChromeCacheIsFoundFromItsUninstallEntryAndCleaned()
+        public void BrowserCachesAreFoundFromTheirSettingsAndCleaned()
         {
             string cache = Path.Combine(_data, "custom cache");
             File(Path.Combine(cache, "Cache"), "data_1", 4096, 0, 0);
             File(Path.Combine(cache, "Media Cache", "f_01"), "index", 1024, 0, 0);
+            // Firefox's cache under a parent directory of the user's choice, beside a file of theirs.
+            string parent = Path.Combine(_data, "firefox parent");
+            File(Path.Combine(parent, "Cache"), "entry", 2048, 0, 0);
+            string own = File(parent, "own.txt", 100, 0, 0);
+            string profile = Path.Combine(_data, "config", "Mozilla", "Firefox");
+            Directory.CreateDirectory(Path.Combine(profile, "Profiles", "p.default"));
+            System.IO.File.WriteAllText(Path.Combine(profile, "profiles.ini"), "[Profile0]\nPath=Profiles/p.default\n");
+            System.IO.File.WriteAllText(Path.Combine(profile, "Profiles", "p.default", "prefs.js"), "user_pref(\"browser.cache.disk.parent_directory\", \"" + parent + "\");\n");
             const string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             using (new MachineRegistry(uninstall, @"SOFTWARE\WOW6432node\Microsoft\Windows\CurrentVersion\Uninstall")
                 .Set(uninstall + @"\Google Chrome", "DisplayName", "Google Chrome")
                 .Set(uninstall + @"\Google Chrome", "Publisher", "Google LLC")
+                .Set(uninstall + @"\Mozilla Firefox", "DisplayName", "Mozilla Firefox (x64 en-US)")
+                .Set(uninstall + @"\Mozilla Firefox", "Publisher", "Mozilla")
                 .Set(@"SOFTWARE\WOW6432node\Microsoft\Windows\CurrentVersion\Uninstall\Other", "DisplayName", "Other"))
+            using (new MachineRegistry(Registry.ClassesRoot, "ChromeHTML")
+                .Set(@"ChromeHTML\shell\open\command", "", "\"chrome.exe\" --disk-cache-dir=\"" + cache + "\" -- \"%1\""))
             {
-                using (RegistryKey command = Registry.ClassesRoot.CreateSubKey(@"ChromeHTML\shell\open\command"))
-                {
-                    command.SetValue("", "\"chrome.exe\" --disk-cache-dir=\"" + cache + "\" -- \"%1\"");
-                }
-                try
-                {
-                    Assert.Equal(new[] { Path.Combine(cache, "Cache"), Path.Combine(cache, "Media Cache") }, CleanJunkFileManager.Instance.GetChromeCachePath());
-                    Assert.Equal(5120, CleanJunkFileManager.Instance.GetBrowserCacheSize());
-                    Assert.True(CleanJunkFileManager.Instance.ClearBrowserCache());
-                    Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(cache, "Cache")));
-                    Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(cache, "Media Cache")));
-                }
-                finally
-                {
-                    Registry.ClassesRoot.DeleteSubKeyTree("ChromeHTML", false);
-                }
+                Assert.Equal(new[] { Path.Combine(cache, "Cache"), Path.Combine(cache, "Media Cache") }, CleanJunkFileManager.Instance.GetChromeCachePath());
+                Assert.Equal(new[] { Path.Combine(parent, "Cache") }, CleanJunkFileManager.Instance.GetFirefoxCachePath());
+                Assert.Equal(7168, CleanJunkFileManager.Instance.GetBrowserCacheSize());
+                Assert.True(CleanJunkFileManager.Instance.ClearBrowserCache());
+                Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(cache, "Cache")));
+                Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(cache, "Media Cache")));
+                Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(parent, "Cache")));
+                Assert.True(System.IO.File.Exists(own));
             }
         }
 
@@ -107,18 +114,14 @@ namespace CareCenter.Tests
         {
             const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
             const string approved = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
-            try
+            using (MachineRegistry user = new MachineRegistry(Registry.CurrentUser, run, approved))
             {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(run))
-                using (RegistryKey off = Registry.CurrentUser.CreateSubKey(approved))
+                for (int i = 0; i < 17; i++)
                 {
-                    for (int i = 0; i < 17; i++)
-                    {
-                        key.SetValue("App" + i, "app" + i + ".exe");
-                    }
-                    off.SetValue("App3", new byte[] { 3, 0, 0, 0 }, RegistryValueKind.Binary);
-                    off.SetValue("App4", new byte[] { 2, 0, 0, 0 }, RegistryValueKind.Binary);
+                    user.Set(run, "App" + i, "app" + i + ".exe");
                 }
+                user.Set(approved, "App3", new byte[] { 3, 0, 0, 0 }, RegistryValueKind.Binary);
+                user.Set(approved, "App4", new byte[] { 2, 0, 0, 0 }, RegistryValueKind.Binary);
                 StartupPerfManager manager = new StartupPerfManager();
                 ObservableCollection<StartupPerfData> apps = new ObservableCollection<StartupPerfData> { new StartupPerfData() };
                 manager.ShowStartupAppData(ref apps);
@@ -126,12 +129,6 @@ namespace CareCenter.Tests
 
                 Assert.Equal(17, loading.TotalLoading);
                 Assert.Equal(16, loading.StartupLoadingScore);
-                Assert.True(loading.StartupLoadingScore > 15);
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Run", false);
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Explorer", false);
             }
         }
     }

@@ -338,11 +338,12 @@ namespace VellaTo
                                 if (line.IndexOf("browser.cache.disk.parent_directory", StringComparison.CurrentCultureIgnoreCase) != -1)
                                 {
                                     // user_pref("browser.cache.disk.parent_directory", "D:\\cache");
-                                    // gives the folder between the quotes after the comma, its
-                                    // escaped backslashes made single.
+                                    // names the folder between the quotes after the comma, its
+                                    // escaped backslashes made single; the cache is the Cache
+                                    // folder inside it, as in the default place below.
                                     string commaIndex = line.Substring(line.IndexOf(","));
                                     string quotaIndex = commaIndex.Trim(' ', ',', ')', ';', '"');
-                                    ffCacheFileFolder = quotaIndex.Replace("\\\\", "\\");
+                                    ffCacheFileFolder = Path.Combine(quotaIndex.Replace("\\\\", "\\"), "Cache");
                                     isDefault = true;
                                     break;
                                 }

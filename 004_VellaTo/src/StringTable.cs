@@ -91,10 +91,12 @@ namespace Shell32
 {
     /// <summary>
     /// Embedded COM type for the shell's Folder. The GUID and DispIds must match the shell's
-    /// dispatch interface, and only the members used here are declared.
+    /// dispatch interface. Only the members used here are declared, so these are dispatch
+    /// interfaces: each call goes by its DispId, not by a vtable slot.
     /// </summary>
     [ComImport]
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     [DefaultMember("Title")]
     public interface Folder
@@ -117,6 +119,7 @@ namespace Shell32
     [TypeIdentifier]
     [DefaultMember("Name")]
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItem
     {
         [DispId(0)]
@@ -138,6 +141,7 @@ namespace Shell32
     [DefaultMember("Name")]
     [ComImport]
     [Guid("EDC817AA-92B8-11D1-B075-00C04FC33AA5")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItem2 : FolderItem
     {
         /// <summary>
@@ -179,6 +183,7 @@ namespace Shell32
     [ComImport]
     [TypeIdentifier]
     [Guid("744129E0-CBE5-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItems : System.Collections.IEnumerable
     {
         /// <summary>

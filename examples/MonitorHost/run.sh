@@ -17,7 +17,7 @@ registry() { csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\
 cleanup() {
     kill "$service_pid" 2>/dev/null || true
     rm -rf "$work" "$oobe" "$registration" "$programdata/alririo/CareCenter/Registration"
-    csharp -e 'Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\OEM", false);' >/dev/null
+    csharp -e 'foreach (string[] v in new[] { new[] { "Metadata", "Brand" }, new[] { "CareCenter", "Model" } }) { using (var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\" + v[0], true)) { if (k != null) k.DeleteValue(v[1], false); } }' >/dev/null
 }
 trap cleanup EXIT
 

@@ -191,7 +191,14 @@ namespace RegistrationService
         {
             string boundary = "--" + Regex.Match(request.Headers["Content-Type"], "boundary=(.+)").Groups[1].Value.Trim();
             Registration registration = new Registration { Call = "api/oobe/create" };
-            foreach (string part in request.BodyText.Split(new[] { boundary }, StringSplitOptions.RemoveEmptyEntries))
+            // The parts stand before the closing boundary line; a body without one is cut short.
+            int end = request.BodyText.IndexOf("\r\n" + boundary + "--\r\n", StringComparison.Ordinal);
+            if (end < 0)
+            {
+                registration.Reason = "no closing boundary";
+                return registration;
+            }
+            foreach (string part in request.BodyText.Substring(0, end).Split(new[] { boundary }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int split = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
                 if (split < 0)

@@ -288,9 +288,9 @@ namespace ACCSupportMonitor
                                 sw.Write(JSONDATA);
 
                             
-                            // No closing boundary is written after the JSON part. The stream
-                            // writer is flushed before the response is read, so the whole body is
-                            // sent.
+                            // The closing boundary ends the body. The stream writer is flushed
+                            // before the response is read, so the whole body is sent.
+                            sw.Write("\r\n--" + boundary + "--\r\n");
                             sw.Flush();
                             try
                             {

@@ -171,25 +171,24 @@ namespace ACCSupportMonitor
                 {
                     if (File.Exists(CommDef._OOBE_Userchoices_InSystem32))
                     {
-                        // File.Copy without overwrite throws if the target exists. The first copy
-                        // then aborts the rest, but the finally block still re-enables
-                        // redirection.
-                        File.Copy(CommDef._OOBE_Userchoices_InSystem32, CommDef._OOBE_Userchoices_InProgramData);
+                        // Each start copies the files that are there, over the copies of an
+                        // earlier start, so a file missing at the first start is sent later.
+                        File.Copy(CommDef._OOBE_Userchoices_InSystem32, CommDef._OOBE_Userchoices_InProgramData, true);
                     }
 
                     if (File.Exists(CommDef._OOBE_Checkbox_InSystem32))
                     {
-                        File.Copy(CommDef._OOBE_Checkbox_InSystem32, CommDef._OOBE_Checkbox_InProgramData);
+                        File.Copy(CommDef._OOBE_Checkbox_InSystem32, CommDef._OOBE_Checkbox_InProgramData, true);
                     }
 
                     if (File.Exists(CommDef._OOBE_Userdata_InSystem32))
                     {
-                        File.Copy(CommDef._OOBE_Userdata_InSystem32, CommDef._OOBE_Userdata_InProgramData);
+                        File.Copy(CommDef._OOBE_Userdata_InSystem32, CommDef._OOBE_Userdata_InProgramData, true);
                     }
 
                     if (File.Exists(CommDef._OOBE_SessionKey_InSystem32))
                     {
-                        File.Copy(CommDef._OOBE_SessionKey_InSystem32, CommDef._OOBE_SessionKey_InProgramData);
+                        File.Copy(CommDef._OOBE_SessionKey_InSystem32, CommDef._OOBE_SessionKey_InProgramData, true);
                     }
                     // The timestamp file is created only once. Its creation time becomes the
                     // first-boot date that is reported.

@@ -42,11 +42,16 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         public void ShowStartupAppData(ref ObservableCollection<StartupPerfData> startupApps)
         {
             startupApps.Clear();
-            AddRunKey(startupApps, Registry.CurrentUser, RunKey, "Run");
-            AddRunKey(startupApps, Registry.LocalMachine, RunKey, "Run");
-            AddRunKey(startupApps, Registry.LocalMachine, @"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\Run", "Run32");
-            AddFolder(startupApps, Registry.CurrentUser, Environment.GetFolderPath(Environment.SpecialFolder.Startup));
-            AddFolder(startupApps, Registry.LocalMachine, Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup));
+            // The machine's keys are read in the 64-bit view, where the 32-bit Run key is the
+            // WOW6432Node one, whatever the bitness of this process.
+            using (RegistryKey machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            {
+                AddRunKey(startupApps, Registry.CurrentUser, RunKey, "Run");
+                AddRunKey(startupApps, machine, RunKey, "Run");
+                AddRunKey(startupApps, machine, @"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\Run", "Run32");
+                AddFolder(startupApps, Registry.CurrentUser, Environment.GetFolderPath(Environment.SpecialFolder.Startup));
+                AddFolder(startupApps, machine, Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup));
+            }
         }
 
         public int CalCurrentStartupLoading(ObservableCollection<StartupPerfData> startupApps)
