@@ -43,6 +43,8 @@ namespace CareCenter.Tests
         [Fact]
         public void ClientSendsOneHitWithKeyIndexAndActionNames()
         {
+            // A consumer model's Care Center sends to its own hosts.
+            using (new MachineRegistry(@"SOFTWARE\OEM").Set(@"SOFTWARE\OEM\CareCenter", "Model", "Consumer"))
             using (LocalHttpServer proxy = new LocalHttpServer(r => "GIF"))
             {
                 WebRequest.DefaultWebProxy = new WebProxy(proxy.Url);
@@ -133,15 +135,26 @@ namespace CareCenter.Tests
         {
             ReadWriteIni ini = new ReadWriteIni();
             string path = ReadWriteIni.GetIniPath(ReadWriteIni.IniLocation.System);
+            byte[] saved = File.Exists(path) ? File.ReadAllBytes(path) : null;
             File.Delete(path);
-            Assert.Equal("", ini.GetIni("BackupNotify", "NotifyCreateDFB", ReadWriteIni.IniLocation.System));
-            ini.WriteIni("BackupNotify", "NotifyCreateDFB", "DONE", ReadWriteIni.IniLocation.System);
-            ini.WriteIni("Main", "AutoUpdate", "true", ReadWriteIni.IniLocation.System);
-            ini.WriteIni("BackupNotify", "NotifyCreateDFB", "AGAIN", ReadWriteIni.IniLocation.System);
-            Assert.Equal("AGAIN", ini.GetIni("BackupNotify", "NotifyCreateDFB", ReadWriteIni.IniLocation.System));
-            Assert.Equal("true", ini.GetIni("main", "autoupdate", ReadWriteIni.IniLocation.System));
-            Assert.Equal(4, File.ReadAllLines(path).Length);
-            File.Delete(path);
+            try
+            {
+                Assert.Equal("", ini.GetIni("BackupNotify", "NotifyCreateDFB", ReadWriteIni.IniLocation.System));
+                ini.WriteIni("BackupNotify", "NotifyCreateDFB", "DONE", ReadWriteIni.IniLocation.System);
+                ini.WriteIni("Main", "AutoUpdate", "true", ReadWriteIni.IniLocation.System);
+                ini.WriteIni("BackupNotify", "NotifyCreateDFB", "AGAIN", ReadWriteIni.IniLocation.System);
+                Assert.Equal("AGAIN", ini.GetIni("BackupNotify", "NotifyCreateDFB", ReadWriteIni.IniLocation.System));
+                Assert.Equal("true", ini.GetIni("main", "autoupdate", ReadWriteIni.IniLocation.System));
+                Assert.Equal(4, File.ReadAllLines(path).Length);
+            }
+            finally
+            {
+                File.Delete(path);
+                if (saved != null)
+                {
+                    File.WriteAllBytes(path, saved);
+                }
+            }
         }
     }
 
@@ -150,7 +163,9 @@ namespace CareCenter.Tests
         [Fact]
         public void DownloadsAFileIntoTheGivenFolder()
         {
-            using (LocalHttpServer server = new LocalHttpServer(r => "payload of " + r.Target))
+            string payload = "payload of /files/pack.zip" + new string('x', 1 << 20);
+            ManualResetEvent midway = new ManualResetEvent(false);
+            using (LocalHttpServer server = new LocalHttpServer(r => payload, midway))
             {
                 string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                 Directory.CreateDirectory(folder);
@@ -162,9 +177,16 @@ namespace CareCenter.Tests
 
                 download.CreateDownload(new List<string> { server.Url + "files/pack.zip" }, folder, out string jobId);
                 download.Resume(jobId);
+                // Halfway through, the transfers are suspended and resumed.
+                for (int waited = 0; download.GetJobBytesTransferred(jobId) < (ulong)payload.Length / 2 && waited < 10000; waited += 10)
+                {
+                    Thread.Sleep(10);
+                }
+                download.ResumeAllJob();
+                midway.Set();
 
                 Assert.True(done.WaitOne(10000));
-                Assert.Equal("payload of /files/pack.zip", File.ReadAllText(Path.Combine(folder, "pack.zip")));
+                Assert.Equal(payload, File.ReadAllText(Path.Combine(folder, "pack.zip")));
                 Directory.Delete(folder, true);
             }
         }

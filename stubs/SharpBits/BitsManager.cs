@@ -134,6 +134,8 @@ namespace SharpBits.Base
         private readonly BitsManager _manager;
         private readonly List<BitsFile> _files = new List<BitsFile>();
         private Thread _worker;
+        /// <summary>The number of the newest transfer; an older one stops at its next block.</summary>
+        private int _run;
 
         internal BitsJob(BitsManager manager, string displayName)
         {
@@ -202,7 +204,18 @@ namespace SharpBits.Base
                 return;
             }
             State = JobState.Transferring;
-            _worker = new Thread(Transfer) { IsBackground = true };
+            // A suspended transfer may still be writing the file: the new one starts once it has
+            // ended.
+            Thread previous = _worker;
+            int run = ++_run;
+            _worker = new Thread(() =>
+            {
+                if (previous != null)
+                {
+                    previous.Join();
+                }
+                Transfer(run);
+            }) { IsBackground = true };
             _worker.Start();
         }
 
@@ -228,14 +241,19 @@ namespace SharpBits.Base
             _manager.Remove(this);
         }
 
-        private void Transfer()
+        private bool Running(int run)
+        {
+            return State == JobState.Transferring && run == _run;
+        }
+
+        private void Transfer(int run)
         {
             try
             {
                 foreach (BitsFile file in Files.Where(f => !f.Progress.Completed))
                 {
-                    Download(file);
-                    if (State != JobState.Transferring)
+                    Download(file, run);
+                    if (!Running(run))
                     {
                         return;
                     }
@@ -250,7 +268,7 @@ namespace SharpBits.Base
             }
         }
 
-        private void Download(BitsFile file)
+        private void Download(BitsFile file, int run)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(file.RemoteName);
             if (NoProgressTimeout > 0)
@@ -265,12 +283,12 @@ namespace SharpBits.Base
                 file.Progress.BytesTransferred = 0;
                 byte[] buffer = new byte[8192];
                 int read;
-                while (State == JobState.Transferring && (read = input.Read(buffer, 0, buffer.Length)) > 0)
+                while (Running(run) && (read = input.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     output.Write(buffer, 0, read);
                     file.Progress.BytesTransferred += (ulong)read;
                 }
-                file.Progress.Completed = State == JobState.Transferring;
+                file.Progress.Completed = Running(run);
             }
         }
     }

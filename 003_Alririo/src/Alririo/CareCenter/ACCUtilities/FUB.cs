@@ -7,7 +7,7 @@ namespace Alririo.CareCenter.ACCUtilities
 {
     /// <summary>
     /// Reads the firmware update marker. Every path returns a string starting with "[FUB],FUB=",
-    /// and the two fallback values end in EMPTY or ERROR.
+    /// and the two fallback values end in EMPTY (nothing stored) or ERROR (a failed read).
     /// </summary>
     public static class FUB
     {
@@ -208,7 +208,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     IntPtr buffer = Marshal.AllocHGlobal(512);
 
                     Marshal.Copy(readProfile, 0, buffer, 512);
-                    GetFirmwareEnvironmentVariable(VARAIABLE_NAME, VARAIABLE_GUID, buffer, 512);
+                    uint readLength = GetFirmwareEnvironmentVariable(VARAIABLE_NAME, VARAIABLE_GUID, buffer, 512);
                     Marshal.Copy(buffer, readProfile, 0, 512);
                     FUBDLRString = readToNull(readProfile);
                     // Line breaks become commas, so a stored "[FUB]\r\nFUB=X\r\n" turns into
@@ -224,8 +224,8 @@ namespace Alririo.CareCenter.ACCUtilities
                     }
 
                     // After line breaks are replaced, anything longer than 32 characters or
-                    // lacking the prefix is reported as ERROR.
-                    if ((FUBDLRString.Contains("[FUB],FUB=") == false) || (FUBDLRString.Length > 32))
+                    // lacking the prefix is reported as ERROR, and so is a failed read (0 bytes).
+                    if ((FUBDLRString.Contains("[FUB],FUB=") == false) || (FUBDLRString.Length > 32) || (readLength == 0))
                     {
                         FUBDLRString = "[FUB],FUB=ERROR,";
                     }
@@ -252,7 +252,8 @@ namespace Alririo.CareCenter.ACCUtilities
                     // The marker is read from byte offset 8192, which is sector 16 on a disk with
                     // 512-byte sectors, and one sector is read.
                     SetFilePointer(handle, 8192, IntPtr.Zero, FILE_BEGIN);
-                    ReadFile(handle, tempVariable, 512, ref actualReadBytes, IntPtr.Zero);
+                    // The read fails too when the drive could not be opened (an invalid handle).
+                    bool bRead = ReadFile(handle, tempVariable, 512, ref actualReadBytes, IntPtr.Zero);
                     CloseHandle(handle);
 
                     FUBDLRString = readToNull(tempVariable);
@@ -263,7 +264,7 @@ namespace Alririo.CareCenter.ACCUtilities
                         FUBDLRString = "[FUB],FUB=EMPTY,";
                     }
 
-                    if ((FUBDLRString.Contains("[FUB],FUB=") == false) || (FUBDLRString.Length > 32))
+                    if ((FUBDLRString.Contains("[FUB],FUB=") == false) || (FUBDLRString.Length > 32) || (bRead == false))
                     {
                         FUBDLRString = "[FUB],FUB=ERROR,";
                     }
