@@ -16,8 +16,9 @@ registration="$programdata/OEM/Alririo Registration"
 registry() { csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\OEM\\$1\", \"$2\", \"$3\");" >/dev/null; }
 cleanup() {
     kill "$service_pid" 2>/dev/null || true
-    rm -rf "$work" "$oobe" "$registration" "$programdata/alririo/CareCenter/Registration"
+    rm -rf "$oobe" "$registration" "$programdata/alririo/CareCenter/Registration"
     csharp -e 'foreach (string[] v in new[] { new[] { "Metadata", "Brand" }, new[] { "CareCenter", "Model" } }) { using (var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\" + v[0], true)) { if (k != null) k.DeleteValue(v[1], false); } }' >/dev/null
+    rm -rf "$work"
 }
 trap cleanup EXIT
 

@@ -151,11 +151,14 @@ namespace PipeServices
         /// </summary>
         private static void ServeInstalls()
         {
+            NamedPipeServerStream next = new NamedPipeServerStream("treadstone_asmc_service", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
             while (true)
             {
-                using (NamedPipeServerStream pipe = new NamedPipeServerStream("treadstone_asmc_service", PipeDirection.InOut))
+                next.WaitForConnection();
+                using (NamedPipeServerStream pipe = next)
                 {
-                    pipe.WaitForConnection();
+                    // The next instance listens while this command is served, so no client is turned away.
+                    next = new NamedPipeServerStream("treadstone_asmc_service", PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
                     BinaryReader reader = new BinaryReader(pipe);
                     byte command = reader.ReadByte();
                     string cypherGUID = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadInt32()));
@@ -198,16 +201,25 @@ namespace PipeServices
                     }
                     Console.WriteLine("Install " + guid + ": status " + status + ", error code " + errorCode);
 
+                    // The answer goes in one write, as the client reads it with one Read.
                     byte[] text = Encoding.Unicode.GetBytes(cypherGUID);
-                    BinaryWriter writer = new BinaryWriter(pipe);
+                    MemoryStream answer = new MemoryStream();
+                    BinaryWriter writer = new BinaryWriter(answer);
                     writer.Write(command);
                     writer.Write(status);
                     writer.Write(errorCode);
                     writer.Write(text.Length);
                     writer.Write(text);
-                    writer.Flush();
-                    // The answer stays in the pipe until the client has read it and closed its end.
-                    pipe.ReadByte();
+                    try
+                    {
+                        pipe.Write(answer.ToArray(), 0, (int)answer.Length);
+                        // The answer stays in the pipe until the client has read it and closed its end.
+                        pipe.ReadByte();
+                    }
+                    catch (IOException)
+                    {
+                        // The client closed its end early; only this connection ends.
+                    }
                 }
             }
         }

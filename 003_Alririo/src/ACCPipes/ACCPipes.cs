@@ -68,11 +68,15 @@ namespace ACCPipes
         {
             try
             {
+                NamedPipeServerStream next = new NamedPipeServerStream(pipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
                 while (true)
                 {
-                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.In))
+                    next.WaitForConnection();
+                    using (NamedPipeServerStream pipe = next)
                     {
-                        pipe.WaitForConnection();
+                        // The next instance listens while this message is handled, so none sent
+                        // right after it is lost.
+                        next = new NamedPipeServerStream(pipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
                         TransferData data = (TransferData)new BinaryFormatter().Deserialize(pipe);
                         PipeMessage_UI_To_BG?.Invoke(data);
                     }
