@@ -52,9 +52,12 @@ namespace MonitorDataHelper
             Dictionary<string, object> values = new Dictionary<string, object>();
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(_root + @"\" + monitorName))
             {
-                foreach (string name in key?.GetValueNames() ?? new string[0])
+                if (key != null)
                 {
-                    values[name] = key.GetValue(name);
+                    foreach (string name in key.GetValueNames())
+                    {
+                        values[name] = key.GetValue(name);
+                    }
                 }
             }
             return values;

@@ -26,7 +26,9 @@ namespace RegistrationService
                 request.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
             }
             MemoryStream body = new MemoryStream();
-            if (request.Headers.TryGetValue("Content-Length", out string length))
+            string length;
+            string encoding;
+            if (request.Headers.TryGetValue("Content-Length", out length))
             {
                 byte[] buffer = new byte[int.Parse(length)];
                 int read = 0, n;
@@ -36,7 +38,7 @@ namespace RegistrationService
                 }
                 body.Write(buffer, 0, read);
             }
-            else if (request.Headers.TryGetValue("Transfer-Encoding", out string encoding) && encoding.Equals("chunked", StringComparison.OrdinalIgnoreCase))
+            else if (request.Headers.TryGetValue("Transfer-Encoding", out encoding) && encoding.Equals("chunked", StringComparison.OrdinalIgnoreCase))
             {
                 int size;
                 while ((size = Convert.ToInt32(ReadLine(stream).Split(';')[0], 16)) > 0)

@@ -68,7 +68,11 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             using (RegistryKey key = hive.OpenSubKey(path))
             {
-                foreach (string name in key?.GetValueNames() ?? new string[0])
+                if (key == null)
+                {
+                    return;
+                }
+                foreach (string name in key.GetValueNames())
                 {
                     startupApps.Add(new StartupPerfData { Name = name, Command = key.GetValue(name) as string, Location = hive.Name + @"\" + path, Enabled = IsApproved(hive, approvedName, name) });
                 }

@@ -88,8 +88,26 @@ namespace Alririo.CareCenter.ACCUtilities
         /// </summary>
         public int CheckDPI()
         {
-            int dpi = Registry.GetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "AppliedDPI", null) as int? ?? 96;
-            return dpi <= 96 ? 96 : dpi <= 120 ? 120 : dpi <= 144 ? 144 : 192;
+            int dpi = 96;
+            object applied = Registry.GetValue(@"HKEY_CURRENT_USER\Control Panel\Desktop\WindowMetrics", "AppliedDPI", null);
+            if (applied is int)
+            {
+                dpi = (int)applied;
+            }
+
+            if (dpi <= 96)
+            {
+                return 96;
+            }
+            else if (dpi <= 120)
+            {
+                return 120;
+            }
+            else if (dpi <= 144)
+            {
+                return 144;
+            }
+            return 192;
         }
 
         /// <summary>True when the UI language is Arabic, which is laid out right to left.</summary>

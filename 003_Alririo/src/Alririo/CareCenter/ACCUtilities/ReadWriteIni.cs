@@ -33,7 +33,8 @@ namespace Alririo.CareCenter.ACCUtilities
             lock (_lock)
             {
                 List<string> lines = ReadLines(location);
-                int index = FindKey(lines, section, key, out int sectionEnd);
+                int sectionEnd;
+                int index = FindKey(lines, section, key, out sectionEnd);
                 return index < 0 ? "" : lines[index].Substring(lines[index].IndexOf('=') + 1).Trim();
             }
         }
@@ -44,7 +45,8 @@ namespace Alririo.CareCenter.ACCUtilities
             lock (_lock)
             {
                 List<string> lines = ReadLines(location);
-                int index = FindKey(lines, section, key, out int sectionEnd);
+                int sectionEnd;
+                int index = FindKey(lines, section, key, out sectionEnd);
                 if (index >= 0)
                 {
                     lines[index] = key + "=" + value;
