@@ -187,6 +187,13 @@ namespace CareCenter.Tests
 
                 Assert.True(done.WaitOne(10000));
                 Assert.Equal(payload, File.ReadAllText(Path.Combine(folder, "pack.zip")));
+
+                // The completed job stays in the list; resuming all still starts a new one.
+                done.Reset();
+                download.CreateDownload(new List<string> { server.Url + "files/next.zip" }, folder, out jobId);
+                download.ResumeAllJob();
+                Assert.True(done.WaitOne(10000));
+                Assert.True(File.Exists(Path.Combine(folder, "next.zip")));
                 Directory.Delete(folder, true);
             }
         }

@@ -219,9 +219,13 @@ namespace SharpBits.Base
             _worker.Start();
         }
 
-        /// <summary>Stops after the block being written.</summary>
+        /// <summary>Stops after the block being written. A job that has left the queue can't be.</summary>
         public void Suspend()
         {
+            if (State == JobState.Acknowledged || State == JobState.Cancelled)
+            {
+                throw new InvalidOperationException("The job is in a state that does not allow this.");
+            }
             if (State == JobState.Transferring || State == JobState.Error)
             {
                 State = JobState.Suspended;

@@ -174,7 +174,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 IFormatProvider culture = new CultureInfo(@s_utmul);
                 DateTime dt = DateTime.ParseExact("19700101000000", "yyyyMMddHHmmss", culture);
                 TimeSpan ds = new TimeSpan(dt.Ticks);
-                DateTime dtn = DateTime.Now;
+                DateTime dtn = DateTime.UtcNow;
                 TimeSpan dsn = new TimeSpan(dtn.Ticks);
                 TimeSpan ccc = (dsn.Subtract(ds)).Duration();
 
@@ -192,12 +192,12 @@ namespace Alririo.CareCenter.ACCUtilities
                 s_utmcc.Append(";&utmu=q~");
 
                 //7.Send
-                s_utmSevice.Append(String.Format(s_utmcc.ToString()));
+                s_utmSevice.Append(s_utmcc.ToString());
 
                 try
                 {
                     HttpWebRequest req = (HttpWebRequest)WebRequest.Create
-                        (string.Format(s_utmSevice.ToString())
+                        (s_utmSevice.ToString()
                         );
 
                     req.Timeout = 5 * 1000;

@@ -27,8 +27,8 @@ namespace Alririo.CareCenter.ACCUtilities
             RegisterForDeviceChange(Target_DeviceGuid);
         }
         /// <summary>
-        /// Call this before dropping the instance. The window hook added at registration stays in
-        /// place, so only the OS notification is cancelled.
+        /// Call this before dropping the instance. It cancels the OS notification and removes the
+        /// window hook added at registration.
         /// </summary>
         public void Release()
         {
@@ -45,6 +45,7 @@ namespace Alririo.CareCenter.ACCUtilities
             + _DevClassGuid.ToString());
 
             bool bRet = true;
+            IntPtr pDevBroadcast = IntPtr.Zero;
 
             try
             {
@@ -56,11 +57,9 @@ namespace Alririo.CareCenter.ACCUtilities
                 _devBroadcast.dbcc_devicetype = (int)Win32Wrapper.DBT_WPF.DBT_DEVTYP_DEVICEINTERFACE;
                 _devBroadcast.dbcc_classguid = _DevClassGuid;
 
-                IntPtr pDevBroadcast = IntPtr.Zero;
                 pDevBroadcast = Marshal.AllocHGlobal(iDevBroadcastSize);
                 // The buffer is only read during the registration call, so freeing it afterwards
-                // is fine. If an exception is thrown before the FreeHGlobal below, the buffer is
-                // never freed.
+                // is fine.
                 Marshal.StructureToPtr(_devBroadcast, pDevBroadcast, true);
 
                 //WPF HWND handle
@@ -96,14 +95,16 @@ namespace Alririo.CareCenter.ACCUtilities
                     Log.e("[DeviceChangeDetector] RegisterForDeviceChange(): Failed to register device notification => ErrorCode = 0x"
                     + ret.ToString("X"));
                 }
-
-                //Free pDevBroadcast
-                Marshal.FreeHGlobal(pDevBroadcast);
             }
             catch (Exception e)
             {
                 Log.e("[DeviceChangeDetector] RegisterForDeviceChange(): Exception => " + e.ToString());
                 bRet = false;
+            }
+            finally
+            {
+                //Free pDevBroadcast
+                Marshal.FreeHGlobal(pDevBroadcast);
             }
 
             return bRet;
@@ -133,6 +134,12 @@ namespace Alririo.CareCenter.ACCUtilities
                 // Cleared even when unregistering fails, so a later call never tries that handle
                 // again.
                 deviceEventHandle = IntPtr.Zero;
+
+                HwndSource _HwndSource = PresentationSource.FromVisual(Application.Current.MainWindow) as HwndSource;
+                if (_HwndSource != null)
+                {
+                    _HwndSource.RemoveHook(ParserWinProcMessageWPF);
+                }
             }
             catch (Exception e)
             {
@@ -205,10 +212,12 @@ namespace Alririo.CareCenter.ACCUtilities
         /// </summary>
         private void Thread_TriggerDeviceChangeEvent()
         {
-            if (DevicesChangeEvent != null)
+            // Read once, so a subscriber leaving on another thread can't make it null in between.
+            DeviceChangeEventHandler devicesChangeEvent = this.DevicesChangeEvent;
+            if (devicesChangeEvent != null)
             {
                 Log.i("[ACCUtilities] {Thread_TriggerDeviceChangeEvent} is triggered");
-                this.DevicesChangeEvent(this, EventArgs.Empty);
+                devicesChangeEvent(this, EventArgs.Empty);
             }
         }
 

@@ -278,18 +278,20 @@ namespace Alririo.CareCenter.ACCUtilities
             {
                 if (File.Exists(_SModeDetectionExePath))
                 {
-                    Process process = new Process
+                    using (Process process = new Process
                     {
                         StartInfo =
                         {
                             WindowStyle = ProcessWindowStyle.Hidden,
                             FileName = _SModeDetectionExePath
                         }
-                    };
-                    process.Start();
-                    process.WaitForExit();
+                    })
+                    {
+                        process.Start();
+                        process.WaitForExit();
 
-                    return (WLDP_WINDOWS_LOCKDOWN_MODE)process.ExitCode;
+                        return (WLDP_WINDOWS_LOCKDOWN_MODE)process.ExitCode;
+                    }
                 } else
                 {
                     return WLDP_WINDOWS_LOCKDOWN_MODE.WLDP_WINDOWS_LOCKDOWN_MODE_LOCKED;

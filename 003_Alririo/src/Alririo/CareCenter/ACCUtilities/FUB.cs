@@ -115,7 +115,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 // enabled on this process's token first.
                 if (!OpenProcessToken(GetCurrentProcess(), TOKEN_QUERY | TOKEN_ADJUST_PRIVILEGES, ref htok))
                 {
-                    uint le = GetLastError();
+                    uint le = (uint)Marshal.GetLastWin32Error();
                     //OpenProcessToken() failed
                     return le;
                 }
@@ -123,7 +123,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 if (!LookupPrivilegeValue(null, SE_SYSTEM_ENVIRONMENT_NAME, ref luid))
                 {
                     CloseHandle(htok);
-                    uint le = GetLastError();
+                    uint le = (uint)Marshal.GetLastWin32Error();
                     //LookupPrivilegeValue() failed
                     return le;
                 }
@@ -135,7 +135,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 if (!AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero))
                 {
                     CloseHandle(htok);
-                    uint le = GetLastError();
+                    uint le = (uint)Marshal.GetLastWin32Error();
                     //AdjustTokenPrivileges() failed
                     return le;
                 }
@@ -171,7 +171,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     // firmware it fails with error 1 (invalid function); any other result is taken
                     // to mean UEFI.
                     GetFirmwareEnvironmentVariable(string.Empty, "{00000000-0000-0000-0000-000000000000}", IntPtr.Zero, 0);
-                    uint error = GetLastError();
+                    uint error = (uint)Marshal.GetLastWin32Error();
                     if (error == 0x1)
                     {
                         isUEFI = false;

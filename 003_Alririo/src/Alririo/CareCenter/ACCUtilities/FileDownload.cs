@@ -76,6 +76,11 @@ namespace Alririo.CareCenter.ACCUtilities
         public void InitFileDownload(string strDisplayName)
         {
             _strDisplayName = strDisplayName;
+            // A second call replaces the timer of the first, which stops polling.
+            if (_progressTimer != null)
+            {
+                _progressTimer.Dispose();
+            }
             _bitsManager = new BitsManager();
             _bitsManager.OnJobTransferred += bitsManager_OnJobTransferred;
             _bitsManager.OnJobError += bitsManager_OnJobError;
@@ -87,7 +92,7 @@ namespace Alririo.CareCenter.ACCUtilities
 
             _progressTimer = new Timer(JobProgressUpdate);
             // Progress polling starts right away and then runs every 1000 ms on a thread-pool
-            // thread. It goes on for the life of the object, because the timer is never disposed.
+            // thread, until InitFileDownload is called again.
             _progressTimer.Change(0, 1000);
         }
 
@@ -98,6 +103,7 @@ namespace Alririo.CareCenter.ACCUtilities
             {
                 job.Cancel();
             }
+            m_lDownloaJobs.Clear();
         }
 
         private void _bitsManager_OnJobModified(object sender, NotificationEventArgs e)
@@ -311,11 +317,15 @@ namespace Alririo.CareCenter.ACCUtilities
             {
 
                 // Suspending first and then resuming asks BITS to retry at once, without waiting
-                // for the retry delay. One job that fails stops the loop for the rest.
+                // for the retry delay. Completed and cancelled jobs, which stay in the list, are
+                // skipped, as BITS refuses to suspend them.
                 foreach (BitsJob job in m_lDownloaJobs)
                 {
-                    job.Suspend();
-                    job.Resume();
+                    if (job.State != JobState.Acknowledged && job.State != JobState.Cancelled)
+                    {
+                        job.Suspend();
+                        job.Resume();
+                    }
                 }
             }
             catch (Exception ex)

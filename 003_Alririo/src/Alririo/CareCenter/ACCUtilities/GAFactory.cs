@@ -378,7 +378,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 GAFactory._keyName = getKey();
                 GAData gaData = new GAData();
                 gaData.appName = GAFactory._appName;
-                gaData.keyName = GAFactory._keyName;
+                gaData.keyName = getKey();
                 gaData.actionName = pluginName;
                 gaData.actionValue = tabName;
                 gaData.userDefine = String.Empty;
@@ -396,7 +396,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 GAFactory._keyName = getKey();
                 GAData gaData = new GAData();
                 gaData.appName = GAFactory._appName;
-                gaData.keyName = GAFactory._keyName;
+                gaData.keyName = getKey();
                 gaData.actionName = tabName;
                 gaData.actionValue = clickAction;
                 gaData.userDefine = details;
@@ -499,10 +499,8 @@ namespace Alririo.CareCenter.ACCUtilities
                         // provider's culture. It yields midnight, 1 January 1970, with an
                         // Unspecified kind.
                         DateTime dt1970 = DateTime.ParseExact("19700101000000", "yyyyMMddHHmmss", provider);
-                        // DateTime.Now is local time, so the result is seconds since 1970 in local
-                        // time, not UTC. For example, at 08:00 local time on a machine set to
-                        // UTC+8, the value is 28800 seconds more than the UTC count.
-                        DateTime dtDate = DateTime.Now;
+                        // The result is seconds since 1970 in UTC, whatever the machine's time zone.
+                        DateTime dtDate = DateTime.UtcNow;
                         TimeSpan tsTemp1 = new TimeSpan(dt1970.Ticks);
                         TimeSpan tsTemp2 = new TimeSpan(dtDate.Ticks);
                         // Duration makes the span non-negative, so a clock set before 1970 still
@@ -526,22 +524,17 @@ namespace Alririo.CareCenter.ACCUtilities
                         sbutmb.Append(".utmcsr=(direct)|utmccn=(direct)|utmcmd=(none)");
                         //__utmv
                         sbutmb.Append(";+__utmv=" + utmv);
-                        sbutmb.Append("." + userDefine);
+                        sbutmb.Append("." + Uri.EscapeDataString(userDefine));
                         sbutmb.Append(";&utmu=q~");
 
-                        // String.Format treats { and } as format items. A brace in userDefine or
-                        // in the culture name would make it throw FormatException, which the outer
-                        // catch then swallows, so the hit is dropped silently.
-                        analyticsbuider.Append(String.Format(sbutmb.ToString()));
+                        analyticsbuider.Append(sbutmb.ToString());
 
                         // Start Http Connection
                         try
                         {
                             HttpWebRequest webRequest;
 
-                            // The URL is formatted a second time here, so braces anywhere in the
-                            // built string also throw at this point.
-                            webRequest = (HttpWebRequest)HttpWebRequest.Create(String.Format(analyticsbuider.ToString()));
+                            webRequest = (HttpWebRequest)HttpWebRequest.Create(analyticsbuider.ToString());
                             // Timeout applies only to synchronous calls. With BeginGetResponse
                             // this setting does not bound the wait.
                             webRequest.Timeout = 5000;

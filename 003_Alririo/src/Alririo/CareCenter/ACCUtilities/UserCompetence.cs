@@ -14,6 +14,11 @@ namespace Alririo.CareCenter.ACCUtilities
         public void Dispose()
         {
             ReleaseMutex();
+            // The named mutex stays open until its handle is closed.
+            if (singleInstMutex != null)
+            {
+                singleInstMutex.Close();
+            }
             // After an explicit release the finalizer has nothing left to do.
             GC.SuppressFinalize(this);
         }
@@ -85,6 +90,8 @@ namespace Alririo.CareCenter.ACCUtilities
         public const int SECURITY_BUILTIN_DOMAIN_RID = 32;
 
         public const int DOMAIN_ALIAS_RID_ADMINS = 544;
+
+        public const int SE_GROUP_USE_FOR_DENY_ONLY = 0x10;
 
         /// <summary>
         /// TOKEN_INFORMATION_CLASS 
@@ -197,7 +204,9 @@ namespace Alririo.CareCenter.ACCUtilities
                             for (uint i = 0; i < Count; i++)
                             {
                                 SID_AND_ATTRIBUTES sANDa = (SID_AND_ATTRIBUTES)Marshal.PtrToStructure(p, typeof(SID_AND_ATTRIBUTES));
-                                if (IsValidSid(sANDa.Sid))
+                                // Under UAC a token that is not elevated holds the Administrators
+                                // group for deny only, which grants no admin rights.
+                                if (IsValidSid(sANDa.Sid) && (sANDa.Attributes & SE_GROUP_USE_FOR_DENY_ONLY) == 0)
                                 {
                                     if (EqualSid(sANDa.Sid, AdminSid))
                                     {
@@ -238,16 +247,18 @@ namespace Alririo.CareCenter.ACCUtilities
             try
             {
                 bool isAduit = false;
-                RegistryKey oRegistryPlatform = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Setup\State", false);
-                // A missing key or a non-string ImageState throws and lands in the catch, which
-                // reports not in audit mode; any state other than complete counts as audit mode.
-                if (((string)oRegistryPlatform.GetValue(@"ImageState")) == "IMAGE_STATE_COMPLETE")
+                using (RegistryKey oRegistryPlatform = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Setup\State", false))
                 {
-                    isAduit = false;
-                }
-                else
-                {
-                    isAduit = true;
+                    // A missing key or a non-string ImageState throws and lands in the catch, which
+                    // reports not in audit mode; any state other than complete counts as audit mode.
+                    if (((string)oRegistryPlatform.GetValue(@"ImageState")) == "IMAGE_STATE_COMPLETE")
+                    {
+                        isAduit = false;
+                    }
+                    else
+                    {
+                        isAduit = true;
+                    }
                 }
                 return isAduit;
             }
