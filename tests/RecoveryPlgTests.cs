@@ -54,6 +54,22 @@ namespace CareCenter.Tests
         }
 
         [Fact]
+        public void CopyingAFolderWithoutOverwriteKeepsTheFilesOfItsSubfolders()
+        {
+            string source = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string destination = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            Directory.CreateDirectory(Path.Combine(destination, "sub"));
+            File.WriteAllText(Path.Combine(source, "sub", "a.txt"), "new");
+            File.WriteAllText(Path.Combine(destination, "sub", "a.txt"), "kept");
+
+            Assert.Throws<IOException>(() => CommUtils.MoveFolder(source, destination, true, false));
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(destination, "sub", "a.txt")));
+            Directory.Delete(source, true);
+            Directory.Delete(destination, true);
+        }
+
+        [Fact]
         public void PeriodStatusAndValidationTextsRoundTrip()
         {
             foreach (INSTALLPERIOD period in new[] { INSTALLPERIOD.NO, INSTALLPERIOD.SCD_WINPE, INSTALLPERIOD.LPCD_POSTOOBE, INSTALLPERIOD.MULTIPLE })

@@ -247,8 +247,8 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             DateTime datetime = DateTime.Now;
 
-            // "hh" is a 12-hour clock with no AM/PM, so 1 PM and 1 AM format the same.
-            return String.Format("{0:yyyy/MM/dd hh:mm:ss}", datetime);
+            // "HH" is the 24-hour clock, so the timestamps sort in time order.
+            return String.Format("{0:yyyy/MM/dd HH:mm:ss}", datetime);
         }
 
         public static string GetOEMPreloadPath(string TruePath)
@@ -320,7 +320,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 // dir.Substring(Source.Length) keeps the leading separator, so the joined path has
                 // "/\" in it, which Windows accepts. Subfolders are always copied, never moved;
                 // when Copy is false the whole source tree is removed once at the end.
-                MoveFolder(dir, Destination + "/" + dir.Substring(Source.Length), true, true);
+                MoveFolder(dir, Destination + "/" + dir.Substring(Source.Length), true, Overwrite);
             }
 
             // copy or move sub files of the top folder

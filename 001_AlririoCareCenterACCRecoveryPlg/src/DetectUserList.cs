@@ -155,8 +155,13 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 IntPtr sessionData;
                 LsaGetLogonSessionData(iter, out sessionData);
                 // Copies the native block into a managed struct, so the buffer can be freed after
-                // this iteration.
-                SECURITY_LOGON_SESSION_DATA data = (SECURITY_LOGON_SESSION_DATA)Marshal.PtrToStructure(sessionData, typeof(SECURITY_LOGON_SESSION_DATA));
+                // this iteration. A session whose data can't be read leaves no block and is
+                // skipped as one without a SID.
+                SECURITY_LOGON_SESSION_DATA data = new SECURITY_LOGON_SESSION_DATA();
+                if (sessionData != IntPtr.Zero)
+                {
+                    data = (SECURITY_LOGON_SESSION_DATA)Marshal.PtrToStructure(sessionData, typeof(SECURITY_LOGON_SESSION_DATA));
+                }
                 // Sessions without a SID are skipped, but their buffers are still freed below.
                 if (data.PSiD != IntPtr.Zero)
                 {

@@ -1065,6 +1065,11 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 			catch (Exception)
 			{
 			}
+			finally
+			{
+				moc.Dispose();
+				objSearcher.Dispose();
+			}
 			// False when no enclosure matched.
 			return isWin8withArm;
 		}

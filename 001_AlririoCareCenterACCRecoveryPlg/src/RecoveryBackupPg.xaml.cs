@@ -395,7 +395,8 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
             if (lstr_CDROM.Count > 0)
             {
-                foreach (String Drive in lstr_CDROM)
+                // A copy, as the lookup's thread may still be adding to the list.
+                foreach (String Drive in lstr_CDROM.ToArray())
                 {
                     if (Drive.Equals(SelectPath, StringComparison.OrdinalIgnoreCase))
                         return true;

@@ -55,14 +55,14 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         public RecoveryManager()
         {
-            // The public constructor also replaces the singleton. Building a second instance
-            // redirects Instance and GetUIComponent to it.
-            _pRecoveryManager = this;
             _pRecoveryTile = new RecoveryTile();
             // Must run before the tab pages are built, because it replaces the default labels with
             // localized ones.
             GetMUI();
             gaSend = gaFactory.CreateGAClient(GADefine.KeyName.Recovery_Management);
+            // The public constructor also replaces the singleton, once it is built. Building a
+            // second instance redirects Instance and GetUIComponent to it.
+            _pRecoveryManager = this;
         }
 
         #region ACCPlugin Override

@@ -118,23 +118,28 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 {
                     try
                     {
-                        Process UItemp = new Process();
-                        UItemp.StartInfo.FileName = NewPreloadToolPath;
-                        UItemp.Start();
-                        // WaitForExit blocks the UI thread until eRyTool.exe closes.
-                        UItemp.WaitForExit();
-                        if (UItemp.ExitCode == 0)
+                        using (Process UItemp = new Process())
                         {
-                            LogDebug.Log.i("eRyTool.exe Exit Code is:" + UItemp.ExitCode);
-                        }
-                        else
-                        {
-                            LogDebug.Log.w("eRyTool.exe Exit Code is:" + UItemp.ExitCode);
-                            WindowsReset();
+                            UItemp.StartInfo.FileName = NewPreloadToolPath;
+                            UItemp.Start();
+                            // WaitForExit blocks the UI thread until eRyTool.exe closes.
+                            UItemp.WaitForExit();
+                            if (UItemp.ExitCode == 0)
+                            {
+                                LogDebug.Log.i("eRyTool.exe Exit Code is:" + UItemp.ExitCode);
+                            }
+                            else
+                            {
+                                LogDebug.Log.w("eRyTool.exe Exit Code is:" + UItemp.ExitCode);
+                                WindowsReset();
+                            }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception _ex_Start_Tool)
                     {
+                        // A tool that can't be started or waited on falls back to Windows reset.
+                        LogDebug.Log.e("[Restore Factory Setting]eRyTool.exe error, exception:" + _ex_Start_Tool.ToString());
+                        WindowsReset();
                     }
                 }
                 #region dual tool returns the dual load exit code
