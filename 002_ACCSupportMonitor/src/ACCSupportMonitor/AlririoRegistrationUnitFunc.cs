@@ -288,10 +288,10 @@ namespace ACCSupportMonitor
                                 sw.Write(JSONDATA);
 
                             
-                            // The closing boundary ends the body. The stream writer is flushed
-                            // before the response is read, so the whole body is sent.
+                            // The closing boundary ends the body. The stream writer is closed
+                            // before the response is read, as the buffered body is sent only then.
                             sw.Write("\r\n--" + boundary + "--\r\n");
-                            sw.Flush();
+                            sw.Close();
                             try
                             {
                                 //get json type of result.

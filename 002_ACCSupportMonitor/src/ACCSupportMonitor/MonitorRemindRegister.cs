@@ -121,7 +121,8 @@ namespace ACCSupportMonitor
                 System.Diagnostics.ProcessStartInfo processStartInfo = new System.Diagnostics.ProcessStartInfo(_targetName);
                 processStartInfo.Arguments = "FromNotification";
 
-                System.Diagnostics.Process.Start(processStartInfo);
+                using (System.Diagnostics.Process.Start(processStartInfo))
+                { }
             }
         }
 

@@ -87,13 +87,15 @@ namespace ACCSupportMonitor
 
                                             if (UPF.WS_GREGV2_OOBE())
                                             {
-                                                // The handles from File.Create are not disposed
-                                                // here.
-                                                File.Create(CommDef._NoNeedSendOOBEFile);
+                                                // The markers are created and their handles are
+                                                // disposed at once.
+                                                using (File.Create(CommDef._NoNeedSendOOBEFile))
+                                                { }
 
                                                 if (Directory.Exists(CommDef._AESpace))
                                                 {
-                                                    File.Create(CommDef._AE_NoNeedSendOOBEFile);
+                                                    using (File.Create(CommDef._AE_NoNeedSendOOBEFile))
+                                                    { }
                                                 }
                                             }
                                         }

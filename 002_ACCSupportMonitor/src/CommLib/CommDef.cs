@@ -183,10 +183,10 @@ namespace CommLib
 				// NullReferenceException; the catch turns that into "try the next source".
 				myKey = Registry.LocalMachine.OpenSubKey(productPath, false);
 				object b = myKey.GetValue(productKey);
+				myKey.Close();
 				// Only string values count; a DWORD Brand here is ignored and the search moves on.
 				if (null != b && b is string)
 				{
-					myKey.Close();
 					brand = (string)b;
 				}
 			
@@ -203,9 +203,9 @@ namespace CommLib
 				{
 					myKey = Registry.LocalMachine.OpenSubKey(productPath86, false);
 					object b = myKey.GetValue(productKey);
+					myKey.Close();
 					if (null != b && b is string)
 					{
-						myKey.Close();
 						brand = (string)b;
 					}
 
@@ -223,9 +223,9 @@ namespace CommLib
 					// by 32-bit installers.
 					myKey = Registry.LocalMachine.OpenSubKey(productPath_x86, false);
 					object b = myKey.GetValue(productKey);
+					myKey.Close();
 					if (null != b && b is string)
 					{
-						myKey.Close();
 						brand = (string)b;
 					}
 
