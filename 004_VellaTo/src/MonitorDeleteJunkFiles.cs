@@ -192,7 +192,8 @@ namespace VellaTo
 
         private void WriteLastRunTime(System.DateTime _time)
         {
-            string timeString = _time.ToString(_formatString);
+            // Written with the invariant calendar, as it is read back.
+            string timeString = _time.ToString(_formatString, CultureInfo.InvariantCulture);
 
             _dataHelper.UpdateValue(_monitorName, _LastActionTime, timeString);
             return;

@@ -95,7 +95,9 @@ namespace VellaTo
                 num += 2;
             }
 
-            _StringDrives = _StringDrives.Remove(num - 1);
+            // With every drive filtered out there is no comma to cut.
+            if (num > 0)
+                _StringDrives = _StringDrives.Remove(num - 1);
         }
 
         /// <summary>
@@ -242,7 +244,9 @@ namespace VellaTo
 
             if (!isSystemSpaceLassThanValue)
                 return;
-             
+
+            // Stopped before tuning, so a tick while the drives are tuned starts no second run.
+            StopMonitor();
             if (IsSmartTuneMode())
                 SmartTuneOnly();
             else if (IsNotifyMode())
@@ -403,7 +407,8 @@ namespace VellaTo
 
         private void WriteLastRunTime(DateTime _time)
         {
-            String st = _time.ToString(_formatString);
+            // Written with the invariant calendar, as it is read back.
+            String st = _time.ToString(_formatString, System.Globalization.CultureInfo.InvariantCulture);
             _dataHelper.UpdateValue(_monitorName, _LastActionTime, st);
          }
 
@@ -465,6 +470,16 @@ namespace VellaTo
             }
             catch (Exception e)
             {
+                // A defrag that fails to start or to end still clears the drive's flag and tells
+                // the UI that it has finished.
+                ACCPipes.DiskStatus_forUI diskDefragStatus3;
+                diskDefragStatus3._diskName = drive;
+                diskDefragStatus3._status = Alririo.CareCenter.HDDType.DefragStatus.Finish.ToString();
+                List<Object> diskinfoList3 = new List<Object>();
+                diskinfoList3.Add(diskDefragStatus3);
+
+                _dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.MDiskDefrag.ToString(), drive, "false");
+                MonitorIsNotRunning(diskinfoList3);
             }
         }
 

@@ -159,6 +159,7 @@ namespace VellaTo
                 }
                 catch { info.Add(" "); continue; }
             }
+            searcherODD.Dispose();
             return info;
         }
         /// <summary>

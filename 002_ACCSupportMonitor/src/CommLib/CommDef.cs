@@ -265,6 +265,7 @@ namespace CommLib
 						// Keeps brand non-null so the ToLower calls below cannot throw.
 						brand = (brand == null) ? "" : brand;
 					}
+					winmgmtSearcher.Dispose();
 				}
 				catch (Exception)
 				{
