@@ -12,9 +12,8 @@ namespace Alririo.CareCenter.CareCenter
         /// </summary>
         private bool _animationRan = false;
         /// <summary>
-        /// Shared by every Show method and by the static handlers, so only one dialog can be
-        /// handled at a time; opening a second one repoints the handlers of the first to the new
-        /// window.
+        /// Shared by every Show method and by the static handlers of the modal dialogs; the
+        /// modeless check-for-update dialog's handlers act on their own window.
         /// </summary>
         private static AppWarningWindow _messageBox;
         public MessageBoxResult MessageBoxResult { get; set; }
@@ -153,16 +152,19 @@ namespace Alririo.CareCenter.CareCenter
 
         private static void _messageBox_Closed(object sender, EventArgs e)
         {
-            if (_messageBox.Owner != null)
+            // The dialog that closed, which a later dialog may have replaced in _messageBox.
+            AppWarningWindow closedBox = (AppWarningWindow)sender;
+            if (closedBox.Owner != null)
             {
-                _messageBox.Owner.IsHitTestVisible = true;
+                closedBox.Owner.IsHitTestVisible = true;
             }
         }
 
         private static void btn_ChackOK_Click(object sender, RoutedEventArgs e)
         {
-            _messageBox.MessageBoxResult = MessageBoxResult.OK;
-            _messageBox.Close();
+            AppWarningWindow checkBox = (AppWarningWindow)Window.GetWindow((DependencyObject)sender);
+            checkBox.MessageBoxResult = MessageBoxResult.OK;
+            checkBox.Close();
         }
 
         /// <summary>

@@ -33,12 +33,16 @@ namespace Alririo.CareCenter.CareCenter
             Stream stream = Application.GetResourceStream(new Uri(string.Format("pack://application:,,,/CareCenter;component/Resource/Images/{0}/{1}/icon.ico", type, strBrand))).Stream;
             List<byte> imageBuffer = new List<byte>();
             int c = 0;
-            // ReadByte returns -1 at end of stream, and that final -1 is also added, as byte 255.
+            // ReadByte returns -1 at end of stream, which is not part of the icon.
             while (c >= 0)
             {
                 c = stream.ReadByte();
-                imageBuffer.Add((byte)c);
+                if (c >= 0)
+                {
+                    imageBuffer.Add((byte)c);
+                }
             }
+            stream.Close();
 
             var imageD = Alririo.CareCenter.ACCUtilities.CommUtils.ByteArrayToBitmapImage(imageBuffer.ToArray());
 

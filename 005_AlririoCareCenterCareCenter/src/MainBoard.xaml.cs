@@ -76,9 +76,14 @@ namespace Alririo.CareCenter.CareCenter
                 if (plugin == sender)
                 {
                     Log.i("[MainBoard.PluginTileEvent] Update Plugin Tile name: " + plugin.GetName());
-                    // A rebuild caused by a plugin event always asks for eMiddle tiles, whatever
-                    // size LoadPluginTile chose at first.
-                    Create_PluginTiles(plugin, ACCPlugin.TileSize.eMiddle);
+                    // A rebuild asks for the same size as LoadPluginTile: big for eRecovery,
+                    // eSupport and eUpdate, middle for the rest.
+                    ACCPlugin.TileSize tileSize = ACCPlugin.TileSize.eMiddle;
+                    if (plugin.GetPluginType() == ACCPlugin.PluginType.eRecovery || plugin.GetPluginType() == ACCPlugin.PluginType.eSupport || plugin.GetPluginType() == ACCPlugin.PluginType.eUpdate)
+                    {
+                        tileSize = ACCPlugin.TileSize.eBig;
+                    }
+                    Create_PluginTiles(plugin, tileSize);
                 }
             }
         }

@@ -911,8 +911,12 @@ namespace Alririo.CareCenter.CareCenter
                 
                 Log.i(@"[SModeChangeWindow] BGPath is : " + BGPath);
 
-                // The URI is an absolute file path under the package folder. A missing Cover.png
-                // is not checked here.
+                // The URI is an absolute file path under the package folder. A package without a
+                // Cover.png keeps its tab's own background.
+                if (!File.Exists(BGPath))
+                {
+                    continue;
+                }
                 ImageBrush imgB = new ImageBrush
                 {
                     ImageSource = new BitmapImage(new Uri(BGPath, UriKind.RelativeOrAbsolute)),

@@ -653,9 +653,9 @@ namespace Alririo.CareCenter.CareCenter
                             // MoveDirection.Left, and a lower or equal one with
                             // MoveDirection.Right. For example, going from a type of value 0 to
                             // one of value 2 uses Left, and going back from 2 to 0 uses Right.
-                            // _strCurrentPlugName must hold a PluginType member name here, because
-                            // Enum.Parse throws on any other text.
-                            if (item.GetPluginType().CompareTo(Enum.Parse(typeof(ACCPlugin.PluginType), _strCurrentPlugName, true)) > 0)
+                            // An empty _strCurrentPlugName, before any plugin was highlighted, also
+                            // uses Left; otherwise it holds a PluginType member name.
+                            if (_strCurrentPlugName == string.Empty || item.GetPluginType().CompareTo(Enum.Parse(typeof(ACCPlugin.PluginType), _strCurrentPlugName, true)) > 0)
                             {
                                 // Both directions use the same 1.5 argument; only the direction
                                 // differs.
