@@ -18,6 +18,7 @@ namespace CareCenter.Tests
         {
             File.WriteAllText("InExclusionConfig.xml", @"<InExclusionConfig>
   <Disk type=""HDD"">
+    <!-- Only the brand's own disks are read. -->
     <BasicTestItem name=""SMART Check"">
       <Include><property key=""Brand"" value=""Alririo""/></Include>
     </BasicTestItem>

@@ -207,10 +207,12 @@ namespace DiagnosticPlugin
         void Thread_TriggerDeviceChangeEvent()
         {
             // With no subscribers the notification is dropped. The event carries no detail about
-            // which device changed, so handlers must enumerate devices again.
-            if (DevicesChangeEvent != null)
+            // which device changed, so handlers must enumerate devices again. It is read once, so
+            // a handler leaving on another thread can't make it null in between.
+            DeviceChangeEventHandler devicesChangeEvent = DevicesChangeEvent;
+            if (devicesChangeEvent != null)
             {
-                DevicesChangeEvent(this, EventArgs.Empty);
+                devicesChangeEvent(this, EventArgs.Empty);
             }
         }
     }

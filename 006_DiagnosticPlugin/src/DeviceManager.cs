@@ -158,47 +158,24 @@ namespace DiagnosticPlugin
 
         public static ManagementObjectSearcher GetManagementSearcher(string Key, string selectValue = "*")
         {
-            // A single searcher is shared by every caller, and each call overwrites its query. A
-            // caller that has not finished enumerating can end up reading another caller's query.
-            if (m_searcher == null)
+            // Each call gets a searcher of its own, so a caller that has not finished enumerating
+            // keeps its query.
+            lock (m_lockobj)
             {
-                lock (m_lockobj)
-                {
-                    // With Key "Win32_Processor" and the default selectValue this builds "select *
-                    // from Win32_Processor".
-                    m_searcher = new ManagementObjectSearcher("select " + selectValue + " from " + Key);
-                }
+                // With Key "Win32_Processor" and the default selectValue this builds "select *
+                // from Win32_Processor".
+                m_searcher = new ManagementObjectSearcher("select " + selectValue + " from " + Key);
+                return m_searcher;
             }
-            else
-            {
-                // Locking on the searcher itself only serializes the query rewrite. It does not
-                // hold across the caller's later Get().
-                lock (m_searcher)
-                {
-                    m_searcher.Query.QueryString = "select " + selectValue + " from " + Key;
-                }    
-            }
-            return m_searcher;
         }
 
         public static ManagementObjectSearcher GetManagementSearcherSelfDefQuery(string strQuery)
         {
-            if (m_searcher == null)
+            lock (m_lockobj)
             {
-                lock (m_lockobj)
-                {
-                    m_searcher = new ManagementObjectSearcher(strQuery);
-                }
+                m_searcher = new ManagementObjectSearcher(strQuery);
+                return m_searcher;
             }
-            else
-            {
-                lock (m_searcher)
-                {
-                    m_searcher.Query.QueryString = strQuery;
-                }
-            }
-
-            return m_searcher;
         }
         private static ManagementObjectSearcher m_searcher;
 
@@ -371,11 +348,12 @@ namespace DiagnosticPlugin
 
         protected void SetAllTestItmeList()
         {
-            // The lists are filled on a background thread. Readers may see them empty or partly
-            // filled until the thread ends, and nothing waits for it.
+            // The lists are built on a background thread and put in place whole when it ends, the
+            // select list first. Until then readers see the earlier lists, and nothing waits.
             System.Threading.Thread thread1 = new System.Threading.Thread(delegate()
             {
-                m_UISelectDeviceList.Clear();
+                List<ADCommonType.SelectDevice> uiSelectDeviceList = new List<ADCommonType.SelectDevice>();
+                List<ADCommonType.SelectDevice> currentDeviceList = new List<ADCommonType.SelectDevice>(m_CurrentDeviceList);
                 foreach (Device device in m_DeviceList)
                 {
                     List<ADCommonType.DeviceTestItem> list = new List<ADCommonType.DeviceTestItem>();
@@ -390,12 +368,14 @@ namespace DiagnosticPlugin
                     // entry just below.
                     if (list.Count > 0)
                     {
-                        m_UISelectDeviceList.Add(new ADCommonType.SelectDevice(list, device.m_DeviceTypeForMulitDevice, device.m_Name, m_Type));//每次test选列表
+                        uiSelectDeviceList.Add(new ADCommonType.SelectDevice(list, device.m_DeviceTypeForMulitDevice, device.m_Name, m_Type));//每次test选列表
                     }
                     // Each call appends cancel entries without clearing the list first, so calling
                     // again adds duplicates.
-                    m_CurrentDeviceList.Add(new ADCommonType.SelectDevice(new List<ADCommonType.DeviceTestItem>(), device.m_DeviceTypeForMulitDevice, device.m_Name, m_Type));//cancel
+                    currentDeviceList.Add(new ADCommonType.SelectDevice(new List<ADCommonType.DeviceTestItem>(), device.m_DeviceTypeForMulitDevice, device.m_Name, m_Type));//cancel
                 }
+                m_UISelectDeviceList = uiSelectDeviceList;
+                m_CurrentDeviceList = currentDeviceList;
             });
 
             thread1.Start();

@@ -264,10 +264,10 @@ namespace DiagnosticPlugin
     };
 
     /// <summary>
-    /// Pack = 1 removes padding between fields, so the marshalled layout is the fields packed back
-    /// to back.
+    /// The default packing aligns DataBufferOffset as the native header does, at offset 20 in a
+    /// 32-bit process and 24 in a 64-bit one.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    [StructLayout(LayoutKind.Sequential)]
     public struct ATA_PASS_THROUGH_DIRECT_EX
     {
         /// <summary>

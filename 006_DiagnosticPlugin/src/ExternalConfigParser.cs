@@ -48,7 +48,13 @@ namespace DiagnosticPlugin
             {
                 XmlDocument number_document = new XmlDocument();
                 LogDebug.Log.w("[ExternalConfigParser] Load Config");
-                number_document.Load(@"InExclusionConfig.xml");
+                // Comments are left out, so every child node walked below is an element.
+                XmlReaderSettings settings = new XmlReaderSettings();
+                settings.IgnoreComments = true;
+                using (XmlReader reader = XmlReader.Create(@"InExclusionConfig.xml", settings))
+                {
+                    number_document.Load(reader);
+                }
                 XmlNode configElement = number_document.SelectSingleNode("InExclusionConfig");
 
                 //for each deviceType node 
@@ -126,6 +132,8 @@ namespace DiagnosticPlugin
             catch (Exception ex)
             {
                 LogDebug.Log.e("[ExternalConfigParser] LoadConfig()", ex);
+                // No rules are kept from a file that fails part-way, and the next call reads it again.
+                m_InExclusionConfigList.Clear();
             }
         }
 

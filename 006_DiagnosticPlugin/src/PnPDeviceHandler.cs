@@ -146,7 +146,15 @@ namespace DiagnosticPlugin
                     mDevInterface.InterfaceClassGuid = _SP_DevInterfaceData.interfaceClassGuid;
 
                     //To retrieve device information
-                    mDevInterface.Device = new PnPDevice(DevicesHandle, mSearchDevInfoDataNode);
+                    try
+                    {
+                        mDevInterface.Device = new PnPDevice(DevicesHandle, mSearchDevInfoDataNode);
+                    }
+                    catch
+                    {
+                        Win32Wrapper.SetupDiDestroyDeviceInfoList(DevicesHandle);
+                        throw;
+                    }
 
                     //store each interface as found
                     rPnPDeviceInterfaceList.Add(mDevInterface);
@@ -269,8 +277,8 @@ namespace DiagnosticPlugin
 
                         DeviceIndex++;
                     }
-                    // If an exception is thrown in the loop, this call is skipped and the result
-                    // is false.
+                    // If an exception is thrown in the loop, the catch below destroys the list and
+                    // the result is false.
                     Win32Wrapper.SetupDiDestroyDeviceInfoList(mDevicesHandle);
                     bSuccess = true;
                 }
@@ -279,6 +287,10 @@ namespace DiagnosticPlugin
             {
                 // Any exception, including one from a nested PnPDevice constructor, turns into
                 // false, and the list may already hold some devices.
+                if (mDevicesHandle != IntPtr.Zero && mDevicesHandle.ToInt64() != INVALID_HANDLE_VALUE)
+                {
+                    Win32Wrapper.SetupDiDestroyDeviceInfoList(mDevicesHandle);
+                }
                 bSuccess = false;
             }
             return bSuccess;
