@@ -528,7 +528,8 @@ namespace Library
                 int RawSMBiosDataSize = 0;
 
                 //get raw data size
-                foreach (ManagementObject rm_object in rmObjectQuery.Get())
+                ManagementObjectCollection rmSizeObjects = rmObjectQuery.Get();
+                foreach (ManagementObject rm_object in rmSizeObjects)
                 {
                     if (rm_object != null)
                     {
@@ -538,13 +539,15 @@ namespace Library
                         break;
                     }
                 }
+                rmSizeObjects.Dispose();
 
                 if (RawSMBiosDataSize > 0)
                 {
                     byte[] RawSMBiosData = new byte[RawSMBiosDataSize];
 
                     //get raw data
-                    foreach (ManagementObject rm_object in rmObjectQuery.Get())
+                    ManagementObjectCollection rmDataObjects = rmObjectQuery.Get();
+                    foreach (ManagementObject rm_object in rmDataObjects)
                     {
                         if (rm_object != null)
                         {
@@ -552,6 +555,7 @@ namespace Library
                             break;
                         }
                     }
+                    rmDataObjects.Dispose();
 
                     // Position counts bytes consumed. After each step the buffer is shifted left,
                     // so the current structure always starts at index 0, with the type at [0] and
@@ -587,9 +591,9 @@ namespace Library
                         // starts at index 0.
                         if (RawSMBiosData[0] == 172)
                         {
-                            // Revision is built as "major.minor" from bytes 4 and 5. For example,
-                            // bytes 2 and 85 give "2.85".
-                            SMBIOS172.Revision = RawSMBiosData[4].ToString() + "." + RawSMBiosData[5].ToString();
+                            // Revision is built as "major.minor" from bytes 4 and 5, the minor in two
+                            // digits. For example, bytes 2 and 85 give "2.85", and 2 and 9 "2.09".
+                            SMBIOS172.Revision = RawSMBiosData[4].ToString() + "." + RawSMBiosData[5].ToString("00");
                             // From offset 6 up to the formatted length, entries are three bytes
                             // each: function id, support status and one byte that is not used.
                             for (int i = 6; i < RawSMBiosData[1]; i = i + 3)
@@ -983,7 +987,8 @@ namespace Library
             //計算 vaild instance name
             WqlObjectQuery query = new WqlObjectQuery("select * from " + ClassName);
             ManagementObjectSearcher rmObjectQuery = new ManagementObjectSearcher(scope, query);
-            foreach (ManagementObject rm_object in rmObjectQuery.Get())
+            ManagementObjectCollection rmObjects = rmObjectQuery.Get();
+            foreach (ManagementObject rm_object in rmObjects)
             {
                 if ((rm_object != null) && (rm_object["InstanceName"] != null))
                 {
@@ -993,6 +998,8 @@ namespace Library
                 }
             }
 
+            // The instance found is handed to the caller, so only the collection is released.
+            rmObjects.Dispose();
             rmObjectQuery.Dispose();
 
             return o;
