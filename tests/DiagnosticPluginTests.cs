@@ -97,6 +97,15 @@ namespace CareCenter.Tests
             Assert.Equal(0, unknown[0].GetParameterValue());
             Assert.Equal(0, mode.GetParameterValue());
         }
+
+        [Fact]
+        public void EachHardwareQueryKeepsItsOwnSearcher()
+        {
+            System.Management.ManagementObjectSearcher processors = DeviceManager.GetManagementSearcher("Win32_Processor");
+            DeviceManager.GetManagementSearcherSelfDefQuery("select Model from Win32_DiskDrive");
+
+            Assert.Equal("select * from Win32_Processor", processors.Query.QueryString);
+        }
     }
 
     [Collection("Machine")]
