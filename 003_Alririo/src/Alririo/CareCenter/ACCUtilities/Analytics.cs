@@ -188,7 +188,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 s_utmcc.Append("." + (c_source));
                 s_utmcc.Append(".utmcsr=(direct)|utmccn=(direct)|utmcmd=(none)");
                 s_utmcc.Append(";+__utmv=" + domain_hash);
-                s_utmcc.Append("." + Level_3_UserDefineName);
+                s_utmcc.Append("." + Uri.EscapeDataString(Level_3_UserDefineName));
                 s_utmcc.Append(";&utmu=q~");
 
                 //7.Send
