@@ -245,15 +245,13 @@ namespace VellaTo
             if (!isSystemSpaceLassThanValue)
                 return;
 
-            // Stopped before tuning, so a tick while the drives are tuned starts no second run.
+            // Before a tune or notification, the monitor stops until it is restarted, so a tick
+            // while the drives are tuned starts no second run.
             StopMonitor();
             if (IsSmartTuneMode())
                 SmartTuneOnly();
             else if (IsNotifyMode())
                 NotifyOnly();
-
-            // After a tune or notification, the monitor stops until it is restarted.
-            StopMonitor();
          }
 
 
@@ -452,9 +450,17 @@ namespace VellaTo
                 //write start detecting time.
                 MonitorIsRunning(diskinfoList);
 
-                myProcess.Start();
+                // A defrag that fails to start or to end still goes on to clear the drive's flag
+                // and tell the UI that it has finished.
+                try
+                {
+                    myProcess.Start();
 
-                myProcess.WaitForExit();
+                    myProcess.WaitForExit();
+                }
+                catch (Exception)
+                {
+                }
 
                  //write stop detecting time.
                 ACCPipes.DiskStatus_forUI diskDefragStatus2;
@@ -470,16 +476,6 @@ namespace VellaTo
             }
             catch (Exception e)
             {
-                // A defrag that fails to start or to end still clears the drive's flag and tells
-                // the UI that it has finished.
-                ACCPipes.DiskStatus_forUI diskDefragStatus3;
-                diskDefragStatus3._diskName = drive;
-                diskDefragStatus3._status = Alririo.CareCenter.HDDType.DefragStatus.Finish.ToString();
-                List<Object> diskinfoList3 = new List<Object>();
-                diskinfoList3.Add(diskDefragStatus3);
-
-                _dataHelper.UpdateValue(Monitor_daNetLib4.MonitorEnums.MonitorObjectNames.MDiskDefrag.ToString(), drive, "false");
-                MonitorIsNotRunning(diskinfoList3);
             }
         }
 

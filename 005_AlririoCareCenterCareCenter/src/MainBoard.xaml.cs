@@ -45,24 +45,28 @@ namespace Alririo.CareCenter.CareCenter
                 // PluginTileEvent.
                 plugin.PluginEvent += new PluginEventTypeHandler(PluginTileEvent);
 
-                ACCPlugin.TileSize tileSize = ACCPlugin.TileSize.eMiddle;
-                // eRecovery, eSupport and eUpdate ask their plugin for big tiles. All other types
-                // ask for middle tiles.
-                if (plugin.GetPluginType() == ACCPlugin.PluginType.eRecovery)
-                {
-                    tileSize = ACCPlugin.TileSize.eBig;
-                }
-                else if (plugin.GetPluginType() == ACCPlugin.PluginType.eSupport)
-                {
-                    tileSize = ACCPlugin.TileSize.eBig;
-                }
-                else if (plugin.GetPluginType() == ACCPlugin.PluginType.eUpdate)
-                {
-                    tileSize = ACCPlugin.TileSize.eBig;
-                }
-
-                Create_PluginTiles(plugin, tileSize);
+                Create_PluginTiles(plugin, GetTileSize(plugin));
             }
+        }
+
+        private ACCPlugin.TileSize GetTileSize(ACCPlugin plugin)
+        {
+            ACCPlugin.TileSize tileSize = ACCPlugin.TileSize.eMiddle;
+            // eRecovery, eSupport and eUpdate ask their plugin for big tiles. All other types
+            // ask for middle tiles.
+            if (plugin.GetPluginType() == ACCPlugin.PluginType.eRecovery)
+            {
+                tileSize = ACCPlugin.TileSize.eBig;
+            }
+            else if (plugin.GetPluginType() == ACCPlugin.PluginType.eSupport)
+            {
+                tileSize = ACCPlugin.TileSize.eBig;
+            }
+            else if (plugin.GetPluginType() == ACCPlugin.PluginType.eUpdate)
+            {
+                tileSize = ACCPlugin.TileSize.eBig;
+            }
+            return tileSize;
         }
 
         private void PluginTileEvent(object sender, PluginEventArgs e)
@@ -76,14 +80,8 @@ namespace Alririo.CareCenter.CareCenter
                 if (plugin == sender)
                 {
                     Log.i("[MainBoard.PluginTileEvent] Update Plugin Tile name: " + plugin.GetName());
-                    // A rebuild asks for the same size as LoadPluginTile: big for eRecovery,
-                    // eSupport and eUpdate, middle for the rest.
-                    ACCPlugin.TileSize tileSize = ACCPlugin.TileSize.eMiddle;
-                    if (plugin.GetPluginType() == ACCPlugin.PluginType.eRecovery || plugin.GetPluginType() == ACCPlugin.PluginType.eSupport || plugin.GetPluginType() == ACCPlugin.PluginType.eUpdate)
-                    {
-                        tileSize = ACCPlugin.TileSize.eBig;
-                    }
-                    Create_PluginTiles(plugin, tileSize);
+                    // A rebuild asks for the same size as LoadPluginTile.
+                    Create_PluginTiles(plugin, GetTileSize(plugin));
                 }
             }
         }

@@ -158,26 +158,17 @@ namespace DiagnosticPlugin
 
         public static ManagementObjectSearcher GetManagementSearcher(string Key, string selectValue = "*")
         {
-            // Each call gets a searcher of its own, so a caller that has not finished enumerating
-            // keeps its query.
-            lock (m_lockobj)
-            {
-                // With Key "Win32_Processor" and the default selectValue this builds "select *
-                // from Win32_Processor".
-                m_searcher = new ManagementObjectSearcher("select " + selectValue + " from " + Key);
-                return m_searcher;
-            }
+            // With Key "Win32_Processor" and the default selectValue this builds "select * from
+            // Win32_Processor".
+            return GetManagementSearcherSelfDefQuery("select " + selectValue + " from " + Key);
         }
 
         public static ManagementObjectSearcher GetManagementSearcherSelfDefQuery(string strQuery)
         {
-            lock (m_lockobj)
-            {
-                m_searcher = new ManagementObjectSearcher(strQuery);
-                return m_searcher;
-            }
+            // Each call gets a searcher of its own, so a caller that has not finished enumerating
+            // keeps its query.
+            return new ManagementObjectSearcher(strQuery);
         }
-        private static ManagementObjectSearcher m_searcher;
 
 
         /// <summary>

@@ -17,9 +17,8 @@ registry() { csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\
 cleanup() {
     kill "$service_pid" 2>/dev/null || true
     rm -rf "$oobe" "$registration" "$programdata/alririo/CareCenter/Registration"
-    csharp -e 'foreach (string[] v in new[] { new[] { "Metadata", "Brand" }, new[] { "CareCenter", "Model" } }) { using (var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\" + v[0], true)) { if (k != null) k.DeleteValue(v[1], false); } }' >/dev/null
-    # The monitors' stored state, so that the next run starts over.
-    csharp -e 'foreach (string m in new[] { "PluginName_MonitorOOBE", "PluginName_MonitorRemindRegister" }) Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\OEM\Monitor\" + m, false);' >/dev/null
+    # Also the monitors' stored state, so that the next run starts over.
+    csharp -e 'foreach (string[] v in new[] { new[] { "Metadata", "Brand" }, new[] { "CareCenter", "Model" } }) { using (var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\" + v[0], true)) { if (k != null) k.DeleteValue(v[1], false); } } foreach (string m in new[] { "PluginName_MonitorOOBE", "PluginName_MonitorRemindRegister" }) Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\OEM\Monitor\" + m, false);' >/dev/null
     rm -rf "$work"
 }
 trap cleanup EXIT

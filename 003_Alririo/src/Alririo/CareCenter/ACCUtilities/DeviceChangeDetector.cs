@@ -63,7 +63,7 @@ namespace Alririo.CareCenter.ACCUtilities
                 Marshal.StructureToPtr(_devBroadcast, pDevBroadcast, true);
 
                 //WPF HWND handle
-                HwndSource _HwndSource = PresentationSource.FromVisual(Application.Current.MainWindow) as HwndSource;
+                _HwndSource = PresentationSource.FromVisual(Application.Current.MainWindow) as HwndSource;
                 // The hook is added before registration so that no WM_DEVICECHANGE is missed. If
                 // the main window has not been shown yet, _HwndSource is null and this throws into
                 // the catch.
@@ -135,10 +135,11 @@ namespace Alririo.CareCenter.ACCUtilities
                 // again.
                 deviceEventHandle = IntPtr.Zero;
 
-                HwndSource _HwndSource = PresentationSource.FromVisual(Application.Current.MainWindow) as HwndSource;
+                // The hook comes off the window it was added to.
                 if (_HwndSource != null)
                 {
                     _HwndSource.RemoveHook(ParserWinProcMessageWPF);
+                    _HwndSource = null;
                 }
             }
             catch (Exception e)
@@ -224,6 +225,7 @@ namespace Alririo.CareCenter.ACCUtilities
         public event DeviceChangeEventHandler DevicesChangeEvent;
 
         private IntPtr deviceEventHandle = IntPtr.Zero;
+        private HwndSource _HwndSource;
         /// <summary>
         /// Set true in the constructor and never changed in this class, so the event is always
         /// raised on a new thread.
