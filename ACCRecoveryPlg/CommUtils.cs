@@ -432,7 +432,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             if (Command == null || Command.Length == 0)
             {
-                throw new ArgumentNullException("Coomand", "The Command cannot be null or empty string.");
+                throw new ArgumentNullException("Command", "The Command cannot be null or empty string.");
             }
 
             using (Process proc = new Process())

@@ -114,7 +114,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             public LSA_UNICODE_STRING AuthenticationPackage;
             public UInt32 LogonType;
             public UInt32 Session;
-            public IntPtr PSiD;
+            public IntPtr Sid;
             public UInt64 LoginTime;
             public LSA_UNICODE_STRING LogonServer;
             public LSA_UNICODE_STRING DnsDomainName;
@@ -163,9 +163,9 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                     data = (SECURITY_LOGON_SESSION_DATA)Marshal.PtrToStructure(sessionData, typeof(SECURITY_LOGON_SESSION_DATA));
                 }
                 // Sessions without a SID are skipped, but their buffers are still freed below.
-                if (data.PSiD != IntPtr.Zero)
+                if (data.Sid != IntPtr.Zero)
                 {
-                    SecurityIdentifier sid = new SecurityIdentifier(data.PSiD);
+                    SecurityIdentifier sid = new SecurityIdentifier(data.Sid);
 
                     string Username = Marshal.PtrToStringUni(data.Username.buffer).Trim();
 

@@ -1010,18 +1010,18 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 		/// </summary>
 		public static bool IsNotebook()
 		{
-			bool isWin8withArm = false;
+			bool isNotebook = false;
 			ConnectionOptions oConn = null;
 			// The current user's credentials are used, since Username and Password are null.
 			oConn = new ConnectionOptions();
 			oConn.Username = null;
 			oConn.Password = null;
 
-			ManagementScope locatScope = new ManagementScope(@"root\cimv2", oConn);
+			ManagementScope localScope = new ManagementScope(@"root\cimv2", oConn);
 
-			ObjectQuery objQurey = new ObjectQuery(@"SELECT * FROM Win32_SystemEnclosure");
+			ObjectQuery objQuery = new ObjectQuery(@"SELECT * FROM Win32_SystemEnclosure");
 
-			ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(locatScope, objQurey);
+			ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(localScope, objQuery);
 			// Get runs the query at once, outside the try, so a failure to connect to WMI throws
 			// to the caller.
 			ManagementObjectCollection moc = objSearcher.Get();
@@ -1040,16 +1040,16 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 							switch (number)
 							{
 								case 8: // Portable
-									isWin8withArm = true;
+									isNotebook = true;
 									break;
 								case 9: // Laptop
-									isWin8withArm = true;
+									isNotebook = true;
 									break;
 								case 10:// Notebook
-									isWin8withArm = true;
+									isNotebook = true;
 									break;
 								case 14: // Sub Notebook
-									isWin8withArm = true;
+									isNotebook = true;
 									break;
                                 default:
                                     break;
@@ -1071,7 +1071,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 				objSearcher.Dispose();
 			}
 			// False when no enclosure matched.
-			return isWin8withArm;
+			return isNotebook;
 		}
 	}
 }

@@ -21,13 +21,13 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         private bool _bInitialLoaded = false;
         private string _strPopupTitleText = "";
         private string _strPopupContentText = "";
-        private string _strPorductName = "";
+        private string _strProductName = "";
         private string _strPopupBtnText = "";
         private string strIniSection = "BackupNotify";
         private string strIniKey = "NotifyCreateDFB";
         private ReadWriteIni _iniSetConfig = new ReadWriteIni();
 
-        private RecoveryManager _pReocveryManager;
+        private RecoveryManager _pRecoveryManager;
         private List<string> lstr_CDROM = new List<string>();
         private int _intCopyingTotal = 0;
         private int _intCopyingCurrent = 0;
@@ -38,15 +38,15 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         public System.Threading.Thread currentOther;
         private string BackuptoolPath = @"C:\OEM\Tools\BackupTool\FactoryDefaultBackupTool.exe";
         /// <summary>The drivers and applications the driver backup copies.</summary>
-        public static string DrvSCriFolder = @"C:\OEM\CaringCenter\DRV";
+        public static string DrvSourceFolder = @"C:\OEM\CaringCenter\DRV";
          public RecoveryBackupPg(RecoveryManager recoveryManager)
         {
             LoadResource();
             InitializeComponent();
             GetMUI();
             // The manager must be set before any button handler runs, since every click handler
-            // reports through _pReocveryManager.gaSend.
-            _pReocveryManager = recoveryManager;          
+            // reports through _pRecoveryManager.gaSend.
+            _pRecoveryManager = recoveryManager;          
         }
         public override bool ShowPage()
         {     
@@ -85,15 +85,15 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         }
         private void RecoveryDriveBtn_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_Factory_Default_Back_up);
+            _pRecoveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_Factory_Default_Back_up);
             // Records in the system INI that the user has acted on the backup prompt, before the
             // settings page is even opened.
             _iniSetConfig.WriteIni(strIniSection, strIniKey, "DONE", ReadWriteIni.IniLocation.System);
             // Runs on a worker thread so the click handler returns at once; currentOther keeps
             // only the most recent worker.
-            System.Threading.Thread aa = new System.Threading.Thread(this.RecoveryDriveThread);
-            currentOther = aa;
-            aa.Start();
+            System.Threading.Thread worker = new System.Threading.Thread(this.RecoveryDriveThread);
+            currentOther = worker;
+            worker.Start();
         }
         private void RecoveryDriveThread()
         {
@@ -127,10 +127,10 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         private void SystemImageBtn_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_System_Image_Back_up);
-            System.Threading.Thread aa = new System.Threading.Thread(this.SystemImageThread);
-            currentOther = aa;
-            aa.Start();
+            _pRecoveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_System_Image_Back_up);
+            System.Threading.Thread worker = new System.Threading.Thread(this.SystemImageThread);
+            currentOther = worker;
+            worker.Start();
         }
         private void SystemImageThread()
         {
@@ -275,7 +275,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         private void AboutBackup_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.How_does_it_work);
+            _pRecoveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.How_does_it_work);
 
             DialogType_S.arg diaArg = new DialogType_S.arg(_strPopupTitleText, _strPopupContentText, _strPopupBtnText);
             Dialog.Box._Show(Dialog.Type.DialogType_S, diaArg);
@@ -285,7 +285,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         /// Runs on a worker thread; every UI touch, including error dialogs and closing the
         /// progress dialog, goes through the Dispatcher.
         /// </summary>
-        public void ThreadToCopyFunction(DialogType_A2 abcw)
+        public void ThreadToCopyFunction(DialogType_A2 progressDialog)
         {
             // Progress restarts from zero for each copy run, while the total is counted once when
             // the page first loads.
@@ -295,7 +295,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 bContinueToCopy = true;
                 // The trailing backslash matters: recursiveCopy builds child target paths by
                 // appending folder names directly to targetPath.
-                recursiveCopy(DrvSCriFolder, strCopyTo + "\\");
+                recursiveCopy(DrvSourceFolder, strCopyTo + "\\");
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -342,13 +342,13 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             // Closes the progress dialog whether the copy finished, failed or was stopped.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                abcw.Close();
+                progressDialog.Close();
             }));
         }
 
         private void BackupDrvBtn_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_Wifi_LAN_Drivers_Back_up);
+            _pRecoveryManager.gaSend.SendData(GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Create_Wifi_LAN_Drivers_Back_up);
             var dialog = new System.Windows.Forms.FolderBrowserDialog();
             dialog.ShowDialog();
             // An empty path means the user cancelled the folder dialog.
@@ -356,9 +356,9 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 return;
             // The first two characters form the drive designator, e.g. "D:" from "D:\Backup",
             // compared against the optical drive list.
-            string gg = dialog.SelectedPath.Substring(0, 2);
+            string drive = dialog.SelectedPath.Substring(0, 2);
             strCopyTo = dialog.SelectedPath;
-            if (CheckODD(gg))
+            if (CheckODD(drive))
             {
                 DialogType_B_oneBtn.arg diaArg = new DialogType_B_oneBtn.arg((String)Application.Current.FindResource("Warning"), (String)Application.Current.FindResource("MUI_InavlidPath"), "warning", (String)Application.Current.FindResource("MUI_OK"));
                 Dialog.Box._Show(Dialog.Type.DialogType_B_oneBtn, diaArg);
@@ -370,8 +370,8 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 DialogType_A2 diaShow = new DialogType_A2();
                 DrvProg = new DriverCopyControl();
                 DialogType_A2.arg dlgArg = new DialogType_A2.arg("", DrvProg, (String)Application.Current.FindResource("MUI_Cancel"));
-                System.Threading.Thread aa = new System.Threading.Thread(() => { ThreadToCopyFunction(diaShow); });////宣告Thread物件
-                aa.Start();
+                System.Threading.Thread copyThread = new System.Threading.Thread(() => { ThreadToCopyFunction(diaShow); });////宣告Thread物件
+                copyThread.Start();
                 // ShowDlg blocks until the dialog closes, either from the copy thread or from the
                 // user.
                 diaShow.ShowDlg(dlgArg);////要呈現的內容   
@@ -380,7 +380,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 if (diaShow.getClickValue() != -1)
                 {
                     bContinueToCopy = false;
-                    aa.Abort();
+                    copyThread.Abort();
                 }
             }
             LogDebug.Log.i("[Backup Driver]End");
@@ -453,14 +453,14 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         private static void Get_WMI_Info(string strQueryLocation, string strQueryNode, ref List<string> strResult)
         {
 
-            ManagementObjectSearcher BIOSWmi = new ManagementObjectSearcher(strQueryLocation);
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(strQueryLocation);
             try
             {
-                foreach (ManagementObject StringPiece in BIOSWmi.Get())
+                foreach (ManagementObject wmiObject in searcher.Get())
                 {
                     try
                     {
-                        strResult.Add(StringPiece[strQueryNode].ToString());
+                        strResult.Add(wmiObject[strQueryNode].ToString());
                     }
                     catch
                     {
@@ -489,11 +489,11 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 WMIInfo.Start();
                 try
                 {
-                    if (Directory.Exists(DrvSCriFolder))
+                    if (Directory.Exists(DrvSourceFolder))
                     {
                         // The total counts every file in all subfolders, matching the files
                         // recursiveCopy copies, and is the denominator in the progress text.
-                        string[] files = System.IO.Directory.GetFiles(DrvSCriFolder, "*.*", SearchOption.AllDirectories);
+                        string[] files = System.IO.Directory.GetFiles(DrvSourceFolder, "*.*", SearchOption.AllDirectories);
                         _intCopyingTotal = files.Length;
                     }
                 }

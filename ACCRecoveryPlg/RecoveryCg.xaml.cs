@@ -19,7 +19,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             Backup,
             Recovery,
         }
-        private RecoveryManager _pReocveryManager;
+        private RecoveryManager _pRecoveryManager;
         private RecoveryBackupPg _pRecoveryBackupPg;
         private RecoveryRestorePg _pRecoveryRestorePg;
         private RecoveryReinstallDriverPg _pRecoveryReinstallDriverPg;
@@ -30,10 +30,10 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         public RecoveryCg(RecoveryManager recoveryManager)
         {
             InitializeComponent();
-            _pReocveryManager = recoveryManager;           
+            _pRecoveryManager = recoveryManager;           
             try
             {
-                _pRecoveryBackupPg = new RecoveryBackupPg(_pReocveryManager);
+                _pRecoveryBackupPg = new RecoveryBackupPg(_pRecoveryManager);
             }
             catch (Exception ex)
             {
@@ -42,7 +42,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
             try
             {
-                _pRecoveryRestorePg = new RecoveryRestorePg(_pReocveryManager);
+                _pRecoveryRestorePg = new RecoveryRestorePg(_pRecoveryManager);
             }
             catch (Exception ex)
             {
@@ -50,7 +50,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             }
             try
             {
-                 _pRecoveryReinstallDriverPg = new RecoveryReinstallDriverPg(_pReocveryManager);
+                 _pRecoveryReinstallDriverPg = new RecoveryReinstallDriverPg(_pRecoveryManager);
             }
             catch (Exception ex)
             {
@@ -70,7 +70,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             // Going back from this category returns to the main screen rather than to an earlier
             // page.
-            _pReocveryManager.BackToMain();
+            _pRecoveryManager.BackToMain();
             return true;
         }
         /// <summary>

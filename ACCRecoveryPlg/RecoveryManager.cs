@@ -49,7 +49,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         public RecoveryTile _pRecoveryTile = null;
         private TabController _tabController = null;
         private RecoveryBackupPg _pRecoveryBackupPg = null;
-        private RecoveryRestorePg _pReocveryRestorePg = null;
+        private RecoveryRestorePg _pRecoveryRestorePg = null;
         public GAFactory gaFactory = new GAFactory();
         public GAFactory.IGA gaSend;
 
@@ -97,26 +97,26 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             if (_tabController == null)
             {
                 _pRecoveryBackupPg = new RecoveryBackupPg(_pRecoveryManager);
-                _pReocveryRestorePg = new RecoveryRestorePg(this);
+                _pRecoveryRestorePg = new RecoveryRestorePg(this);
 
                 if (new CheckEnvironment().CheckModelType() == ModelType.Consumer)
                 {
                     _pRecoveryBackupPg.HideCommercial();
-                    _pReocveryRestorePg.HideCommercial();
+                    _pRecoveryRestorePg.HideCommercial();
                 }
 
-                // Driver copy is offered only when the DrvSCriFolder directory exists at the
+                // Driver copy is offered only when the DrvSourceFolder directory exists at the
                 // moment the pages are built.
-                if (!Directory.Exists(RecoveryBackupPg.DrvSCriFolder)) _pRecoveryBackupPg.HideDriverCopy();
+                if (!Directory.Exists(RecoveryBackupPg.DrvSourceFolder)) _pRecoveryBackupPg.HideDriverCopy();
 
                 _tabController = new TabController();
 
-                TabPageStructure restorePage = new TabPageStructure(_strRestore, _pReocveryRestorePg, GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Restore);
+                TabPageStructure restorePage = new TabPageStructure(_strRestore, _pRecoveryRestorePg, GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Restore);
                 TabPageStructure backupPage = new TabPageStructure(_strBackUp, _pRecoveryBackupPg, GADefine.ActionName.Recovery_Management, GADefine.ActionValue.Back_Up);
 
-                // On ARM the backup tab appears only when DrvSCriFolder exists, and then without
+                // On ARM the backup tab appears only when DrvSourceFolder exists, and then without
                 // backup creation. Without that folder only the restore tab is shown.
-                if (Directory.Exists(RecoveryBackupPg.DrvSCriFolder) && EnvironmentHelper._Instance.Get_IS_ARM_Result())
+                if (Directory.Exists(RecoveryBackupPg.DrvSourceFolder) && EnvironmentHelper._Instance.Get_IS_ARM_Result())
                 {
                     _tabController.AddTabPage(ref backupPage);
                     _pRecoveryBackupPg.HideCreateBackup();

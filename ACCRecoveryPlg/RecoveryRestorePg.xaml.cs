@@ -47,7 +47,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         private string _strPopupTitleText = "";
         private string _strPopupContentText = "";
         private string _strPopupBtnText = "";
-        private string _strPorductName = "";
+        private string _strProductName = "";
         //Match File
         string NewPreloadToolPath = "C:\\OEM\\Tools\\eRyTool.exe";
         string OldToolWin7Path = "C:\\OEM\\Tools\\RecoveryFromW10ToW7.exe";
@@ -59,7 +59,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         DetectExplorer _pDetectExplorer = new DetectExplorer();
         //宣告變數
         int _mUserCount;
-        private RecoveryManager _pReocveryManager;
+        private RecoveryManager _pRecoveryManager;
 
         /// <summary>
         /// Styles are merged before InitializeComponent so that the XAML can resolve them. GetMUI
@@ -71,7 +71,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             InitializeComponent();
             GetMUI();
             
-            _pReocveryManager = recoveryManager;
+            _pRecoveryManager = recoveryManager;
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             _mUserCount = _pDetectExplorer.DetectExplorerOwner().Count<string>();
 
-            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_System_to_Factory_Default);
+            _pRecoveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_System_to_Factory_Default);
             // With more than one logged-on user, only a warning is shown and nothing is launched.
             if (_mUserCount > 1)
             {
@@ -118,19 +118,19 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                 {
                     try
                     {
-                        using (Process UItemp = new Process())
+                        using (Process preloadTool = new Process())
                         {
-                            UItemp.StartInfo.FileName = NewPreloadToolPath;
-                            UItemp.Start();
+                            preloadTool.StartInfo.FileName = NewPreloadToolPath;
+                            preloadTool.Start();
                             // WaitForExit blocks the UI thread until eRyTool.exe closes.
-                            UItemp.WaitForExit();
-                            if (UItemp.ExitCode == 0)
+                            preloadTool.WaitForExit();
+                            if (preloadTool.ExitCode == 0)
                             {
-                                LogDebug.Log.i("eRyTool.exe Exit Code is:" + UItemp.ExitCode);
+                                LogDebug.Log.i("eRyTool.exe Exit Code is:" + preloadTool.ExitCode);
                             }
                             else
                             {
-                                LogDebug.Log.w("eRyTool.exe Exit Code is:" + UItemp.ExitCode);
+                                LogDebug.Log.w("eRyTool.exe Exit Code is:" + preloadTool.ExitCode);
                                 WindowsReset();
                             }
                         }
@@ -153,14 +153,14 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                         {
                             if (DualLoadWin7)
                             {
-                                SelectOSControl UI = new SelectOSControl();
-                                DialogType_C.arg dg = new DialogType_C.arg("", UI, System.Windows.Application.Current.FindResource("MUI_OK") as string);
+                                SelectOSControl selectOS = new SelectOSControl();
+                                DialogType_C.arg dg = new DialogType_C.arg("", selectOS, System.Windows.Application.Current.FindResource("MUI_OK") as string);
                                 int result = Dialog.Box._Show(DialogType_C.Id, dg);
                                 // If the selection dialog is cancelled, nothing at all is
                                 // launched.
                                 if (result == (int)MessageBoxResult.OK)
                                 {
-                                    if (UI.GetIsWin7())
+                                    if (selectOS.GetIsWin7())
                                     {
                                         BackToWin7();
                                     }
@@ -172,12 +172,12 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                             }
                             else if (DualLoadWin8)
                             {
-                                SelectOSControlWin8 UIWin8 = new SelectOSControlWin8();
-                                DialogType_C.arg dg = new DialogType_C.arg("", UIWin8, System.Windows.Application.Current.FindResource("MUI_OK") as string);
+                                SelectOSControlWin8 selectOSWin8 = new SelectOSControlWin8();
+                                DialogType_C.arg dg = new DialogType_C.arg("", selectOSWin8, System.Windows.Application.Current.FindResource("MUI_OK") as string);
                                 int result = Dialog.Box._Show(DialogType_C.Id, dg);
                                 if (result == (int)MessageBoxResult.OK)
                                 {
-                                    if (UIWin8.GetIsWin8())
+                                    if (selectOSWin8.GetIsWin8())
                                     {
                                         BackToWin8();
                                     }
@@ -219,14 +219,14 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             {
                 if (File.Exists(NewPreloadToolPath))
                 {
-                    Process UItemp = new Process()
+                    Process preloadTool = new Process()
                     {
                         StartInfo = { FileName = NewPreloadToolPath, UseShellExecute = false, CreateNoWindow = true }
                     };
 
-                    UItemp.Start();
-                    UItemp.WaitForExit();
-                    int ExitCode = UItemp.ExitCode;
+                    preloadTool.Start();
+                    preloadTool.WaitForExit();
+                    int ExitCode = preloadTool.ExitCode;
 
                     if (ExitCode == (int)RecoveryParameter.Win7Win10DualLoad)
                     {
@@ -299,13 +299,13 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             try
             {
-                using (RegistryKey UI = Registry.LocalMachine.OpenSubKey("SOFTWARE\\OEM\\CareCenter"))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\OEM\\CareCenter"))
                 {
-                    if (UI != null)
+                    if (key != null)
                     {
-                        if (UI.GetValue("OSFlag") != null)
+                        if (key.GetValue("OSFlag") != null)
                         {
-                            if ((int)UI.GetValue("OSFlag") < 100)
+                            if ((int)key.GetValue("OSFlag") < 100)
                                 return true;
                             else
                                 return false;
@@ -349,16 +349,16 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             if (File.Exists(NewPreloadToolPath))
             {
-                ProcessStartInfo NamedPipePropose = new ProcessStartInfo(NewPreloadToolPath);
-                NamedPipePropose.Arguments = Convert.ToString((int)RecoveryParameter.Win7);
-                Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(NamedPipePropose, false, false);
+                ProcessStartInfo toolStartInfo = new ProcessStartInfo(NewPreloadToolPath);
+                toolStartInfo.Arguments = Convert.ToString((int)RecoveryParameter.Win7);
+                Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(toolStartInfo, false, false);
             }
             else
             {
                 try
                 {
-                    ProcessStartInfo pinfo_keyPageToPreloadTool = new ProcessStartInfo(@"C:\OEM\Tools\RecoveryFromW10ToW7.exe");
-                    Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(pinfo_keyPageToPreloadTool, false, false);
+                    ProcessStartInfo oldToolStartInfo = new ProcessStartInfo(@"C:\OEM\Tools\RecoveryFromW10ToW7.exe");
+                    Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(oldToolStartInfo, false, false);
                 }
                 catch (Exception _ex_Start_NewPreloadTool)
                 {
@@ -375,16 +375,16 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             if (File.Exists(NewPreloadToolPath))
             {
-                ProcessStartInfo NamedPipePropose = new ProcessStartInfo(NewPreloadToolPath);
-                NamedPipePropose.Arguments = Convert.ToString((int)RecoveryParameter.Win8);
-                Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(NamedPipePropose, false, false);
+                ProcessStartInfo toolStartInfo = new ProcessStartInfo(NewPreloadToolPath);
+                toolStartInfo.Arguments = Convert.ToString((int)RecoveryParameter.Win8);
+                Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(toolStartInfo, false, false);
             }
             else
             {
                 try
                 {
-                    ProcessStartInfo pinfo_keyPageToPreloadTool = new ProcessStartInfo(@"C:\OEM\Tools\RecoveryFromW10ToW8.exe");
-                    Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(pinfo_keyPageToPreloadTool, false, false);
+                    ProcessStartInfo oldToolStartInfo = new ProcessStartInfo(@"C:\OEM\Tools\RecoveryFromW10ToW8.exe");
+                    Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(oldToolStartInfo, false, false);
                 }
                 catch (Exception _ex_Start_NewPreloadTool)
                 {
@@ -398,7 +398,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             //dected who login system, should occur popup windows.
             _mUserCount = _pDetectExplorer.DetectExplorerOwner().Count<string>();
 
-            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_System_and_Retain_User_Data);
+            _pRecoveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_System_and_Retain_User_Data);
             if (_mUserCount > 1)
             {
                 DialogType_B_oneBtn.arg di = new DialogType_B_oneBtn.arg(((string)(System.Windows.Application.Current.FindResource("Warning"))), ((string)(System.Windows.Application.Current.FindResource("MUI_MultiLogon"))), "warning", ((string)(System.Windows.Application.Current.FindResource("MUI_OK"))));
@@ -411,12 +411,12 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             // responsive.
             try
             {
-                Process UItemp = new Process()
+                Process systemReset = new Process()
                 {
                     StartInfo = { FileName = "C:\\Windows\\system32\\systemreset.exe", Arguments = "-cpl" }
                 };
 
-                UItemp.Start();
+                systemReset.Start();
             }
             catch (Exception _ex_Start_Refresh)
             {
@@ -430,7 +430,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             //dected who login system, should occur popup windows.
             _mUserCount = _pDetectExplorer.DetectExplorerOwner().Count<string>();
 
-            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_from_Restore_Point);
+            _pRecoveryManager.gaSend.SendData(ActionName.Restore, ActionValue.Restore_from_Restore_Point);
 
             if (_mUserCount > 1)
             {
@@ -452,7 +452,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         //open popup with DialogType_S
         private void AboutRestore_Click(object sender, RoutedEventArgs e)
         {
-            _pReocveryManager.gaSend.SendData(ActionName.Restore, ActionValue.How_does_it_work);
+            _pRecoveryManager.gaSend.SendData(ActionName.Restore, ActionValue.How_does_it_work);
             DialogType_S.arg Dg = new DialogType_S.arg(_strPopupTitleText, _strPopupContentText, _strPopupBtnText);
             Dialog.Box._Show(DialogType_S.Id, Dg);
         }
