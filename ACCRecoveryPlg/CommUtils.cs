@@ -328,12 +328,11 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
             foreach (string file in files)
             {
-                string src = file;
                 // Same prefix-stripping as for folders; this assumes GetFiles returns paths that
                 // start with Source exactly as given.
                 string dest = Destination + "/" + file.Substring(Source.Length);
 
-                File.Copy(src, dest, Overwrite);
+                File.Copy(file, dest, Overwrite);
             }
 
             //remove the top folder
@@ -460,7 +459,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         public static int RunDism(string[] Arguments)
         {
             // Null gives dism with no arguments; entries are joined with spaces and not quoted.
-            return RunProcess("dism", Arguments == null ? "" : String.Join(" ", Arguments));
+            return RunProcess(Config.DISM, Arguments == null ? "" : String.Join(" ", Arguments));
         }
 
         public static void SetActivePartition(uint Partition, uint Disk = 0)

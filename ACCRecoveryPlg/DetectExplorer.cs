@@ -34,7 +34,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
                     string[] stringowner = new string[2];
 
                     //get the ‘owner’ of the process 
-                    oReturn.InvokeMethod("GetOwner", (object[])stringowner);
+                    oReturn.InvokeMethod("GetOwner", stringowner);
 
                     ProcessUsers.Add(stringowner[0]);
                 }

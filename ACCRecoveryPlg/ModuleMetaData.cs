@@ -356,14 +356,14 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 				// Write other elements under <ModuleInfo>
 				//
 				Writer.WriteElementString("Lang", Lang != null ? Lang : string.Empty);
-				// The spelling "InstallPreiod" must match the name read in ParseModuleInfo, or the
-				// install period is lost on read-back.
 				Writer.WriteElementString("ModuleVersion", ModuleVersion != null ? ModuleVersion : string.Empty);
 				Writer.WriteElementString("OptionVersion", OptionVersion != null ? OptionVersion : string.Empty);
 				Writer.WriteElementString("ProjectCodeName", ProjectCodeName != null ? ProjectCodeName : string.Empty);
 				// Written with the current culture's integer format; ParseModuleTimeout reads it
 				// with int.Parse.
 				Writer.WriteElementString("ModuleTimeout", ModuleTimeout.ToString());
+				// The spelling "InstallPreiod" must match the name read in ParseModuleInfo, or the
+				// install period is lost on read-back.
 				Writer.WriteElementString("InstallPreiod", CommUtils.GetPeriodString(InstallPeriod));
 				// bool.ToString gives "True" or "False", which the parser compares against "True"
 				// ignoring case.
@@ -1031,13 +1031,11 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 				{
 					try
 					{
-						int number = 0;
 						// ChassisTypes is a uint16 array. A null value makes foreach throw, which
 						// the inner catch skips for that enclosure only.
 						foreach (UInt16 uType in (UInt16[]) obj["ChassisTypes"])
 						{
-							number = uType;
-							switch (number)
+							switch (uType)
 							{
 								case 8: // Portable
 									isNotebook = true;

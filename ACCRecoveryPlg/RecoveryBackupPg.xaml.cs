@@ -118,7 +118,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             {
                 // Process.Start only launches the settings page and returns, so sleep is
                 // re-allowed right after, not when the user finishes.
-                Process p = Process.Start("ms-settings:backup");
+                Process.Start("ms-settings:backup");
             }
             catch (Exception)
             {}
@@ -181,12 +181,10 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
         {
             const string def_version = "AlririoStyle_96.xaml";
 
-            string curStyle = string.Empty;
             int dpi = 96;
             string brand = "Alririo";
 
             ResourceDictionary stylePath = new ResourceDictionary(); //BrandName_XXX.xaml
-            ResourceDictionary reDic = new ResourceDictionary(); //BrandName.xaml
             dpi = CheckEnvironment.Instance.CheckDPI();
             brand = CheckEnvironment.Instance.CheckBrand().Replace(" ", string.Empty);
 

@@ -83,13 +83,11 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
 
         private void LoadResource()
         {
-            string curStyle = string.Empty;
             int dpi = 96;
             string brand = "Alririo";
             const string def_version = "AlririoStyle_96.xaml";
 
             ResourceDictionary stylePath = new ResourceDictionary(); //BrandName_XXX.xaml
-            ResourceDictionary reDic = new ResourceDictionary(); //BrandName.xaml
             dpi = CheckEnvironment.Instance.CheckDPI();
             brand = CheckEnvironment.Instance.CheckBrand().Replace(" ", string.Empty);
             //Load brand's Style

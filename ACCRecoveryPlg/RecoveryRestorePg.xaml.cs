@@ -357,7 +357,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             {
                 try
                 {
-                    ProcessStartInfo oldToolStartInfo = new ProcessStartInfo(@"C:\OEM\Tools\RecoveryFromW10ToW7.exe");
+                    ProcessStartInfo oldToolStartInfo = new ProcessStartInfo(OldToolWin7Path);
                     Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(oldToolStartInfo, false, false);
                 }
                 catch (Exception _ex_Start_NewPreloadTool)
@@ -383,7 +383,7 @@ namespace Alririo.CareCenter.ACCRecoveryPlg
             {
                 try
                 {
-                    ProcessStartInfo oldToolStartInfo = new ProcessStartInfo(@"C:\OEM\Tools\RecoveryFromW10ToW8.exe");
+                    ProcessStartInfo oldToolStartInfo = new ProcessStartInfo(OldToolWin8Path);
                     Alririo.CareCenter.ACCUtilities.NamePipeManagement.Instance.LaunchProc(oldToolStartInfo, false, false);
                 }
                 catch (Exception _ex_Start_NewPreloadTool)
