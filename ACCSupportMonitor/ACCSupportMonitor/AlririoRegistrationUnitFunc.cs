@@ -206,7 +206,6 @@ namespace ACCSupportMonitor
                         // The boundary comes from the current tick count in hex. It only needs to
                         // be unlikely to appear in the base64 or JSON parts.
                         var boundary = "---------------------------" + (DateTime.Now.Ticks.ToString("x"));
-                        var newLine = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
                         
                         //find brand
                         var brandInput = string.Empty;
@@ -435,7 +434,7 @@ namespace ACCSupportMonitor
 
                         binding.MaxBufferSize = int.MaxValue;
                         binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
-                        binding.MaxReceivedMessageSize = 2147483647/*int.MaxValue*/;
+                        binding.MaxReceivedMessageSize = int.MaxValue;
                         binding.AllowCookies = true;
                         // Transport security means WS_URL must be https, or the client constructor
                         // throws.
@@ -576,7 +575,7 @@ namespace ACCSupportMonitor
 
                     binding.MaxBufferSize = int.MaxValue;
                     binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
-                    binding.MaxReceivedMessageSize = 2147483647/*int.MaxValue*/;
+                    binding.MaxReceivedMessageSize = int.MaxValue;
                     binding.AllowCookies = true;
                     binding.Security.Mode = BasicHttpSecurityMode.Transport;
                     EndpointAddress _endpoint = new EndpointAddress(WS_URL);

@@ -81,11 +81,11 @@ namespace ACCSupportMonitor
                                 {
                                     try
                                     {
-                                        AlririoRegistrationUnitFunc UPF = new AlririoRegistrationUnitFunc();
+                                        AlririoRegistrationUnitFunc registration = new AlririoRegistrationUnitFunc();
 
                                         {
 
-                                            if (UPF.WS_GREGV2_OOBE())
+                                            if (registration.WS_GREGV2_OOBE())
                                             {
                                                 // The markers are created and their handles are
                                                 // disposed at once.
@@ -118,15 +118,15 @@ namespace ACCSupportMonitor
                             // The OEM Metadata key is taken as a sign of an upgraded machine.
                             // Those machines keep waiting for the data. Others are marked as not
                             // needing a send.
-                            RegistryKey registrykey2 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\OEM\Metadata");
-                            if (registrykey2 != null)
+                            RegistryKey metadataKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\OEM\Metadata");
+                            if (metadataKey != null)
                             {
                                 isUpgrade = true;
                             }
                             else
                             {
-                                registrykey2 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\Metadata");
-                                if (registrykey2 != null)
+                                metadataKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\OEM\Metadata");
+                                if (metadataKey != null)
                                 {
                                     isUpgrade = true;
                                 }
@@ -215,8 +215,6 @@ namespace ACCSupportMonitor
         {
             try
             {
-                string s = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-
                 if (!System.IO.Directory.Exists(CommDef._ProgramDataPath + @"\OEM"))
                 {
                     System.IO.Directory.CreateDirectory(CommDef._ProgramDataPath + @"\OEM");

@@ -117,7 +117,7 @@ namespace CommLib
         /// Same lazy, create-on-first-use pattern as DBPath, but the folder is fixed at
         /// ...\OEM\Registration\Log and does not depend on GetBrand.
         /// </summary>
-        public static string DBPath_Agnet()
+        public static string DBPath_Agent()
         {
             if (string.IsNullOrEmpty(strRetPath_Agent))
             {
@@ -247,11 +247,6 @@ namespace CommLib
 					// the last one assigned wins.
 					foreach (System.Management.ManagementObject queryObj in winmgmtSearcher.Get())
 					{
-
-						string PCVender = string.Empty;
-						string ProductName = string.Empty;
-						string SerialNumber = string.Empty;
-						string BIOSName = string.Empty;
 						try
 						{
 							if (queryObj.GetPropertyValue("Manufacturer") != null)

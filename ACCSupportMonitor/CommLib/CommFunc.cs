@@ -158,7 +158,7 @@ namespace CommLib
                 }
                 else
                 {
-                    LogPath = Path.Combine(CommDef.DBPath_Agnet(), Environment.UserName + "_CommLib.txt");
+                    LogPath = Path.Combine(CommDef.DBPath_Agent(), Environment.UserName + "_CommLib.txt");
                 }
 
                 string strLevel = string.Empty;
