@@ -337,7 +337,7 @@ namespace Library
             int inputtemp = 0;
             // port is passed unchanged as the storage identifier, for example 0x20101 or 0x00201
             // as listed above.
-            inputtemp = (int)port;
+            inputtemp = port;
             Log.i("[GetHardDriveInfo] input=0x" + inputtemp.ToString("X"));
             ushort[] _model = null;
             ushort[] _SN = null;
@@ -385,7 +385,7 @@ namespace Library
         public bool GetStorageInformation(int port, ref long _errorcode, ref string modelName, ref string SN, ref int size)
         {
             int inputtemp = 0;
-            inputtemp = (int)port;
+            inputtemp = port;
             Log.i("[GetStorageInformation] input=0x" + inputtemp.ToString("X"));
             ushort[] _model = null;
             ushort[] _SN = null;
@@ -428,7 +428,7 @@ namespace Library
         public bool IsSupportGetHardDriveInfo()
         {
             int inputtemp = 0;
-            inputtemp = (int)1;
+            inputtemp = 1;
 
             // Starts at -1, so a log line showing -1 means the firmware never wrote a return code.
             long outputtemp = -1;
@@ -563,15 +563,13 @@ namespace Library
                     int Position = 0;
                     while (Position < RawSMBiosDataSize)
                     {
-                        //get type
-                        int type = (int)RawSMBiosData[0];
-                        //get Lenght
-                        int Lenght = (int)RawSMBiosData[1];
+                        //get Length
+                        int Length = RawSMBiosData[1];
                         // One byte longer than the data, so the double-zero check can read next[i
                         // + 1] at the end of the copied part.
                         byte[] next = new byte[RawSMBiosDataSize + 1];
 
-                        Buffer.BlockCopy(RawSMBiosData, Lenght, next, 0, RawSMBiosDataSize - Lenght);
+                        Buffer.BlockCopy(RawSMBiosData, Length, next, 0, RawSMBiosDataSize - Length);
 
                         //handle  00 00 00 都是一組
                         for (int i = 0; ; i++)
@@ -581,8 +579,8 @@ namespace Library
                             // after them, at length + i + 2.
                             if (next[i] == 0x00 && next[i + 1] == 0x00)
                             {
-                                Position = Position + Lenght + i + 2;
-                                Buffer.BlockCopy(RawSMBiosData, Lenght + i + 2, RawSMBiosData, 0, RawSMBiosDataSize - (Lenght + i + 2));
+                                Position = Position + Length + i + 2;
+                                Buffer.BlockCopy(RawSMBiosData, Length + i + 2, RawSMBiosData, 0, RawSMBiosDataSize - (Length + i + 2));
                                 break;
                             }
                         }
@@ -729,7 +727,7 @@ namespace Library
         }
         #endregion
 
-        #region Geta Disable SystemDevice Status
+        #region Get Disable SystemDevice Status
         /// <summary>
         /// 透過BIOS取得目前disable device狀態
         /// </summary>
@@ -740,7 +738,7 @@ namespace Library
             int inputtemp = 0;
             // Command 3 on the read class returns the disabled-device state in bits 8–23 of the
             // reply.
-            inputtemp = (int)((long)0x3);
+            inputtemp = 0x3;
             long outputtemp = 0;
             if (WMIGetFunction(inputtemp, ref outputtemp) == false)
             {
@@ -799,7 +797,7 @@ namespace Library
             int inputtemp = 0;
             // Command 4 read: the error is in byte 0, state in byte 1 and value in byte 2 of the
             // reply.
-            inputtemp = (int)((long)4);
+            inputtemp = 4;
             long outputtemp = 0;
             //function call
             if (WMIGetFunction(inputtemp, ref outputtemp) == false)
@@ -992,7 +990,6 @@ namespace Library
             {
                 if ((rm_object != null) && (rm_object["InstanceName"] != null))
                 {
-                    var tmp = rm_object["InstanceName"].ToString();
                     o = rm_object;
                     break;
                 }

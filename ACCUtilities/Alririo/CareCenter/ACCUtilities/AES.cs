@@ -228,7 +228,6 @@ namespace Alririo.CareCenter.ACCUtilities
             cs.Write(inDataFile, 0, inDataFile.Length);
             cs.FlushFinalBlock();
             str.Position = 0;
-            StreamReader reader = new StreamReader(str);
 
             return str;
         }

@@ -143,27 +143,27 @@ namespace Alririo.CareCenter.ACCUtilities
                 }
 
                 //1.Preset
-                StringBuilder s_utmSevice = new StringBuilder();
-                s_utmSevice.Append(@"http://www.google-analytics.com/__utm.gif");
+                StringBuilder s_utmService = new StringBuilder();
+                s_utmService.Append(@"http://www.google-analytics.com/__utm.gif");
                 StringBuilder s_utmcc = new StringBuilder();
 
                 //2.Page tracking variables
-                s_utmSevice.Append("?utmwv=" + s_utmwv);
-                s_utmSevice.Append("&utms=" + s_utms);
+                s_utmService.Append("?utmwv=" + s_utmwv);
+                s_utmService.Append("&utms=" + s_utms);
                 Random r = new Random(Guid.NewGuid().GetHashCode());
-                s_utmSevice.Append("&utmn=" + r.Next(0, 2000000000));
-                s_utmSevice.Append("&utmhn=" + s_utmhn);
+                s_utmService.Append("&utmn=" + r.Next(0, 2000000000));
+                s_utmService.Append("&utmhn=" + s_utmhn);
                 
                 //3.Events (optional)
-                s_utmSevice.Append("&utme=8(" + key + "!" + Level_1_KeyName + ")9(" + key + "!" + Level_2_ValueName + ")");
+                s_utmService.Append("&utme=8(" + key + "!" + Level_1_KeyName + ")9(" + key + "!" + Level_2_ValueName + ")");
 
                 s_utmul = System.Globalization.CultureInfo.CurrentCulture.ToString(); 
 
                 //5.Additional Campaign Tracking Parameters
-                s_utmSevice.Append("&utmul=" + s_utmul);
-                s_utmSevice.Append("&utmr=" + s_utmr);
-                s_utmSevice.Append("&utmp=" + s_utmp);
-                s_utmSevice.Append("&utmac=" + s_utmac);
+                s_utmService.Append("&utmul=" + s_utmul);
+                s_utmService.Append("&utmr=" + s_utmr);
+                s_utmService.Append("&utmp=" + s_utmp);
+                s_utmService.Append("&utmac=" + s_utmac);
 
                 //6.Go images 
                 string domain_hash = domainhash();
@@ -176,14 +176,14 @@ namespace Alririo.CareCenter.ACCUtilities
                 TimeSpan ds = new TimeSpan(dt.Ticks);
                 DateTime dtn = DateTime.UtcNow;
                 TimeSpan dsn = new TimeSpan(dtn.Ticks);
-                TimeSpan ccc = (dsn.Subtract(ds)).Duration();
+                TimeSpan elapsed = (dsn.Subtract(ds)).Duration();
 
-                s_utmcc.Append("." + (int)ccc.TotalSeconds);
-                s_utmcc.Append("." + (int)ccc.TotalSeconds);
-                s_utmcc.Append("." + (int)ccc.TotalSeconds);
+                s_utmcc.Append("." + (int)elapsed.TotalSeconds);
+                s_utmcc.Append("." + (int)elapsed.TotalSeconds);
+                s_utmcc.Append("." + (int)elapsed.TotalSeconds);
                 s_utmcc.Append("." + c_session);
                 s_utmcc.Append(";+__utmz=" + domain_hash);             
-                s_utmcc.Append("." + ((int)ccc.TotalSeconds));
+                s_utmcc.Append("." + ((int)elapsed.TotalSeconds));
                 s_utmcc.Append("." + (c_session));
                 s_utmcc.Append("." + (c_source));
                 s_utmcc.Append(".utmcsr=(direct)|utmccn=(direct)|utmcmd=(none)");
@@ -192,12 +192,12 @@ namespace Alririo.CareCenter.ACCUtilities
                 s_utmcc.Append(";&utmu=q~");
 
                 //7.Send
-                s_utmSevice.Append(s_utmcc.ToString());
+                s_utmService.Append(s_utmcc.ToString());
 
                 try
                 {
                     HttpWebRequest req = (HttpWebRequest)WebRequest.Create
-                        (s_utmSevice.ToString()
+                        (s_utmService.ToString()
                         );
 
                     req.Timeout = 5 * 1000;

@@ -204,8 +204,6 @@ namespace Alririo.CareCenter.ACCUtilities
                 guidForacc = "{3F567CF1-F0C6-4BC5-99E2-28CF97003985}";
             }
 
-            string version = string.Empty;
-
             try
             {
                 object result = null;
@@ -268,9 +266,6 @@ namespace Alririo.CareCenter.ACCUtilities
         /// exits. A missing helper or a failure to start it is treated as LOCKED.
         /// </summary>
         private WLDP_WINDOWS_LOCKDOWN_MODE SModeDetect() {
-
-            String codebase = Assembly.GetExecutingAssembly().Location;
-            string strTestExeFromMain = Path.GetDirectoryName(codebase);
 
             string _SModeDetectionExePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\SModeChangeDetection.exe";
 

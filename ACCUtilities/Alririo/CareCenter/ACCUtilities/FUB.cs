@@ -31,8 +31,8 @@ namespace Alririo.CareCenter.ACCUtilities
         private const int TOKEN_ADJUST_PRIVILEGES = 0x020;
 
         private const string SE_SYSTEM_ENVIRONMENT_NAME = "SeSystemEnvironmentPrivilege";
-        private const string VARAIABLE_NAME = "FUB";
-        private const string VARAIABLE_GUID = "{1DD54778-F3EA-11E0-AF9A-84914824019B}";
+        private const string VARIABLE_NAME = "FUB";
+        private const string VARIABLE_GUID = "{1DD54778-F3EA-11E0-AF9A-84914824019B}";
 
         /// <summary>
         /// With Pack = 1, the fields sit at offsets 0, 4 and 12, 16 bytes in all. This matches the
@@ -208,7 +208,7 @@ namespace Alririo.CareCenter.ACCUtilities
                     IntPtr buffer = Marshal.AllocHGlobal(512);
 
                     Marshal.Copy(readProfile, 0, buffer, 512);
-                    uint readLength = GetFirmwareEnvironmentVariable(VARAIABLE_NAME, VARAIABLE_GUID, buffer, 512);
+                    uint readLength = GetFirmwareEnvironmentVariable(VARIABLE_NAME, VARIABLE_GUID, buffer, 512);
                     Marshal.Copy(buffer, readProfile, 0, 512);
                     FUBDLRString = readToNull(readProfile);
                     // Line breaks become commas, so a stored "[FUB]\r\nFUB=X\r\n" turns into

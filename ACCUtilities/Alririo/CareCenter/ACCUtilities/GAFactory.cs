@@ -459,37 +459,37 @@ namespace Alririo.CareCenter.ACCUtilities
                         }
 
                         //request String
-                        StringBuilder analyticsbuider = new StringBuilder();
+                        StringBuilder analyticsBuilder = new StringBuilder();
 
-                        analyticsbuider.Append("http://www.google-analytics.com/__utm.gif");
+                        analyticsBuilder.Append("http://www.google-analytics.com/__utm.gif");
 
                         //__utmb
                         StringBuilder sbutmb = new StringBuilder();
 
                         //request string
-                        analyticsbuider.Append("?utmwv=0.0.1");
-                        analyticsbuider.Append("&utms=1");
+                        analyticsBuilder.Append("?utmwv=0.0.1");
+                        analyticsBuilder.Append("&utms=1");
                         //Random for utmn
-                        Random r30 = new Random(Guid.NewGuid().GetHashCode());
-                        analyticsbuider.Append("&utmn=" + r30.Next(0, 2000000000));
-                        analyticsbuider.Append("&utmhn=" + domainName);
-                        analyticsbuider.Append("&utme=8(" + keyIndex + "!" + actionName + ")9(" + keyIndex + "!" + actionValue + ")");
+                        Random randomUtmn = new Random(Guid.NewGuid().GetHashCode());
+                        analyticsBuilder.Append("&utmn=" + randomUtmn.Next(0, 2000000000));
+                        analyticsBuilder.Append("&utmhn=" + domainName);
+                        analyticsBuilder.Append("&utme=8(" + keyIndex + "!" + actionName + ")9(" + keyIndex + "!" + actionValue + ")");
                         // This overwrites the lowercased UI culture set above with CurrentCulture
                         // in its original case. The same string is then reused to build the format
                         // provider further down.
                         utmul = CultureInfo.CurrentCulture.ToString();
-                        analyticsbuider.Append("&utmul=" + utmul);
-                        analyticsbuider.Append("&utmr=0");
-                        analyticsbuider.Append("&utmp=/");
-                        analyticsbuider.Append("&utmac=" + traceID);
+                        analyticsBuilder.Append("&utmul=" + utmul);
+                        analyticsBuilder.Append("&utmr=0");
+                        analyticsBuilder.Append("&utmp=/");
+                        analyticsBuilder.Append("&utmac=" + traceID);
                         // utmv starts as the literal value above but is always replaced here, so
                         // the literal never reaches the request. The domain hash becomes the first
                         // field of the __utma, __utmz and __utmv cookie values.
                         utmv = t.domainhash(domainName);
                         //sbutmb
                         sbutmb.Append("&utmcc=__utma=" + utmv);
-                        Random r31 = new Random(Guid.NewGuid().GetHashCode());
-                        sbutmb.Append("." + r31.Next(0, 2000000000));
+                        Random randomVisitor = new Random(Guid.NewGuid().GetHashCode());
+                        sbutmb.Append("." + randomVisitor.Next(0, 2000000000));
 
                         // new CultureInfo throws if utmul is not a name it can resolve. If
                         // CurrentCulture is the invariant culture, its empty name resolves to the
@@ -527,14 +527,14 @@ namespace Alririo.CareCenter.ACCUtilities
                         sbutmb.Append("." + Uri.EscapeDataString(userDefine));
                         sbutmb.Append(";&utmu=q~");
 
-                        analyticsbuider.Append(sbutmb.ToString());
+                        analyticsBuilder.Append(sbutmb.ToString());
 
                         // Start Http Connection
                         try
                         {
                             HttpWebRequest webRequest;
 
-                            webRequest = (HttpWebRequest)HttpWebRequest.Create(analyticsbuider.ToString());
+                            webRequest = (HttpWebRequest)HttpWebRequest.Create(analyticsBuilder.ToString());
                             // Timeout applies only to synchronous calls. With BeginGetResponse
                             // this setting does not bound the wait.
                             webRequest.Timeout = 5000;
@@ -733,8 +733,7 @@ namespace Alririo.CareCenter.ACCUtilities
 
             public virtual bool SetProperty()
             {
-                Dictionary<string, string> dAnalytics = new Dictionary<string, string>();
-                dAnalytics = getPropertyDict();
+                Dictionary<string, string> dAnalytics = getPropertyDict();
                 // The Guid-hash seed keeps clients built in the same tick from all choosing the
                 // same entry. With two candidates, Next(2) returns 0 or 1 with roughly equal
                 // chance.

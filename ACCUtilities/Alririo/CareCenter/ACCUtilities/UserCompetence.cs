@@ -40,11 +40,11 @@ namespace Alririo.CareCenter.ACCUtilities
                 singleInstMutex = new System.Threading.Mutex(true, string.Format("Global\\{{{0}}}", id), out created);
                 // Do Allow Everyone to ACCESS the mutex
                 System.Security.AccessControl.MutexAccessRule mutexAccessRule = new System.Security.AccessControl.MutexAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null), System.Security.AccessControl.MutexRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
-                System.Security.AccessControl.MutexSecurity mutextSecurity = new System.Security.AccessControl.MutexSecurity();
-                mutextSecurity.AddAccessRule(mutexAccessRule);
+                System.Security.AccessControl.MutexSecurity mutexSecurity = new System.Security.AccessControl.MutexSecurity();
+                mutexSecurity.AddAccessRule(mutexAccessRule);
                 // The rule gives Everyone full control, so copies running under other accounts can
                 // open the same named mutex instead of failing with access denied.
-                singleInstMutex.SetAccessControl(mutextSecurity);
+                singleInstMutex.SetAccessControl(mutexSecurity);
             }catch(Exception e)
             {
                 Log.d("ACCUtilities.SingleInstance::SingleInstance()", e);
@@ -177,9 +177,9 @@ namespace Alririo.CareCenter.ACCUtilities
                 using (WindowsIdentity current = WindowsIdentity.GetCurrent())
                 {
                     WindowsPrincipal windowsPrincipal = new WindowsPrincipal(current);
-                    uint ReturnLegth = 0;
-                    GetTokenInformation(current.Token, TOKEN_INFORMATION_CLASS.TokenGroup, IntPtr.Zero, ReturnLegth, out ReturnLegth);
-                    IntPtr hTokenGroup = Marshal.AllocHGlobal((int)ReturnLegth);
+                    uint ReturnLength = 0;
+                    GetTokenInformation(current.Token, TOKEN_INFORMATION_CLASS.TokenGroup, IntPtr.Zero, ReturnLength, out ReturnLength);
+                    IntPtr hTokenGroup = Marshal.AllocHGlobal((int)ReturnLength);
                     SID_IDENTIFIER_AUTHORITY sia;
                     sia = new SID_IDENTIFIER_AUTHORITY();
                     sia.value = new byte[6];
@@ -192,9 +192,9 @@ namespace Alririo.CareCenter.ACCUtilities
                     if (IsValidSid(AdminSid))
                     {
                         // The first GetTokenInformation call passes a zero-length buffer only to
-                        // learn the required size in ReturnLegth; this second call fills the
+                        // learn the required size in ReturnLength; this second call fills the
                         // buffer allocated from that size.
-                        if (GetTokenInformation(current.Token, TOKEN_INFORMATION_CLASS.TokenGroup, hTokenGroup, ReturnLegth, out ReturnLegth))
+                        if (GetTokenInformation(current.Token, TOKEN_INFORMATION_CLASS.TokenGroup, hTokenGroup, ReturnLength, out ReturnLength))
                         {
                             uint Count = (uint)Marshal.ReadInt32(hTokenGroup);
                             // TOKEN_GROUPS begins with a 32-bit count, and the SID_AND_ATTRIBUTES
@@ -246,21 +246,21 @@ namespace Alririo.CareCenter.ACCUtilities
         {
             try
             {
-                bool isAduit = false;
+                bool isAudit = false;
                 using (RegistryKey oRegistryPlatform = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Setup\State", false))
                 {
                     // A missing key or a non-string ImageState throws and lands in the catch, which
                     // reports not in audit mode; any state other than complete counts as audit mode.
                     if (((string)oRegistryPlatform.GetValue(@"ImageState")) == "IMAGE_STATE_COMPLETE")
                     {
-                        isAduit = false;
+                        isAudit = false;
                     }
                     else
                     {
-                        isAduit = true;
+                        isAudit = true;
                     }
                 }
-                return isAduit;
+                return isAudit;
             }
             catch (Exception)
             {
