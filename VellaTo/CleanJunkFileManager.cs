@@ -341,9 +341,9 @@ namespace VellaTo
                                     // names the folder between the quotes after the comma, its
                                     // escaped backslashes made single; the cache is the Cache
                                     // folder inside it, as in the default place below.
-                                    string commaIndex = line.Substring(line.IndexOf(","));
-                                    string quotaIndex = commaIndex.Trim(' ', ',', ')', ';', '"');
-                                    ffCacheFileFolder = Path.Combine(quotaIndex.Replace("\\\\", "\\"), "Cache");
+                                    string afterComma = line.Substring(line.IndexOf(","));
+                                    string parentDirectory = afterComma.Trim(' ', ',', ')', ';', '"');
+                                    ffCacheFileFolder = Path.Combine(parentDirectory.Replace("\\\\", "\\"), "Cache");
                                     isDefault = true;
                                     break;
                                 }
@@ -385,11 +385,11 @@ namespace VellaTo
                 try
                 {
                     string googleCacheFileFolder = string.Empty;
-                    using (RegistryKey InternetSettingsUserShellKey = Registry.ClassesRoot.OpenSubKey(@"ChromeHTML\shell\open\command"))
+                    using (RegistryKey chromeCommandKey = Registry.ClassesRoot.OpenSubKey(@"ChromeHTML\shell\open\command"))
                     {
                         // The key's unnamed default value holds the open command.
                         string valueName = "";
-                        string strGoogleCacheSource = InternetSettingsUserShellKey.GetValue(valueName) as string ?? string.Empty;
+                        string strGoogleCacheSource = chromeCommandKey.GetValue(valueName) as string ?? string.Empty;
                         string cacheDir = "--disk-cache-dir="; //Find "--disk-cache-dir="
                         int iIndex = strGoogleCacheSource.IndexOf(cacheDir);
                         if (iIndex != -1)

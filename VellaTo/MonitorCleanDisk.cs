@@ -74,7 +74,7 @@ namespace VellaTo
             if (FullScreenDetector.CFullScreenDetector.Instance.CurrentAppFullScreenOnMainDisplay())
                 return;
 
-            int usableMemoryPercent = SmartTuneUpUtilities.GetSystemFreeSpacePercent();
+            int freeSpacePercent = SmartTuneUpUtilities.GetSystemFreeSpacePercent();
 
             object value = null;
             _valueLists.TryGetValue(_NotifyPercent, out value);
@@ -83,10 +83,10 @@ namespace VellaTo
 
             // The comparison is strict: with a threshold of 10, a free-space value of 10 does not
             // notify.
-            if (usableMemoryPercent < _notifyPercent && IsNotifyMode())
+            if (freeSpacePercent < _notifyPercent && IsNotifyMode())
             {
                 // The placeholder 'value' in the text is replaced by the free-space percentage.
-                string _notifycontent = _NotifyContent.Replace("'value'", usableMemoryPercent.ToString());
+                string _notifycontent = _NotifyContent.Replace("'value'", freeSpacePercent.ToString());
                 NamePipeManagement.Instance.showNotify(_NotifyTitle, _notifycontent);
                 Alririo.CareCenter.ACCNotifyShow.LogHistory.In(_NotifyTitle, _notifycontent, "TuneUp", true, Alririo.CareCenter.ACCNotifyShow.LogHistory.iconImg.PWM);
 

@@ -63,7 +63,7 @@ namespace VellaTo
 
         string _SmartTune_DJFRecyclebin = string.Empty;
         string _SmartTune_DJFBrowserCache = string.Empty;
-        string _SmartTune_DJFTempraryFile = string.Empty;
+        string _SmartTune_DJFTemporaryFile = string.Empty;
 
         public MonitorDeleteJunkFiles()
         {
@@ -82,7 +82,7 @@ namespace VellaTo
 
             _SmartTune_DJFRecyclebin = StringTable.Instance._SmartTune_DJFRecyclebin;
             _SmartTune_DJFBrowserCache = StringTable.Instance._SmartTune_DJFBrowserCache;
-            _SmartTune_DJFTempraryFile = StringTable.Instance._SmartTune_DJFTempraryFile;
+            _SmartTune_DJFTemporaryFile = StringTable.Instance._SmartTune_DJFTemporaryFile;
 
             LogDebug.Log.i(CLASSNAME + " End.");
         }
@@ -309,7 +309,7 @@ namespace VellaTo
             }
             if (checkCleanTempFolder())
             {
-                spaceString += _SmartTune_DJFTempraryFile + " ";
+                spaceString += _SmartTune_DJFTemporaryFile + " ";
             }
 
             contentString = contentString.Replace("%destination%", spaceString);

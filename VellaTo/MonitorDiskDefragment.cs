@@ -84,7 +84,7 @@ namespace VellaTo
         /// "C,", and the trailing comma is then cut off. For example, "C:" and "D:" give "C,D,"
         /// (num = 4), and Remove(3) leaves "C,D".
         /// </summary>
-        private void ContrustFinishedContent()
+        private void ConstructFinishedContent()
         {
             // num counts two characters per disk, so this assumes every DiskName is exactly two
             // characters long.
@@ -177,7 +177,7 @@ namespace VellaTo
             try
             {
                 FilterSSD(ref _monitorDefragmentList);
-                ContrustFinishedContent();
+                ConstructFinishedContent();
 
                 foreach (var item in _monitorDefragmentList)
                 {
@@ -232,17 +232,17 @@ namespace VellaTo
             if (!IsTestMode() && DetectIdle.Inst.GetSysLoadingStatus() == Monitor_daNetLib4.MonitorEnums.SystemLoadingStatus.EXTREME_LOADING)
                 return;
 
-            bool isSystemSpaceLassThanValue = false;
-            if (IsSystemSpaceLassThanValue())
-                isSystemSpaceLassThanValue = true;
+            bool isSystemSpaceLessThanValue = false;
+            if (IsSystemSpaceLessThanValue())
+                isSystemSpaceLessThanValue = true;
             
             // When free space is not low, the drives are only analysed and the tick ends without
             // tuning or notifying. Tuning or notifying happens only when free space is below the
             // threshold.
-            if (!isSystemSpaceLassThanValue)
+            if (!isSystemSpaceLessThanValue)
                 IsNeedOptimize(_monitorDefragmentList); 
 
-            if (!isSystemSpaceLassThanValue)
+            if (!isSystemSpaceLessThanValue)
                 return;
 
             // Before a tune or notification, the monitor stops until it is restarted, so a tick
@@ -274,8 +274,8 @@ namespace VellaTo
         /// </summary>
         private void SmartTuneOnly()
         {
-            var _perCentContent = _SmartTuneStart.Replace("%drive%", _StringDrives);
-            NamePipeManagement.Instance.showNotify(_SmartTuneTitle, _perCentContent);
+            var _startContent = _SmartTuneStart.Replace("%drive%", _StringDrives);
+            NamePipeManagement.Instance.showNotify(_SmartTuneTitle, _startContent);
             MonitorPlugin._ga.SendData(GADefine.ActionName.Disk_Defragment, GADefine.ActionValue.Smart_Disk_Defragment_Toast);
 
             WriteLastRunTime(DateTime.Now);
@@ -296,21 +296,21 @@ namespace VellaTo
         /// Returns true only when a NotifyPercent value exists and the free-space percentage is
         /// strictly below it. With a threshold of 10, 9 gives true and 10 gives false.
         /// </summary>
-        private bool IsSystemSpaceLassThanValue()
+        private bool IsSystemSpaceLessThanValue()
         {
-            bool isLassThanValue = false;
+            bool isLessThanValue = false;
 
-            int usableMemoryPercent = SmartTuneUpUtilities.GetSystemFreeSpacePercent();
+            int freeSpacePercent = SmartTuneUpUtilities.GetSystemFreeSpacePercent();
 
             object value = null;
             _valueLists.TryGetValue(_NotifyPercent, out value);
 
-            if (value != null && usableMemoryPercent < (int)value)
+            if (value != null && freeSpacePercent < (int)value)
             {
-                isLassThanValue = true;
+                isLessThanValue = true;
             }
 
-            return isLassThanValue;
+            return isLessThanValue;
         }
 
         private bool IsUIExecuting()
@@ -374,7 +374,7 @@ namespace VellaTo
         /// </summary>
         private bool LastActionOver7days()
         {
-            bool definitely = false;
+            bool overdue = false;
           
             DateTime now = DateTime.Now;
             DateTime lastActionTime=GetLastRunTime().AddDays(7);
@@ -384,9 +384,9 @@ namespace VellaTo
 
 
             if(DateTime.Compare(now, lastActionTime)>=0)
-                definitely = true;
+                overdue = true;
 
-            return definitely;
+            return overdue;
         }
 
         /// <summary>
@@ -410,7 +410,7 @@ namespace VellaTo
             _dataHelper.UpdateValue(_monitorName, _LastActionTime, st);
          }
 
-        #region ovrride
+        #region override
         public override Boolean StopMonitor()
         {
             if (_scanTimer != null)
@@ -505,9 +505,9 @@ namespace VellaTo
         {
             try
             {
-                string aDrvive = drive.DiskName + " /A";
+                string arguments = drive.DiskName + " /A";
                 ProcessStartInfo psInfo = new ProcessStartInfo(exeDefrag);
-                psInfo.Arguments = aDrvive;
+                psInfo.Arguments = arguments;
 
                 using (Process process = new Process())
                 {

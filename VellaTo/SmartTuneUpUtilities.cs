@@ -34,11 +34,9 @@ namespace VellaTo
         {
             string systempath = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
             DriveInfo systemInfo = GetSystemDriveInfo(systempath);
-            SizePresent sizePresent = SmartTuneUpUtilities.ConvertSizePresent(systemInfo.TotalFreeSpace, 0);
             // Multiplying by 100L before dividing keeps integer precision, and the result is
             // truncated. Example: 50 GB free of 200 GB gives 25.
-            int driveinfo = (int)(systemInfo.TotalFreeSpace * 100L / systemInfo.TotalSize); ;
-            return driveinfo;
+            return (int)(systemInfo.TotalFreeSpace * 100L / systemInfo.TotalSize);
         }
 
 
@@ -58,7 +56,7 @@ namespace VellaTo
             long capacity = ByteSize / 1024;
             if (capacity > 1024 * 1024 * 1024)
             {
-                liSize = Math.Round((Convert.ToDouble(capacity / 1024 / 1024) / 1024), floatpointNum); ;
+                liSize = Math.Round((Convert.ToDouble(capacity / 1024 / 1024) / 1024), floatpointNum);
                 unit = "TB";
             }
             else if (capacity > 1024 * 1024)

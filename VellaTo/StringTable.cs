@@ -40,7 +40,7 @@ namespace VellaTo
         public string _SmartTune_DJFDone = string.Empty;
         public string _SmartTune_DJFRecyclebin = string.Empty;
         public string _SmartTune_DJFBrowserCache = string.Empty;
-        public string _SmartTune_DJFTempraryFile = string.Empty;
+        public string _SmartTune_DJFTemporaryFile = string.Empty;
         public string _Notify_DD_fragment = string.Empty;
         public string _SmartTune_DD_Start = string.Empty;
         public string _SmartTune_DD_Done = string.Empty;
@@ -73,7 +73,7 @@ namespace VellaTo
             _SmartTune_DJFDone = Application.Current.Resources["MUI_SmartTune_DJFDone"] as String;
             _SmartTune_DJFRecyclebin = Application.Current.Resources["MUI_TrashBin"] as String;
             _SmartTune_DJFBrowserCache = Application.Current.Resources["MUI_BrowserCache"] as String;
-            _SmartTune_DJFTempraryFile = Application.Current.Resources["MUI_TemporarilyFiles"] as String;
+            _SmartTune_DJFTemporaryFile = Application.Current.Resources["MUI_TemporarilyFiles"] as String;
             _Notify_DD_fragment = Application.Current.Resources["MUI_Notify_DD_fragment"] as String;
             _SmartTune_DD_Start = Application.Current.Resources["MUI_SmartTune_DD_Start"] as String;
             _SmartTune_DD_Done = Application.Current.Resources["MUI_SmartTune_DD_Done"] as String;
@@ -81,7 +81,7 @@ namespace VellaTo
             _NotifyCDLackSpace = Application.Current.Resources["MUI_NotifyCDLackSpace"] as String;
             // The warning is appended last, so the titles and start text built above hold the
             // brand and product name without it.
-            _NotifyTitle = _NotifyTitle = _NotifyTitle + " " + _AutoPerformanceWarning;
+            _NotifyTitle = _NotifyTitle + " " + _AutoPerformanceWarning;
         }
     }
 }

@@ -96,7 +96,11 @@ namespace Alririo.CareCenter.ACCTuneUpPlg
         {
             using (RegistryKey key = hive.OpenSubKey(ApprovedKey + approvedName))
             {
-                byte[] state = key?.GetValue(name) as byte[];
+                byte[] state = null;
+                if (key != null)
+                {
+                    state = key.GetValue(name) as byte[];
+                }
                 return state == null || state.Length == 0 || (state[0] & 1) == 0;
             }
         }

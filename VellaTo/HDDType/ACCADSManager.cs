@@ -53,10 +53,24 @@ namespace Alririo.CareCenter.HDDType
             {
                 foreach (ManagementObject disk in disks.Get())
                 {
-                    string media = disk["MediaType"] as string ?? "";
-                    DriveType type = "USB".Equals(disk["InterfaceType"] as string, StringComparison.OrdinalIgnoreCase) ? DriveType.Type_USB
-                        : media.IndexOf("Removable", StringComparison.OrdinalIgnoreCase) >= 0 ? DriveType.Type_RemovableDisk
-                        : media.IndexOf("Fixed", StringComparison.OrdinalIgnoreCase) >= 0 ? DriveType.Type_HDD : DriveType.Type_Other;
+                    string media = disk["MediaType"] as string;
+                    if (media == null)
+                    {
+                        media = String.Empty;
+                    }
+                    DriveType type = DriveType.Type_Other;
+                    if ("USB".Equals(disk["InterfaceType"] as string, StringComparison.OrdinalIgnoreCase))
+                    {
+                        type = DriveType.Type_USB;
+                    }
+                    else if (media.IndexOf("Removable", StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        type = DriveType.Type_RemovableDisk;
+                    }
+                    else if (media.IndexOf("Fixed", StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        type = DriveType.Type_HDD;
+                    }
                     foreach (ManagementObject partition in disk.GetRelated("Win32_DiskPartition"))
                     {
                         foreach (ManagementObject logical in partition.GetRelated("Win32_LogicalDisk"))
