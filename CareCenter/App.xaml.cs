@@ -25,7 +25,7 @@ namespace Alririo.CareCenter.CareCenter
         {
             CheckGuestAccount();
             // One copy runs per edition; a second start ends at once.
-            _singleInstance = new SingleInstance(CheckEnvironment.Instance.CheckModelType() == ModelType.ACC ? CareCenterCommon.INTANCEMUTEXGUID : CareCenterCommon.INTANCEMUTEXGUID_ACtC);
+            _singleInstance = new SingleInstance(CheckEnvironment.Instance.CheckModelType() == ModelType.ACC ? CareCenterCommon.INSTANCEMUTEXGUID : CareCenterCommon.INSTANCEMUTEXGUID_ACtC);
             if (!_singleInstance.IsSingleInstance)
             {
                 // Shutdown would still let WPF open the StartupUri window.
@@ -67,7 +67,7 @@ namespace Alririo.CareCenter.CareCenter
             //Default Resource
             ResourceDictionary themeBaseLayer = new ResourceDictionary();
             ResourceDictionary themeBaseLayerAlririo = new ResourceDictionary();
-            ResourceDictionary themeBaseLayerFounder = new ResourceDictionary();
+            ResourceDictionary themeBaseLayerUI = new ResourceDictionary();
             ResourceDictionary themeBaseLayerStyle = new ResourceDictionary();
             ResourceDictionary themeBaseLayerBrand = new ResourceDictionary();
             ResourceDictionary modelStyle = new ResourceDictionary();
@@ -147,20 +147,20 @@ namespace Alririo.CareCenter.CareCenter
                 // brand gets an Alririo UI file chosen by model type.
                 if (brandName.ToLowerInvariant().Equals("founder", StringComparison.OrdinalIgnoreCase))
                 {
-                    themeBaseLayerFounder.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/" + brandName + "UI.xaml");
+                    themeBaseLayerUI.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/" + brandName + "UI.xaml");
                 }
                 else if (CheckEnvironment.Instance.CheckModelType()==ModelType.ACC)
                 {
-                    themeBaseLayerFounder.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/AlririoUI_ACC.xaml");
+                    themeBaseLayerUI.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/AlririoUI_ACC.xaml");
                 }
                 else
                 {
-                    themeBaseLayerFounder.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/AlririoUI.xaml");
+                    themeBaseLayerUI.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/AlririoUI.xaml");
                 }
             }
             catch (Exception ex)
             {
-                themeBaseLayerFounder.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/" + brandName + "UI.xaml");
+                themeBaseLayerUI.Source = new Uri("pack://application:,,,/" + CheckEnvironment.AssemblyName + ";component/Resource/Style/" + brandName + "UI.xaml");
                 Log.e($"[LoadResource] Exception when Load Style:{brandName}Style_{dpi}.xaml", ex);
             }
             //############# Brand ################
@@ -219,7 +219,7 @@ namespace Alririo.CareCenter.CareCenter
             // layer.
             if (themeBaseLayerAlririo != null) Resources.MergedDictionaries.Add(themeBaseLayerAlririo);
             if (themeBaseLayer != null) Resources.MergedDictionaries.Add(themeBaseLayer);
-            if (themeBaseLayerFounder != null) Resources.MergedDictionaries.Add(themeBaseLayerFounder);
+            if (themeBaseLayerUI != null) Resources.MergedDictionaries.Add(themeBaseLayerUI);
             if (themeBaseLayerBrand != null) Resources.MergedDictionaries.Add(themeBaseLayerBrand);
             if (themeBaseLayerStyle != null) Resources.MergedDictionaries.Add(themeBaseLayerStyle);
             if (modelStyle != null) Resources.MergedDictionaries.Add(modelStyle);

@@ -64,7 +64,6 @@ namespace Alririo.CareCenter.CareCenter
             InitializeComponent();
             MUISettings();
             _pMainWindow = mainWindow;
-            string tmpName = MainWindow._productName;
             GATipText.Text = "Send us information to help improve Alririo Control Center. The data we collect is confidential and won't be used to contact you.";
             _iniSetConfig.GetIni(_Common.m_strSection, _Common.m_strKey_AutoUpdate, ReadWriteIni.IniLocation.Auto);
 

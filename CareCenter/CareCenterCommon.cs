@@ -14,8 +14,8 @@ namespace Alririo.CareCenter.CareCenter
         /// Fixed GUIDs used as instance mutex names; changing one lets a second copy run beside an
         /// older one.
         /// </summary>
-        public const string INTANCEMUTEXGUID = "{B7DFD44E-D4BE-4DCB-A772-82F6728175A0}";
-        public const string INTANCEMUTEXGUID_ACtC = "{2479B366-F310-4357-B6A5-29DFF66B8057}";
+        public const string INSTANCEMUTEXGUID = "{B7DFD44E-D4BE-4DCB-A772-82F6728175A0}";
+        public const string INSTANCEMUTEXGUID_ACtC = "{2479B366-F310-4357-B6A5-29DFF66B8057}";
         public static string NAMEPIPE_KEY = "CareCenter";
         public static int GAKey = 1;
         /// <summary>

@@ -149,23 +149,23 @@ namespace Alririo.CareCenter.CareCenter
                 pFrameworkElement.IsHitTestVisible = false;
                 if (0 == listUITile.Count)
                 {
-                    gd_Target.Children.Add(CreatLoadingTile(gd_Target.Width, gd_Target.Height));
+                    gd_Target.Children.Add(CreateLoadingTile(gd_Target.Width, gd_Target.Height));
                 }
                 gd_Target.Children.Add(pFrameworkElement);
             }
             else if (1 < listUITile.Count)
             {
-                ShiftTile ReceoveryShift = new ShiftTile();
+                ShiftTile tileShift = new ShiftTile();
                 // The shift interval comes from GetTileShiftTime, for example 5.5 s for eHelp and
                 // 5 s for the rest.
-                ReceoveryShift.Initialize(gd_Target, new TimeSpan(0, 0, 0, 1), GetTileShiftTime(plugin));
+                tileShift.Initialize(gd_Target, new TimeSpan(0, 0, 0, 1), GetTileShiftTime(plugin));
                 // Every tile in a multi-tile list must be a FrameworkElement, or the foreach cast
                 // throws InvalidCastException.
                 foreach (FrameworkElement eachUITile in listUITile)
                 {
-                    ReceoveryShift.Add(eachUITile);
+                    tileShift.Add(eachUITile);
                 }
-                ReceoveryShift.StartTileShift();
+                tileShift.StartTileShift();
             }
 
             // An empty Tag makes GetPluginTilePageIndex open page 0 on click. Any other Tag value
@@ -239,7 +239,7 @@ namespace Alririo.CareCenter.CareCenter
         /// Add Default Loading Tile
         /// [ Improve LAUNCH ]
         /// </summary>
-        private FrameworkElement CreatLoadingTile(double Width, double Height)
+        private FrameworkElement CreateLoadingTile(double Width, double Height)
         {
             StackPanel pLoadingTile = new StackPanel()
             {

@@ -595,7 +595,7 @@ namespace Alririo.CareCenter.CareCenter
 
                 if (TileTemp.Count == 0)
                 {
-                    gd_Target.Children.Add(CreatLoadingTile(gd_Target.Width, gd_Target.Height));
+                    gd_Target.Children.Add(CreateLoadingTile(gd_Target.Width, gd_Target.Height));
                 }
                 gd_Target.Children.Add(GrCtrl);
             }
@@ -690,7 +690,7 @@ namespace Alririo.CareCenter.CareCenter
         /// from the application resource SystemCheckup_Getting, and FindResource throws if that
         /// resource is missing.
         /// </summary>
-        private FrameworkElement CreatLoadingTile(double Width, double Height)
+        private FrameworkElement CreateLoadingTile(double Width, double Height)
         {
             StackPanel tile_panel = new StackPanel()
             {

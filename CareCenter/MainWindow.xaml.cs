@@ -148,7 +148,10 @@ namespace Alririo.CareCenter.CareCenter
 
         public static void SendGAClickPlugin(string pluginTypeName)
         {
-            _gaMainUI?.SendData(GADefine.ActionName.MainUIClicked_Plugin, GADefine.ActionValue.UnSet, pluginTypeName);
+            if (_gaMainUI != null)
+            {
+                _gaMainUI.SendData(GADefine.ActionName.MainUIClicked_Plugin, GADefine.ActionValue.UnSet, pluginTypeName);
+            }
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace Alririo.CareCenter.CareCenter
             }
         }
 
-        private string PackaglPath = @"C:\OEM\Preload\RecommendedApp\";
+        private string PackagePath = @"C:\OEM\Preload\RecommendedApp\";
         public readonly string UnInstallKeyPath86 = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"; //Reg path for 32 bit windows
         public readonly string UnInstallKeyPath64 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";//Reg path for 64 bit windows
 
@@ -81,7 +81,7 @@ namespace Alririo.CareCenter.CareCenter
 
                 // A missing preload folder throws here, which leaves the list empty. The window is
                 // still created, because InitializeComponent runs after this catch.
-                string[] dirs = Directory.GetDirectories(PackaglPath);
+                string[] dirs = Directory.GetDirectories(PackagePath);
 
                 int tmpNumber = 1;
                 foreach (string dir in dirs)
@@ -128,10 +128,10 @@ namespace Alririo.CareCenter.CareCenter
                         }
 
                         string settingFile = Path.Combine(dir, @"Setting.xml");
-                        AES AES = new AES();
+                        AES aes = new AES();
                         // The same XmlDocument is reused. LoadXml replaces the language document
                         // with the decrypted Setting.xml.
-                        doc.LoadXml(AES.DecryptFileToString(settingFile));
+                        doc.LoadXml(aes.DecryptFileToString(settingFile));
                         XmlNode nodeSettingFile = doc.SelectSingleNode(@"/Settings");
                         try
                         {
@@ -238,7 +238,7 @@ namespace Alririo.CareCenter.CareCenter
                 // UTF-16 text from offset 13. Only status 4 with error code 0 counts as installed.
                 executeStatus = BitConverter.ToInt32(buffer, 1);
                 errorCode = BitConverter.ToInt32(buffer, 5);
-                int count = BitConverter.ToInt32(buffer, 9); ;
+                int count = BitConverter.ToInt32(buffer, 9);
                 // The count comes from the reply and sets how many bytes are copied into the
                 // 256-byte buffer, starting at offset 13.
                 Array.Copy(buffer, 13, bytesGUID, 0, count);
@@ -389,7 +389,6 @@ namespace Alririo.CareCenter.CareCenter
             // Clears Topmost as soon as the window loads.
             this.Topmost = false;
 
-            int iii;
             // Tabs are hidden for the packages that are missing, so two packages hide only tab 3.
             // Three or more hide nothing.
             switch (PackageList.Count)
@@ -446,8 +445,7 @@ namespace Alririo.CareCenter.CareCenter
 
 
                 // The item is captured per iteration, so each posted lambda sees its own package.
-                iii = _item.index;
-                switch (iii)
+                switch (_item.index)
                 {
                     case 1:
                         this.Dispatcher.BeginInvoke((Action)(() =>
@@ -667,15 +665,15 @@ namespace Alririo.CareCenter.CareCenter
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
                         SolidColorBrush tmpBrush1 = new SolidColorBrush();
-                        tmpBrush1.Color = Color.FromArgb(255, (byte)0, (byte)0, (byte)0);
+                        tmpBrush1.Color = Color.FromArgb(255, 0, 0, 0);
                         Tab1_btn.Foreground = tmpBrush1;
 
                         SolidColorBrush tmpBrush2 = new SolidColorBrush();
-                        tmpBrush2.Color = Color.FromArgb(143, (byte)0, (byte)0, (byte)0);
+                        tmpBrush2.Color = Color.FromArgb(143, 0, 0, 0);
                         Tab2_btn.Foreground = tmpBrush2;
 
                         SolidColorBrush tmpBrush3 = new SolidColorBrush();
-                        tmpBrush3.Color = Color.FromArgb(143, (byte)0, (byte)0, (byte)0);
+                        tmpBrush3.Color = Color.FromArgb(143, 0, 0, 0);
                         Tab3_btn.Foreground = tmpBrush3;
 
                         Tab1_gd.Visibility = Visibility.Visible;
@@ -688,15 +686,15 @@ namespace Alririo.CareCenter.CareCenter
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
                         SolidColorBrush tmpBrush1 = new SolidColorBrush();
-                        tmpBrush1.Color = Color.FromArgb(143, (byte)0, (byte)0, (byte)0);
+                        tmpBrush1.Color = Color.FromArgb(143, 0, 0, 0);
                         Tab1_btn.Foreground = tmpBrush1;
 
                         SolidColorBrush tmpBrush2 = new SolidColorBrush();
-                        tmpBrush2.Color = Color.FromArgb(255, (byte)0, (byte)0, (byte)0);
+                        tmpBrush2.Color = Color.FromArgb(255, 0, 0, 0);
                         Tab2_btn.Foreground = tmpBrush2;
 
                         SolidColorBrush tmpBrush3 = new SolidColorBrush();
-                        tmpBrush3.Color = Color.FromArgb(143, (byte)0, (byte)0, (byte)0);
+                        tmpBrush3.Color = Color.FromArgb(143, 0, 0, 0);
                         Tab3_btn.Foreground = tmpBrush3;
 
                         Tab1_gd.Visibility = Visibility.Hidden;
@@ -709,15 +707,15 @@ namespace Alririo.CareCenter.CareCenter
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
                         SolidColorBrush tmpBrush1 = new SolidColorBrush();
-                        tmpBrush1.Color = Color.FromArgb(143, (byte)0, (byte)0, (byte)0);
+                        tmpBrush1.Color = Color.FromArgb(143, 0, 0, 0);
                         Tab1_btn.Foreground = tmpBrush1;
 
                         SolidColorBrush tmpBrush2 = new SolidColorBrush();
-                        tmpBrush2.Color = Color.FromArgb(143, (byte)0, (byte)0, (byte)0);
+                        tmpBrush2.Color = Color.FromArgb(143, 0, 0, 0);
                         Tab2_btn.Foreground = tmpBrush2;
 
                         SolidColorBrush tmpBrush3 = new SolidColorBrush();
-                        tmpBrush3.Color = Color.FromArgb(255, (byte)0, (byte)0, (byte)0);
+                        tmpBrush3.Color = Color.FromArgb(255, 0, 0, 0);
                         Tab3_btn.Foreground = tmpBrush3;
 
                         Tab1_gd.Visibility = Visibility.Hidden;
@@ -784,7 +782,7 @@ namespace Alririo.CareCenter.CareCenter
                         if (isEnable)
                         {
                             SolidColorBrush tmpBrush = new SolidColorBrush();
-                            tmpBrush.Color = Color.FromArgb(255, (byte)255, (byte)255, (byte)255);
+                            tmpBrush.Color = Color.FromArgb(255, 255, 255, 255);
                             Tab1_Install_btn_content.Foreground = tmpBrush;
                         }
 
@@ -805,7 +803,7 @@ namespace Alririo.CareCenter.CareCenter
                             if ( isEnable)
                             {
                                 SolidColorBrush tmpBrush = new SolidColorBrush();
-                                tmpBrush.Color = Color.FromArgb(255, (byte)255, (byte)255, (byte)255);
+                                tmpBrush.Color = Color.FromArgb(255, 255, 255, 255);
                                 Tab2_Install_btn_content.Foreground = tmpBrush;
                             }
 
@@ -825,7 +823,7 @@ namespace Alririo.CareCenter.CareCenter
                             if (isEnable)
                             {
                                 SolidColorBrush tmpBrush = new SolidColorBrush();
-                                tmpBrush.Color = Color.FromArgb(255, (byte)255, (byte)255, (byte)255);
+                                tmpBrush.Color = Color.FromArgb(255, 255, 255, 255);
                                 Tab3_Install_btn_content.Foreground = tmpBrush;
                             }
                             Tab3_Install_btn.IsEnabled = isEnable;
@@ -958,19 +956,19 @@ namespace Alririo.CareCenter.CareCenter
                 if (sender == Tab1_Install_btn)
                 {
                     SolidColorBrush tmpBrush = new SolidColorBrush();
-                    tmpBrush.Color = Color.FromArgb(255, (byte)131, (byte)184, (byte)26);
+                    tmpBrush.Color = Color.FromArgb(255, 131, 184, 26);
                     Tab1_Install_btn_content.Foreground = tmpBrush;
                 }
                 else if (sender == Tab2_Install_btn)
                 {
                     SolidColorBrush tmpBrush = new SolidColorBrush();
-                    tmpBrush.Color = Color.FromArgb(255, (byte)131, (byte)184, (byte)26);
+                    tmpBrush.Color = Color.FromArgb(255, 131, 184, 26);
                     Tab2_Install_btn_content.Foreground = tmpBrush;
                 }
                 else if (sender == Tab3_Install_btn)
                 {
                     SolidColorBrush tmpBrush = new SolidColorBrush();
-                    tmpBrush.Color = Color.FromArgb(255, (byte)131, (byte)184, (byte)26);
+                    tmpBrush.Color = Color.FromArgb(255, 131, 184, 26);
                     Tab3_Install_btn_content.Foreground = tmpBrush;
                 }
             }
@@ -984,19 +982,19 @@ namespace Alririo.CareCenter.CareCenter
                 if (sender == Tab1_Install_btn)
                 {
                     SolidColorBrush tmpBrush = new SolidColorBrush();
-                    tmpBrush.Color = Color.FromArgb(255, (byte)255, (byte)255, (byte)255);
+                    tmpBrush.Color = Color.FromArgb(255, 255, 255, 255);
                     Tab1_Install_btn_content.Foreground = tmpBrush;
                 }
                 else if (sender == Tab2_Install_btn)
                 {
                     SolidColorBrush tmpBrush = new SolidColorBrush();
-                    tmpBrush.Color = Color.FromArgb(255, (byte)255, (byte)255, (byte)255);
+                    tmpBrush.Color = Color.FromArgb(255, 255, 255, 255);
                     Tab2_Install_btn_content.Foreground = tmpBrush;
                 }
                 else if (sender == Tab3_Install_btn)
                 {
                     SolidColorBrush tmpBrush = new SolidColorBrush();
-                    tmpBrush.Color = Color.FromArgb(255, (byte)255, (byte)255, (byte)255);
+                    tmpBrush.Color = Color.FromArgb(255, 255, 255, 255);
                     Tab3_Install_btn_content.Foreground = tmpBrush;
                 }
             }

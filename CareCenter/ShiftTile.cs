@@ -178,8 +178,7 @@ namespace Alririo.CareCenter.CareCenter
                 else if ((_lFrameworkElementList.Count - 1) == _Pageindex)
                     _Pageindex = 0;
 
-                FrameworkElement NewPage = new FrameworkElement();
-                NewPage = _lFrameworkElementList[_Pageindex];
+                FrameworkElement NewPage = _lFrameworkElementList[_Pageindex];
                 _spTransBox.Children.Add(NewPage);
                 ShiftBegin();
             }

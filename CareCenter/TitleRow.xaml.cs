@@ -74,20 +74,20 @@ namespace Alririo.CareCenter.CareCenter
             }
             #endregion
 
-            AddButtonEnent(ref this.My_SystemButton);
-            AddButtonEnent(ref this.btn_HWMonitoring);
+            AddButtonEvent(ref this.My_SystemButton);
+            AddButtonEvent(ref this.btn_HWMonitoring);
 
-            AddButtonEnent(ref this.Tune_UpButton);
-            AddButtonEnent(ref this.btn_AOMAgent);
+            AddButtonEvent(ref this.Tune_UpButton);
+            AddButtonEvent(ref this.btn_AOMAgent);
 
-            AddButtonEnent(ref this.Update_Button);
-            AddButtonEnent(ref this.btn_RecoveryManagement);
+            AddButtonEvent(ref this.Update_Button);
+            AddButtonEvent(ref this.btn_RecoveryManagement);
 
-            AddButtonEnent(ref this.btn_SoftwareAssembler);
-            AddButtonEnent(ref this.btn_ControlPanel);
+            AddButtonEvent(ref this.btn_SoftwareAssembler);
+            AddButtonEvent(ref this.btn_ControlPanel);
 
-            AddButtonEnent(ref this.PC_CheckupButton);
-            AddButtonEnent(ref this.Support_Button);
+            AddButtonEvent(ref this.PC_CheckupButton);
+            AddButtonEvent(ref this.Support_Button);
 
             // The Normal theme takes the tile looks from named style resources. FindResource
             // throws if a key is missing. The other theme does not restyle tiles and only picks a
@@ -118,7 +118,7 @@ namespace Alririo.CareCenter.CareCenter
         /// Wires hover and mouse-up colouring onto a tile. The click that opens a plugin is wired
         /// separately, through Click="ClickPlugin" in the XAML.
         /// </summary>
-        private void AddButtonEnent(ref Button btn)
+        private void AddButtonEvent(ref Button btn)
         {
             btn.MouseEnter += Button_MouseEnter;
             btn.MouseLeave += Button_MouseLeave;
@@ -146,7 +146,7 @@ namespace Alririo.CareCenter.CareCenter
                         btn.Background = (Brush)converter.ConvertFromString("#00000000");
                     }
                         
-                    _preBtn = (Button)btn;
+                    _preBtn = btn;
                 }
             }
         }
@@ -377,8 +377,8 @@ namespace Alririo.CareCenter.CareCenter
         /// <summary>
         /// 利用外掛的名稱，來開啟該外掛的標題列按鈕
         /// </summary>
-        /// <param name="targtPluginName"></param>
-        public void EnablePluginButton(string targtPluginName)
+        /// <param name="targetPluginName"></param>
+        public void EnablePluginButton(string targetPluginName)
         {
             // The loop enumerates m_lPlugins directly, so that list must be non-null when this is
             // called.
@@ -390,14 +390,14 @@ namespace Alririo.CareCenter.CareCenter
                     // ignore-case comparison, not by type. Every plugin whose name matches is
                     // processed in list order, so with duplicate names the last match ends up
                     // current.
-                    if (targtPluginName.Equals(item.GetName(), StringComparison.CurrentCultureIgnoreCase))
+                    if (targetPluginName.Equals(item.GetName(), StringComparison.CurrentCultureIgnoreCase))
                     {
                         _currentViewPlugin = item;
                         // The old tile is restored before the new one is coloured. Otherwise two
                         // tiles would stay highlighted. _strCurrentPlugName is still the previous
                         // plugin's name at this point, because it is updated only after the
                         // switch.
-                        BacktoDefaultSettign(_strCurrentPlugName);
+                        BackToDefaultSetting(_strCurrentPlugName);
                         switch (item.GetPluginType())
                         {
                             case ACCPlugin.PluginType.MySystem:
@@ -552,7 +552,7 @@ namespace Alririo.CareCenter.CareCenter
                         }
 
                         // This stores the enum member name, not the display name.
-                        // BacktoDefaultSettign and ClickPlugin both compare against that form.
+                        // BackToDefaultSetting and ClickPlugin both compare against that form.
                         _strCurrentPlugName = item.GetPluginType().ToString();
                     }
                 }
@@ -582,7 +582,7 @@ namespace Alririo.CareCenter.CareCenter
 
                 if (temp != null)
                 {
-                    BrushConverter converter6768 = new BrushConverter();
+                    BrushConverter converter = new BrushConverter();
 
                     // Only direct Button children of sp_HomeRow are recoloured here; any child
                     // that is not a Button is skipped by the 'as' cast.
@@ -593,8 +593,8 @@ namespace Alririo.CareCenter.CareCenter
                         {
                             if (_pMainWindow._modelType == ACCPlugin.ModelType.BW)
                             {
-                                tmp.Background = (Brush)converter6768.ConvertFromString("#FF222222");
-                                tmp.Foreground = (Brush)converter6768.ConvertFromString("#FF999999");
+                                tmp.Background = (Brush)converter.ConvertFromString("#FF222222");
+                                tmp.Foreground = (Brush)converter.ConvertFromString("#FF999999");
                             }
                         }
                     }
@@ -603,13 +603,13 @@ namespace Alririo.CareCenter.CareCenter
                     {
                         // In the BW theme the clicked tile gets the #FF2E2E2E background. In both
                         // themes its foreground becomes #FF9bd71E.
-                        temp.Background = (Brush)converter6768.ConvertFromString("#FF2E2E2E");
-                        temp.Foreground = (Brush)converter6768.ConvertFromString("#FF9bd71E");
+                        temp.Background = (Brush)converter.ConvertFromString("#FF2E2E2E");
+                        temp.Foreground = (Brush)converter.ConvertFromString("#FF9bd71E");
                     }
                     else
                     {
-                        temp.Background = (Brush)converter6768.ConvertFromString("#00000000");
-                        temp.Foreground = (Brush)converter6768.ConvertFromString("#FF9bd71E");
+                        temp.Background = (Brush)converter.ConvertFromString("#00000000");
+                        temp.Foreground = (Brush)converter.ConvertFromString("#FF9bd71E");
                     }
                 }
 
@@ -683,7 +683,7 @@ namespace Alririo.CareCenter.CareCenter
         /// BorderBrush come from the snapshot in _lPluginButtonBackup. Background is set per theme:
         /// #FF222222 for BW, and transparent #00000000 otherwise.
         /// </summary>
-        private void BacktoDefaultSettign(string strCurrentPlugName)
+        private void BackToDefaultSetting(string strCurrentPlugName)
         {
             // An empty name means no plugin has been highlighted yet, so there is nothing to
             // restore.

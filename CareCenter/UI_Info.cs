@@ -165,7 +165,7 @@ namespace Alririo.CareCenter.CareCenter
 
             // Writes the loaded value straight back, so a missing key becomes an explicit "true"
             // in the ini.
-            WritConfig();//寫入GA狀態
+            WriteConfig();//寫入GA狀態
 
             if (EnvironmentHelper._Instance.Get_IS_S_Mode_Result())
             {
@@ -361,7 +361,7 @@ namespace Alririo.CareCenter.CareCenter
                 chk_AutoUpdate.Style = (Style)Application.Current.FindResource("BrandCheckBox_Checked");
                 GA_Info.Inst.ga_name.SendData(GADefine.ActionName.Information, GADefine.ActionValue.Auto_update, "select");
             }
-            WritConfig();
+            WriteConfig();
         }
 
         /// <summary>
@@ -372,7 +372,7 @@ namespace Alririo.CareCenter.CareCenter
             this.Visibility = System.Windows.Visibility.Hidden;
 
         }
-        void WritConfig()
+        void WriteConfig()
         {
             if (chk_AutoUpdate.IsChecked == true)
             {
@@ -400,7 +400,7 @@ namespace Alririo.CareCenter.CareCenter
                 chk_AutoUpdate.IsChecked = true;
                 chk_AutoUpdate.Style = (Style)Application.Current.FindResource("BrandCheckBox_Checked");
             }
-            WritConfig();
+            WriteConfig();
         }
 
         public void insertSetting(List<SettingByPlg> settingList)
