@@ -209,11 +209,11 @@ namespace DiagnosticPlugin
 		public static string GetModleNameFromDeviceTypeForMulitDevice (string DeviceTypeForMulitDevice)
 		{
 			try {
-				string[] Seperator = { ": " };
+				string[] Separator = { ": " };
 				// Only the text between the first and second ": " is returned, so a name
 				// containing ": " comes back cut short. No separator, or null input, gives an
 				// empty string.
-				string[] DeviceTypeArray = DeviceTypeForMulitDevice.Split (Seperator, StringSplitOptions.None);
+				string[] DeviceTypeArray = DeviceTypeForMulitDevice.Split (Separator, StringSplitOptions.None);
 
 				if (DeviceTypeArray.Length > 1) {
 					return DeviceTypeArray [1];

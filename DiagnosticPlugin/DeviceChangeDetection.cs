@@ -107,7 +107,7 @@ namespace DiagnosticPlugin
                     deviceEventHandle = Win32Wrapper.RegisterDeviceNotification(_WinForm.Handle, devBroadcastDeviceInterfaceBuffer, Win32Wrapper.DEVICE_NOTIFY_ALL_INTERFACE_CLASSES);
                 }
 
-                bRet = (deviceEventHandle != IntPtr.Zero) ? (true) : (false);
+                bRet = deviceEventHandle != IntPtr.Zero;
                 if (!bRet)
                 {
                     long nErrCode = 0;

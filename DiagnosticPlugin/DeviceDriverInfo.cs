@@ -149,7 +149,7 @@ namespace DiagnosticPlugin
         {
             PnPDeviceHandler _PnPDevHandler = new PnPDeviceHandler();
             List<PnPDevice> _AllPnPDevices = new List<PnPDevice>();
-            uint wCondition = 0x111;
+            uint wCondition = PnPDeviceHandler.CON_ENUM_ALL_PNP_DEV | PnPDeviceHandler.CON_GET_DRIVER_DATA | PnPDeviceHandler.CON_NOT_FIND_CHILD_DEV;
 
             try
             {

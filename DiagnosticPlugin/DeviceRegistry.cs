@@ -110,10 +110,10 @@ namespace DiagnosticPlugin
             // Get buffer size for reg key value           
             IntPtr DataBuf = IntPtr.Zero;
             int iDataBufSize = 0;
-            RegistryValueKind rvkRegProperyType = RegistryValueKind.Unknown;
+            RegistryValueKind rvkRegPropertyType = RegistryValueKind.Unknown;
             // The first call passes a null buffer to get the size only. A missing value leaves the
             // size at 0, and an empty string is returned.
-            Win32Wrapper.RegQueryValueEx(hDevRegKey, sPropertyName, 0, ref rvkRegProperyType, IntPtr.Zero, ref iDataBufSize);
+            Win32Wrapper.RegQueryValueEx(hDevRegKey, sPropertyName, 0, ref rvkRegPropertyType, IntPtr.Zero, ref iDataBufSize);
 
             if (iDataBufSize > 0)
             {
@@ -121,9 +121,9 @@ namespace DiagnosticPlugin
 
                 // The size from the first call is reused. If the value grows between the two
                 // calls, this read fails and an empty string is returned.
-                if (Win32Wrapper.RegQueryValueEx(hDevRegKey, sPropertyName, 0, ref rvkRegProperyType, DataBuf, ref iDataBufSize) == ERROR_SUCCESS)
+                if (Win32Wrapper.RegQueryValueEx(hDevRegKey, sPropertyName, 0, ref rvkRegPropertyType, DataBuf, ref iDataBufSize) == ERROR_SUCCESS)
                 {
-                    switch (rvkRegProperyType)
+                    switch (rvkRegPropertyType)
                     {
                         case RegistryValueKind.String:
                             // This decodes as ANSI, so the result depends on whether the imported

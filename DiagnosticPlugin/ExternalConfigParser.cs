@@ -46,19 +46,19 @@ namespace DiagnosticPlugin
 
             try
             {
-                XmlDocument number_document = new XmlDocument();
+                XmlDocument configDocument = new XmlDocument();
                 LogDebug.Log.w("[ExternalConfigParser] Load Config");
                 // Comments are left out, so every child node walked below is an element.
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.IgnoreComments = true;
                 using (XmlReader reader = XmlReader.Create(@"InExclusionConfig.xml", settings))
                 {
-                    number_document.Load(reader);
+                    configDocument.Load(reader);
                 }
-                XmlNode configElement = number_document.SelectSingleNode("InExclusionConfig");
+                XmlNode configElement = configDocument.SelectSingleNode("InExclusionConfig");
 
                 //for each deviceType node 
-                foreach (XmlElement deviceTypeElement in (configElement as XmlElement).ChildNodes)
+                foreach (XmlElement deviceTypeElement in configElement.ChildNodes)
                 {
                     ADCommonType.InExclusionConfig pInExclusionConfig = new ADCommonType.InExclusionConfig();
                     pInExclusionConfig.m_DeviceType = deviceTypeElement.GetAttribute("type");
@@ -229,7 +229,7 @@ namespace DiagnosticPlugin
             if (IsANDChild)
             {
                 childNodes = ParentElement.ChildNodes;
-                ParentInExclusion.m_IsInclude = ParentElement.Name.Equals("Include") ? true : false;
+                ParentInExclusion.m_IsInclude = ParentElement.Name.Equals("Include");
             }
             else
             {
@@ -242,7 +242,7 @@ namespace DiagnosticPlugin
                     // Only the first child is read and the others are ignored. For example, a
                     // property with both Include and Exclude children keeps only the Include.
                     childNodes = nextInExList[0].ChildNodes;
-                    ParentInExclusion.m_IsInclude = nextInExList[0].Name.Equals("Include") ? true : false;
+                    ParentInExclusion.m_IsInclude = nextInExList[0].Name.Equals("Include");
                 }
             }
 

@@ -127,7 +127,8 @@ namespace DiagnosticPlugin
                 BitConverter.GetBytes(NVME_LOG_PAGE_HEALTH_INFO).CopyTo(buffer, 16);
                 BitConverter.GetBytes(40).CopyTo(buffer, 24);
                 BitConverter.GetBytes(LOG_PAGE_SIZE).CopyTo(buffer, 28);
-                if (!DeviceIoControl(handle, IOCTL_STORAGE_QUERY_PROPERTY, buffer, buffer.Length, buffer, buffer.Length, out int returned, IntPtr.Zero)
+                int returned;
+                if (!DeviceIoControl(handle, IOCTL_STORAGE_QUERY_PROPERTY, buffer, buffer.Length, buffer, buffer.Length, out returned, IntPtr.Zero)
                     || returned < QUERY_HEADER_SIZE + LOG_PAGE_SIZE)
                 {
                     return null;
@@ -142,14 +143,29 @@ namespace DiagnosticPlugin
             }
         }
 
-        public bool isWarningAvailableSpareLow(NVME_HEALTH_INFO_LOG log) { return (log.CriticalWarning & 0x01) != 0; }
+        public bool isWarningAvailableSpareLow(NVME_HEALTH_INFO_LOG log)
+        {
+            return (log.CriticalWarning & 0x01) != 0;
+        }
 
-        public bool isWarningTemperatureThreshold(NVME_HEALTH_INFO_LOG log) { return (log.CriticalWarning & 0x02) != 0; }
+        public bool isWarningTemperatureThreshold(NVME_HEALTH_INFO_LOG log)
+        {
+            return (log.CriticalWarning & 0x02) != 0;
+        }
 
-        public bool isWarningReliabilityDegraded(NVME_HEALTH_INFO_LOG log) { return (log.CriticalWarning & 0x04) != 0; }
+        public bool isWarningReliabilityDegraded(NVME_HEALTH_INFO_LOG log)
+        {
+            return (log.CriticalWarning & 0x04) != 0;
+        }
 
-        public bool isWarningReadOnly(NVME_HEALTH_INFO_LOG log) { return (log.CriticalWarning & 0x08) != 0; }
+        public bool isWarningReadOnly(NVME_HEALTH_INFO_LOG log)
+        {
+            return (log.CriticalWarning & 0x08) != 0;
+        }
 
-        public bool isWarningVolatileMemoryBackupDeviceFailed(NVME_HEALTH_INFO_LOG log) { return (log.CriticalWarning & 0x10) != 0; }
+        public bool isWarningVolatileMemoryBackupDeviceFailed(NVME_HEALTH_INFO_LOG log)
+        {
+            return (log.CriticalWarning & 0x10) != 0;
+        }
     }
 }

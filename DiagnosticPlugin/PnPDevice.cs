@@ -542,7 +542,7 @@ namespace DiagnosticPlugin
             // A fixed capacity of 256 characters is used. A longer instance ID makes the call fail
             // and leaves the path empty.
             StringBuilder buffer = new StringBuilder(256);
-            if (Win32Wrapper.SetupDiGetDeviceInstanceId(hDevIn, ref mDevInfoData, buffer, buffer.Capacity, (IntPtr)0))
+            if (Win32Wrapper.SetupDiGetDeviceInstanceId(hDevIn, ref mDevInfoData, buffer, buffer.Capacity, IntPtr.Zero))
             {
                 sDevicePath = buffer.ToString();
             }
@@ -574,19 +574,19 @@ namespace DiagnosticPlugin
         private void CM_ReadDeviceProperties(int DevInst)
         {
             //Set all properties
-            _FriendlyName = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_FRIENDLYNAME);
+            _FriendlyName = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_FRIENDLYNAME);
             // Each property is read one at a time, so a property that is missing gives an empty
             // string and does not stop the others.
-            _DeviceDesc = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_DEVICEDESC);
-            _HardwareID = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_HARDWAREID);
-            _Manufacturer = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_MFG);
-            _DeviceClass = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_CLASS);
-            _DeviceClassGuid = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_CLASSGUID);
-            _DeviceDriverKey = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_DRIVER);
-            _DevicePhysicalObjectName = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_PHYSICAL_DEVICE_OBJECT_NAME);
-            _DeviceServiceName = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_SERVICE);
-            _EnumeratorName = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_ENUMERATOR_NAME);
-            _LocationInformation = CM_ReadDevicePropertiyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_LOCATION_INFORMATION);
+            _DeviceDesc = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_DEVICEDESC);
+            _HardwareID = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_HARDWAREID);
+            _Manufacturer = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_MFG);
+            _DeviceClass = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_CLASS);
+            _DeviceClassGuid = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_CLASSGUID);
+            _DeviceDriverKey = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_DRIVER);
+            _DevicePhysicalObjectName = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_PHYSICAL_DEVICE_OBJECT_NAME);
+            _DeviceServiceName = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_SERVICE);
+            _EnumeratorName = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_ENUMERATOR_NAME);
+            _LocationInformation = CM_ReadDevicePropertyString(DevInst, Win32Wrapper.CM_CDRP.CM_DRP_LOCATION_INFORMATION);
 
             // For child devices the instance path is the Configuration Manager device ID.
             _DeviceInstancePath = GetDeviceId(DevInst);
@@ -595,18 +595,18 @@ namespace DiagnosticPlugin
         private string GetDeviceId(int devInst)
         {
             string sDevicePath = string.Empty;
-            UInt32 sBuffLenght = 0;
+            UInt32 sBuffLength = 0;
 
             // This returns the length in characters, not counting the terminating null.
-            UInt32 ret = Win32Wrapper.CM_Get_Device_ID_Size(out sBuffLenght, (uint)devInst, 0);
+            UInt32 ret = Win32Wrapper.CM_Get_Device_ID_Size(out sBuffLength, (uint)devInst, 0);
             if (ret == 0)
             {
                 //Allocate memory and initialize a null-terminated string buffer and retreive the buffer
-                sDevicePath = new string('\0', (int)sBuffLenght);
+                sDevicePath = new string('\0', (int)sBuffLength);
                 // A string is written into in place by the native call, so this depends on the
                 // wrapper's marshalling. The result may lack room for the final character, since
                 // the buffer size does not include the terminator.
-                Win32Wrapper.CM_Get_Device_ID((uint)devInst, sDevicePath, sBuffLenght, 0);
+                Win32Wrapper.CM_Get_Device_ID((uint)devInst, sDevicePath, sBuffLength, 0);
             }
             return sDevicePath;
         }
@@ -617,7 +617,7 @@ namespace DiagnosticPlugin
         /// </summary>
         /// <param name="DevInst">DevInst</param>
         /// <param name="CM_PropertyName">CM_Get_DevNode_Registry_PropertyA() Property Code</param>
-        private string CM_ReadDevicePropertiyString(int DevInst, Win32Wrapper.CM_CDRP CM_PropertyName)
+        private string CM_ReadDevicePropertyString(int DevInst, Win32Wrapper.CM_CDRP CM_PropertyName)
         {
             StringBuilder _DeviceProperty;
 
@@ -654,7 +654,7 @@ namespace DiagnosticPlugin
             DeviceInfoSet = Win32Wrapper.SetupDiGetClassDevs(ref _GUID, System.IntPtr.Zero, System.IntPtr.Zero, (UInt32)(Win32Wrapper.DIGCF_ALLCLASSES | Win32Wrapper.DIGCF_PRESENT));
             devInfoData.cbSize = (UInt32)Marshal.SizeOf(devInfoData);
 
-            string hardwareId = string.Empty;
+            string instanceId = string.Empty;
 
             int memberIndex = 0;
 
@@ -663,16 +663,15 @@ namespace DiagnosticPlugin
             // that matches.
             while (Win32Wrapper.SetupDiEnumDeviceInfo(DeviceInfoSet, (UInt32)memberIndex, ref devInfoData))
             {
-                hardwareId = string.Empty;
+                instanceId = string.Empty;
 
                 StringBuilder buffer = new StringBuilder(256);
-                // Despite the variable name, this reads the device instance ID, not the hardware
-                // ID, and the comparison is exact and case-sensitive.
-                if (Win32Wrapper.SetupDiGetDeviceInstanceId(DeviceInfoSet, ref devInfoData, buffer, buffer.Capacity, (IntPtr)0))
+                // The comparison with the device instance ID is exact and case-sensitive.
+                if (Win32Wrapper.SetupDiGetDeviceInstanceId(DeviceInfoSet, ref devInfoData, buffer, buffer.Capacity, IntPtr.Zero))
                 {
-                    hardwareId = buffer.ToString();
+                    instanceId = buffer.ToString();
                 }
-                if (hardwareId.Equals(instance))
+                if (instanceId.Equals(instance))
                 {
                     if (GetDevicePropertyStringS(DeviceInfoSet, ref devInfoData, Win32Wrapper.SPDRP.SPDRP_CAPABILITIES).Equals("Removable"))
                     {

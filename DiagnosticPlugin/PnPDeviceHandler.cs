@@ -121,7 +121,7 @@ namespace DiagnosticPlugin
                         break;
                     }
 
-                    uint nReqestBytes = Convert.ToUInt32(nEmptyBytes);
+                    uint nRequestBytes = Convert.ToUInt32(nEmptyBytes);
 
                     // cbSize must be the size of the fixed header for this process's bitness: 8 in
                     // a 64-bit process, 6 in a 32-bit one with packed layout. It is not the full
@@ -130,7 +130,7 @@ namespace DiagnosticPlugin
 
                     // The same call also fills mSearchDevInfoDataNode, which the PnPDevice
                     // constructor below depends on.
-                    if (!Win32Wrapper.SetupDiGetDeviceInterfaceDetail(DevicesHandle, ref _SP_DevInterfaceData, ref _SP_DevInterfaceDetailData, nReqestBytes, ref nEmptyBytes, ref mSearchDevInfoDataNode))
+                    if (!Win32Wrapper.SetupDiGetDeviceInterfaceDetail(DevicesHandle, ref _SP_DevInterfaceData, ref _SP_DevInterfaceDetailData, nRequestBytes, ref nEmptyBytes, ref mSearchDevInfoDataNode))
                     {
                         bSuccess = false;
                         break;
@@ -198,10 +198,10 @@ namespace DiagnosticPlugin
 
             IntPtr mDevicesHandle = IntPtr.Zero;
             //Retrieving the dwCondition conditions
-            Boolean bGetAll = (dwCondition & CON_ENUM_ALL_PNP_DEV) == CON_ENUM_ALL_PNP_DEV ? true : false;
-            Boolean bGetDrvData = (dwCondition & CON_GET_DRIVER_DATA) == CON_GET_DRIVER_DATA ? true : false;
+            Boolean bGetAll = (dwCondition & CON_ENUM_ALL_PNP_DEV) == CON_ENUM_ALL_PNP_DEV;
+            Boolean bGetDrvData = (dwCondition & CON_GET_DRIVER_DATA) == CON_GET_DRIVER_DATA;
             // The logic is inverted: setting the bit means no children are searched.
-            Boolean bGetchild = (dwCondition & CON_NOT_FIND_CHILD_DEV) == CON_NOT_FIND_CHILD_DEV ? false : true;
+            Boolean bGetchild = (dwCondition & CON_NOT_FIND_CHILD_DEV) != CON_NOT_FIND_CHILD_DEV;
 
 			try
             {

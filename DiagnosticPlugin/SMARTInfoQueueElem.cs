@@ -506,8 +506,8 @@ namespace DiagnosticPlugin
                     }
                     // The drive reports temperature in Kelvin. For example, 318 K is shown as
                     // 44.85 °C.
-                    tmp.m_RawData = (double)BitConverter.ToUInt16(SMARTData.Temperature, 0) - 273.15;
-                    tmp.m_Data = ((double)BitConverter.ToUInt16(SMARTData.Temperature, 0) - 273.15).ToString();
+                    tmp.m_RawData = BitConverter.ToUInt16(SMARTData.Temperature, 0) - 273.15;
+                    tmp.m_Data = (BitConverter.ToUInt16(SMARTData.Temperature, 0) - 273.15).ToString();
                     tmp.m_IsOK = (nvmeDrive.isWarningTemperatureThreshold(SMARTData) ? "Warning" : "OK");
                     tmp.m_Current = -1;//-1 is fine here.
                     tmp.m_Worst = -1;
@@ -521,7 +521,7 @@ namespace DiagnosticPlugin
                     {
                         RetSMARTInfo.IsOK = SMARTStatus.RET_FAIL;
                     }
-                    tmp.m_RawData = (double)SMARTData.AvailableSpare;
+                    tmp.m_RawData = SMARTData.AvailableSpare;
                     tmp.m_Data = SMARTData.AvailableSpare.ToString();
                     tmp.m_IsOK = (nvmeDrive.isWarningAvailableSpareLow(SMARTData) ? "Error" : "OK");
                     tmp.m_Current = -1;//-1 is fine here.
@@ -536,7 +536,7 @@ namespace DiagnosticPlugin
                     {
                         RetSMARTInfo.IsOK = SMARTStatus.RET_FAIL;
                     }
-                    tmp.m_RawData = (double)SMARTData.AvailableSpareThreshold;
+                    tmp.m_RawData = SMARTData.AvailableSpareThreshold;
                     tmp.m_Data = SMARTData.AvailableSpareThreshold.ToString();
                     tmp.m_IsOK = (nvmeDrive.isWarningAvailableSpareLow(SMARTData) ? "Error" : "OK");
                     tmp.m_Current = -1;//-1 is fine here.
@@ -547,7 +547,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_PERCENTAGE_USED);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)SMARTData.PercentageUsed;
+                    tmp.m_RawData = SMARTData.PercentageUsed;
                     tmp.m_Data = SMARTData.PercentageUsed.ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -560,7 +560,7 @@ namespace DiagnosticPlugin
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
                     // The 16-byte counters are read as their low eight bytes, in little-endian
                     // order. Bytes 0x70, 0x11 and 0x01, for example, give 70000.
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.DataUnitRead, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.DataUnitRead, 0);
 
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.DataUnitRead, 0).ToString();
                     tmp.m_IsOK = "OK";
@@ -572,7 +572,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_DATA_UNIT_WRITTEN);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.DataUnitWritten, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.DataUnitWritten, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.DataUnitWritten, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -583,7 +583,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_HOST_READ_COMMAND);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.HostReadCommands, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.HostReadCommands, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.HostReadCommands, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -594,7 +594,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_HOST_WRITE_COMMAND);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.HostWrittenCommands, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.HostWrittenCommands, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.HostWrittenCommands, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -605,7 +605,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_CONTROLLER_BUSY_TIME);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.ControllerBusyTime, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.ControllerBusyTime, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.ControllerBusyTime, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -616,7 +616,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_POWER_CYCLE);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.PowerCycle, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.PowerCycle, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.PowerCycle, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -627,7 +627,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_POWERON_HOURS);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.PowerOnHours, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.PowerOnHours, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.PowerOnHours, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -638,7 +638,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_UNSAFE_SHUTDOWNS);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.UnsafeShutdowns, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.UnsafeShutdowns, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.UnsafeShutdowns, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -649,7 +649,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_MEDIAERRORS);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.MediaErrors, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.MediaErrors, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.MediaErrors, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -660,7 +660,7 @@ namespace DiagnosticPlugin
                     iAttNumber++;
                     tmp = new Data("(" + iAttNumber.ToString("X") + ") " + NVME_SMARTATTNAME_ERRORINFO_LOGENTRYCOUNT);
                     RetSMARTInfo.Attributes.Add(iAttNumber, tmp);
-                    tmp.m_RawData = (double)BitConverter.ToUInt64(SMARTData.ErrorInfoLogEntryCount, 0);
+                    tmp.m_RawData = BitConverter.ToUInt64(SMARTData.ErrorInfoLogEntryCount, 0);
                     tmp.m_Data = BitConverter.ToUInt64(SMARTData.ErrorInfoLogEntryCount, 0).ToString();
                     tmp.m_IsOK = "OK";
                     tmp.m_Current = -1;//-1 is fine here.
@@ -750,9 +750,9 @@ namespace DiagnosticPlugin
                                 // 14, flags at 16, current at 17, worst at 18 and raw at 19..24.
                                 // The last entry ends at offset 361, inside the 512-byte buffer.
                                 int iAttributeId = SMARTDataBuffer[i * 12 + 2];
-                                bool bWarran = (SMARTDataBuffer[i * 12 + 4 + 0] & 1) == 1;
+                                bool bWarranty = (SMARTDataBuffer[i * 12 + 4 + 0] & 1) == 1;
                                 int iCurrent = SMARTDataBuffer[i * 12 + 5 + 0];
-                                int iWarren = SMARTDataBuffer[i * 12 + 6 + 0];
+                                int iWorst = SMARTDataBuffer[i * 12 + 6 + 0];
                                 if (iAttributeId == 0)
                                 {
                                     continue;
@@ -765,8 +765,8 @@ namespace DiagnosticPlugin
 
                                     RetSMARTInfo.Attributes.Add(iAttributeId, dataTmp);
                                     dataTmp.m_Current = iCurrent;
-                                    dataTmp.m_Worst = (int)iWarren;
-                                    dataTmp.m_IsOK = (bWarran == false) ? "OK" : "Error";
+                                    dataTmp.m_Worst = iWorst;
+                                    dataTmp.m_IsOK = (bWarranty == false) ? "OK" : "Error";
                                     dataTmp.m_IsInData = true;
                                     // This flag is only used for the log line after the loop. A
                                     // disk whose values are all zero is still reported as a
@@ -783,7 +783,6 @@ namespace DiagnosticPlugin
 
                                 try
                                 {
-                                    int irawdata = BitConverter.ToInt32(SMARTDataBuffer, i * 12 + 7 + 0);
                                     double dNumData = 0;
                                     string sStrData = string.Empty;
 
@@ -1162,7 +1161,7 @@ namespace DiagnosticPlugin
         bool ParserSmartctlResult(string strResult, DiskDriveDetail _detail, ref SMARTInfo RetSMARTInfo, bool bGetInfo = false)
         {
             bool bRetRes = false;
-            SMART_Self_Test_Type sElfTestType = SMART_Self_Test_Type.SMART_Self_Test_None;
+            SMART_Self_Test_Type selfTestType = SMART_Self_Test_Type.SMART_Self_Test_None;
 
             // The SCSI information and the returned SMARTInfo are both replaced on every parse, so
             // nothing carries over from an earlier disk or call.
@@ -1292,7 +1291,7 @@ namespace DiagnosticPlugin
                                         }
                                     }
 
-                                    switch (sElfTestType)
+                                    switch (selfTestType)
                                     {
                                         case SMART_Self_Test_Type.SMART_Self_Test_Short:
                                             RetSMARTInfo.selfTestTime.m_iTimeShort = iTimeMinutes;
@@ -1306,10 +1305,10 @@ namespace DiagnosticPlugin
                                         default:
                                             break;
                                     }
-                                    Log.i("[SMARTINfoQueueElem] ParserSmartctlResult(): Read expected time of " + sElfTestType.ToString() + "( " + iTimeMinutes + " mins )");
+                                    Log.i("[SMARTINfoQueueElem] ParserSmartctlResult(): Read expected time of " + selfTestType.ToString() + "( " + iTimeMinutes + " mins )");
 
                                 }
-                                sElfTestType = SMART_Self_Test_Type.SMART_Self_Test_None;
+                                selfTestType = SMART_Self_Test_Type.SMART_Self_Test_None;
                                 break;
                             default:
                                 break;
@@ -1348,22 +1347,22 @@ namespace DiagnosticPlugin
                     // The routine type is reset on every line without a colon. The "polling time"
                     // line therefore has to come straight after its "... self-test routine" line
                     // for the minutes to be stored under the right test.
-                    sElfTestType = SMART_Self_Test_Type.SMART_Self_Test_None;
+                    selfTestType = SMART_Self_Test_Type.SMART_Self_Test_None;
                     if (strLine.Contains("Short self-test routine"))
                     {
-                        sElfTestType = SMART_Self_Test_Type.SMART_Self_Test_Short;
+                        selfTestType = SMART_Self_Test_Type.SMART_Self_Test_Short;
                     }
                     else if (strLine.Contains("Extended self-test routine"))
                     {
-                        sElfTestType = SMART_Self_Test_Type.SMART_Self_Test_Long;
+                        selfTestType = SMART_Self_Test_Type.SMART_Self_Test_Long;
                     }
                     else if (strLine.Contains("Conveyance self-test routine"))
                     {
-                        sElfTestType = SMART_Self_Test_Type.SMART_Self_Test_ShortConveyance;
+                        selfTestType = SMART_Self_Test_Type.SMART_Self_Test_ShortConveyance;
                     }
-                    if (sElfTestType != SMART_Self_Test_Type.SMART_Self_Test_None)
+                    if (selfTestType != SMART_Self_Test_Type.SMART_Self_Test_None)
                     {
-                        Log.i("[SMARTINfoQueueElem] ParserSmartctlResult(): we detect the time of routine tye " + sElfTestType);
+                        Log.i("[SMARTINfoQueueElem] ParserSmartctlResult(): we detect the time of routine tye " + selfTestType);
                     }
 
                     #endregion
