@@ -78,7 +78,11 @@ namespace ACCPipes
                         // right after it is lost.
                         next = new NamedPipeServerStream(pipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
                         TransferData data = (TransferData)new BinaryFormatter().Deserialize(pipe);
-                        PipeMessage_UI_To_BG?.Invoke(data);
+                        DelegateMessage_UI_To_BG pipeMessage = PipeMessage_UI_To_BG;
+                        if (pipeMessage != null)
+                        {
+                            pipeMessage(data);
+                        }
                     }
                 }
             }

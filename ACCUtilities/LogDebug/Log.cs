@@ -28,15 +28,30 @@ namespace LogDebug
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
             "alririo", "CareCenter", "Log", Process.GetCurrentProcess().ProcessName + ".log");
 
-        public static void t(string message, Exception ex = null) { Write(LogLevel.TRACE, message, ex); }
+        public static void t(string message, Exception ex = null)
+        {
+            Write(LogLevel.TRACE, message, ex);
+        }
 
-        public static void d(string message, Exception ex = null) { Write(LogLevel.DEBUG, message, ex); }
+        public static void d(string message, Exception ex = null)
+        {
+            Write(LogLevel.DEBUG, message, ex);
+        }
 
-        public static void i(string message, Exception ex = null) { Write(LogLevel.INFO, message, ex); }
+        public static void i(string message, Exception ex = null)
+        {
+            Write(LogLevel.INFO, message, ex);
+        }
 
-        public static void w(string message, Exception ex = null) { Write(LogLevel.WARNING, message, ex); }
+        public static void w(string message, Exception ex = null)
+        {
+            Write(LogLevel.WARNING, message, ex);
+        }
 
-        public static void e(string message, Exception ex = null) { Write(LogLevel.ERROR, message, ex); }
+        public static void e(string message, Exception ex = null)
+        {
+            Write(LogLevel.ERROR, message, ex);
+        }
 
         private static void Write(LogLevel level, string message, Exception ex)
         {
